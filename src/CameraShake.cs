@@ -113,7 +113,7 @@ public class CameraShake : MonoBehaviour
 		curShake = ECameraShakeType.none;
 		transform.rotation = baseCameraAngle;
 	}
-	public void LaunchShake(ECameraShakeType shakeType, float shakeScale)
+	public void LaunchShake(ECameraShakeType shakeType, float shakeScale = 1.0f)
 	{
 		// The scale is stored even when the type is out of range and no shake starts.
 		curShakeScale = shakeScale;

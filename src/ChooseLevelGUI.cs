@@ -105,6 +105,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         buyMenu,
         aboutMenu,
         socialPost,
+        stay = common,
 		unused = -1
     };
 
@@ -300,7 +301,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             int iLine = 1;
             for (int i = 0; i < 52; i++)
 	        {
-			    if (GameSettings.gameSettings.achievements[i].achType == eAchivmentType.eachVisible)
+			    if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement)
 			    {
                     Transform lineTransform = achListPanel.Find("line" + iLine);
                     if (lineTransform != null)
@@ -331,7 +332,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
                 String[] descrLines = new String[2];
                 for (int i = 0; i < 52; i++)
                 {
-                    if (GameSettings.gameSettings.achievements[i].achType == eAchivmentType.eachVisible)
+                    if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement)
                     {
                         if (GameSettings.gameSettings.achievements[i].descr == null ||
                             GameSettings.gameSettings.achievements[i].descr.Length == 0)

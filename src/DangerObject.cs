@@ -35,12 +35,14 @@ public class DangerObject : MonoBehaviour, SortableByInt
         slightAttack,   // bee, CRAP
         mightAttack,    // boar, fatman
         nonBreakable,   // obstacle
+        tough,
     }
 
     public enum eDangerDeathType
     {
         usual,
         alternative,
+        standart,
     }
     
     public enum eDangerMovementStyle
@@ -58,6 +60,7 @@ public class DangerObject : MonoBehaviour, SortableByInt
         movingObstacle,
         brain,
         bomb,
+        thornOrHollow,
         archer,
         fatman,
         spider,

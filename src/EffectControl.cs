@@ -11,7 +11,7 @@ public class EffectControl : MonoBehaviour {
 	public float effectLifeTime = 1.0f;
 	
 	private GameObject effectExample;
-	private Sprite3DWithDrawLevel [] effectSprites;
+	private SpriteObject [] effectSprites;
 	
 	private float timeLeft = -1;
 	
@@ -75,11 +75,11 @@ public class EffectControl : MonoBehaviour {
 		effectExample.transform.parent = parentTransform;
 		timeLeft = effectLifeTime;
 		
-		Component [] cs = effectExample.GetComponentsInChildren<Sprite3DWithDrawLevel>();
+		Component [] cs = effectExample.GetComponentsInChildren<SpriteObject>();
 		if (cs != null) {
-			effectSprites = new Sprite3DWithDrawLevel [cs.Length];
+			effectSprites = new SpriteObject [cs.Length];
 			for (int i=0; i<effectSprites.Length; i++) {
-				effectSprites[i] = cs[i] as Sprite3DWithDrawLevel;
+				effectSprites[i] = cs[i] as SpriteObject;
 			}
 		} else {
 			effectSprites = null;

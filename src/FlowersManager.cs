@@ -206,15 +206,15 @@ public class FlowersManager
 					Vector3	center = new Vector3(flower.pos.x, flower.pos.y, offsetZ);
 					float	fcos = Mathf.Cos(flower.angle);
 					float	fsin = Mathf.Sin(flower.angle);
-					Vector3	x = new Vector3(fcos, fsin, 0) * square_size;
-					// Perpendicular of x with the same length, so the quad is a square rotated by
+					Vector3	vx = new Vector3(fcos, fsin, 0) * square_size;
+					// Perpendicular of vx with the same length, so the quad is a square rotated by
 					// angle (radians).
-					Vector3	y = new Vector3(-x.y, x.x, 0);
+					Vector3	vy = new Vector3(-vx.y, vx.x, 0);
 					
-					verts[iCurrentInScene] = center - x + y;
-					verts[iCurrentInScene + 1] = center - x - y;
-					verts[iCurrentInScene + 2] = center + x + y;
-					verts[iCurrentInScene + 3] = center + x - y;
+					verts[iCurrentInScene] = center - vx + vy;
+					verts[iCurrentInScene + 1] = center - vx - vy;
+					verts[iCurrentInScene + 2] = center + vx + vy;
+					verts[iCurrentInScene + 3] = center + vx - vy;
 
 					float uvx = 0;
 					// Texture holds two frames side by side; each frame takes half the width.

@@ -153,7 +153,7 @@ public class GrassGifManager : MonoBehaviour
 
 	public Transform target;
 	public float randomOffset;
-	public Sprite3DWithDrawLevel manHandGlowSprite;
+	public SpriteObject manHandGlowSprite;
 	public Material manHandGlowMaterialCommon;
 	public Material manHandGlowMaterialExtra;
 

@@ -243,7 +243,7 @@ public class GuiGameHud : MonoBehaviour
     
     public float mulViewportToStickPower = 0.2f;
     public static float mulStickPow = 1.5f;
-    private eGuiGameHudState menuState = eGuiGameHudState.disable;
+    private eGuiGameHudState menuState = eGuiGameHudState.game;
     private bool isDisableGUI = false;
     private float guiTimeFollow = 0.0f;
     

@@ -4,6 +4,13 @@ using System.Collections;
 public interface ITargetController
 {
 	Vector3 Position { get; }
+	bool HaveCollider(Collider col);
+	bool OnEnterToDangerZone(DangerObject objDanger, PlayerDeathType playerDeathType, DangerObject.eEnemyAttackStyle attackStyle);
+	void OnExitFromDangerZone(DangerObject objDanger);
+	void OnEnterToVulnerabilityZone(DangerObject objDanger);
+	Rect GetCollisionRect();
+	Transform FindBone(string boneName);
+	void LockSkin(eLockSkin lockType);
 }
 
 
@@ -209,8 +216,8 @@ public class PlayerController : MonoBehaviour, ITargetController
 	{
 		public float actionCameraFreedomX;
 		public ParticleEmitter growParticleSystem;
-		public Sprite3DWithDrawLevel glowSprite1;
-		public Sprite3DWithDrawLevel glowSprite2;
+		public SpriteObject glowSprite1;
+		public SpriteObject glowSprite2;
 		public Material glowSprite1Material;
 		[System.NonSerialized] public float dyingTimeLeft;
 		public Material dyingSpriteMaterial;

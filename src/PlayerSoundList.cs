@@ -165,7 +165,7 @@ public class PlayerSoundList : MonoBehaviour {
 	/// Creates the source on first use, then pauses or plays it with the volume scaled by the
 	/// settings.
 	/// </summary>
-	public void PauseSound(ePlayerSoundID id, float scaleVolume, bool isPause)
+	public void PauseSound(ePlayerSoundID id, float scaleVolume = 1.0f, bool isPause = false)
 	{
 		int sndIndex = (int)id;
 		if(sndIndex < 0 || sndIndex >= soundList.Length) {
@@ -200,7 +200,7 @@ public class PlayerSoundList : MonoBehaviour {
 	/// <summary>
 	/// A source that already exists is stopped first, so the sound restarts from the beginning.
 	/// </summary>
-	public void StartSound(ePlayerSoundID id, float scaleVolume)
+	public void StartSound(ePlayerSoundID id, float scaleVolume = 1.0f)
 	{
 		int sndIndex = (int)id;
 		if(sndIndex < 0 || sndIndex >= soundList.Length) {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using com.valsarix.iap;
 
 public class ScreenStore : EventExecutor
 {

@@ -310,7 +310,7 @@ public class SoundEnvironment : MonoBehaviour
 		AudioSource.PlayClipAtPoint(sndClip, pos, GameSettings.sound.soundVolume);
 	}
 	
-	public static void Launch2DSound(AudioClip sndClip, float vol, float timeStart, float timeLength)
+	public static void Launch2DSound(AudioClip sndClip, float vol, float timeStart = 0.0f, float timeLength = -1.0f)
 	{
 		// A negative length means play to the end of the clip from timeStart.
 		if(timeLength < 0.0f) {
@@ -348,7 +348,7 @@ public class SoundEnvironment : MonoBehaviour
 		inst.timeLeft = timeLength;
 	}
 	
-	public static void Launch3DSound(AudioClip sndClip, float vol, Vector3 pos, float delaySec, bool isLoop, Transform parent)
+	public static void Launch3DSound(AudioClip sndClip, float vol, Vector3 pos, float delaySec = 0.0f, bool isLoop = false, Transform parent = null)
 	{
 		Sound3DInstance inst = _singleton.GetInstanceForSound(sndClip);
 		inst.refCounter++;

@@ -102,7 +102,7 @@ public class TimeController : MonoBehaviour
 		return;
 	}
 
-	public static void StartSlowMo(float scale, float fadeIn, float fixedTime, float fadeOut, eSlowMoMode slowMoMode)
+	public static void StartSlowMo(float scale, float fadeIn, float fixedTime, float fadeOut, eSlowMoMode slowMoMode = eSlowMoMode.normal)
 	{
 		_singleton.slowmoScale = scale;
 		_singleton.timeFadeInMul = fadeIn > 0f ? (1f/fadeIn) : 1f;

@@ -1,0 +1,81 @@
+// Helpers the scene builders share: objects, components and blank placeholder art.
+using UnityEngine;
+
+public static class Build
+{
+	public static GameObject Obj(string name, Transform parent, float x, float y)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		go.transform.localPosition = new Vector3(x, y, 0);
+		return go;
+	}
+
+	public static GameObject Obj(string name, Transform parent)
+	{
+		return Obj(name, parent, 0, 0);
+	}
+
+	public static T Add<T>(string name, Transform parent, float x, float y) where T : Component
+	{
+		return Obj(name, parent, x, y).AddComponent<T>();
+	}
+
+	public static Material Mat(string name)
+	{
+		Material mat = new Material(Shader.Find("Unlit/Transparent"));
+		mat.name = name;
+		return mat;
+	}
+
+	public static Texture2D Tex()
+	{
+		return new Texture2D(4, 4);
+	}
+
+	public static AudioClip Sound(string name)
+	{
+		return new AudioClip(name, 1.0f);
+	}
+
+	/// <summary>
+	/// An Animation holding one clip a name, all of the given length; the first is the default clip.
+	/// </summary>
+	public static Animation Anim(GameObject go, float length, params string[] clips)
+	{
+		Animation anim = go.AddComponent<Animation>();
+		anim.playAutomatically = false;
+		foreach (string name in clips)
+		{
+			AnimationClip clip = new AnimationClip(name, length);
+			anim.AddClip(clip, name);
+			if (anim.clip == null)
+			{
+				anim.clip = clip;
+			}
+		}
+		return anim;
+	}
+
+	public static MeshRenderer Quad(GameObject go)
+	{
+		MeshRenderer rnd = go.AddComponent<MeshRenderer>();
+		rnd.material = Mat(go.name);
+		return rnd;
+	}
+
+	public static TextMesh Text(string name, Transform parent, float x, float y)
+	{
+		GameObject go = Obj(name, parent, x, y);
+		Quad(go);
+		return go.AddComponent<TextMesh>();
+	}
+
+	/// <summary>
+	/// A template outside the scene, as a prefab asset is; Instantiate clones it into the scene.
+	/// </summary>
+	public static GameObject Prefab(string name)
+	{
+		return Engine.Prefab(new GameObject(name));
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// An entry of OrderListLoop, kept sorted by GetOrder.
+/// </summary>
+public interface SortableByInt
+{
+	int GetOrder();
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Game actions read through GameInput.
+/// </summary>
+public enum eGameInputButton
+{
+	flyVertical,
+	growing,
+	speedup,
+	skinBoar,
+	skinEagle,
+	powerUp
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a slow motion may be replaced by a later one.
+/// </summary>
+public enum eSlowMoMode
+{
+	normal,
+	nonBreakable
+}

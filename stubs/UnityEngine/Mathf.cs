@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine.Mathf.
+using System;
+
+namespace UnityEngine
+{
+	public struct Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Deg2Rad = PI * 2f / 360f;
+		public const float Rad2Deg = 1f / Deg2Rad;
+
+		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Cos(float f) { return (float)Math.Cos(f); }
+		public static float Tan(float f) { return (float)Math.Tan(f); }
+		public static float Atan(float f) { return (float)Math.Atan(f); }
+		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
+		public static float Abs(float f) { return Math.Abs(f); }
+		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static int Min(int a, int b) { return a < b ? a : b; }
+		public static float Max(float a, float b) { return a > b ? a : b; }
+		public static int Max(int a, int b) { return a > b ? a : b; }
+		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+		public static float Floor(float f) { return (float)Math.Floor(f); }
+		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
+		public static float Round(float f) { return (float)Math.Round(f); }
+		public static int RoundToInt(float f) { return (int)Math.Round(f); }
+
+		public static float Clamp(float value, float min, float max)
+		{
+			if (value < min)
+				value = min;
+			else if (value > max)
+				value = max;
+			return value;
+		}
+
+		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
+
+		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Abs(target - current) <= maxDelta)
+				return target;
+			return current + Sign(target - current) * maxDelta;
+		}
+
+		public static bool Approximately(float a, float b)
+		{
+			return Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
+		}
+	}
+}
