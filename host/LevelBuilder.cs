@@ -25,10 +25,14 @@ public class LevelBuilder
 	public GrassGifManager grass;
 	public DangerHelper dangers;
 
-	public static LevelBuilder Make()
+	public static LevelBuilder Make(int index)
 	{
 		LevelBuilder level = new LevelBuilder();
 		level.BuildAll();
+		LevelPlayerJobs.Add(level, index);
+		LevelDangers.Add(level, index);
+		LevelScreens.Add(level, index);
+		LevelTriggers.Add(level, index);
 		return level;
 	}
 

@@ -13,7 +13,8 @@ public static class Scenes
 		Engine.RegisterScene("Stone_Enemy_Level", 2, BuildAlmanac);
 		for (int i = FirstLevel; i <= LastLevel; i++)
 		{
-			Engine.RegisterScene(LevelName(i), i, delegate { LevelBuilder.Make(); });
+			int index = i;
+			Engine.RegisterScene(LevelName(i), i, delegate { LevelBuilder.Make(index); });
 		}
 	}
 
