@@ -37,6 +37,7 @@ public static class LevelDangers
 		// The editor keeps the list sorted by entry point (DangerHelper's binary searches need it).
 		list.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
 		level.dangers.dangerList = list.ToArray();
+		level.dangers.gameObject.AddComponent<DangerTrace>().list = level.dangers.dangerList;
 	}
 
 	/// <summary>
@@ -74,16 +75,178 @@ public static class LevelDangers
 		bomb.lifeTime = 30;
 	}
 
+	/// <summary>
+	/// Job 16. Archer, bee, fatman, spider (its bombs from GameSettings.dangers.spider), turnskin,
+	/// crawler and brain, far enough apart that each meets the player alone.
+	/// </summary>
 	static void Enemies()
 	{
+		EnemyArcher archer = Danger<EnemyArcher>("Archer", 1500, Box(80, 200), "idle", "attack", "death", "deathAlt");
+		Bone(archer.transform, "Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -40, 120);
+		EnemyBee bee = Danger<EnemyBee>("Bee", 2500, Sphere(40, 160), "idle", "prepare", "aiming", "attack", "death");
+		bee.transform.position += new Vector3(0, 160, 0);
+		bee.attackMovementSpeed = 1200;
+		bee.keepDistance = 500;
+		bee.attackStartOffset = 600;
+		EnemyFatman fatman = Danger<EnemyFatman>("Fatman", 4200, Box(120, 250), "idle", "wait", "attack", "death");
+		Bone(fatman.transform, "Bugai/bones/bip_pelvis/bip_spine_0/bip_spine_1/bip_collar_L/bip_upperArm_L/bip_lowerArm_L/bip_hand_L", -150, 120);
+		EnemySpider spider = Danger<EnemySpider>("Spider", 5600, Box(150, 150),
+			"idle", "walk", "ambush", "hide", "attack1", "attack2", "death", "turn", "prepare");
+		Build.Anim(Build.Obj("Vomit", spider.transform), 1.0f, "action");
+		spider.spiderBehaviour.movementSpeed = 200;
+		spider.spiderBehaviour.bombDropFirst = 300;
+		spider.spiderBehaviour.bombDropStep = 300;
+		spider.spiderBehaviour.bombQuantity = 2;
+		spider.spiderBehaviour.slowMo = new SlowMoParameters();
+		((GameSettings)UnityEngine.Object.FindObjectOfType(typeof(GameSettings))).dangers.spider.bombPrefab = BombPrefab();
+		Turnskin(6800);
+		EnemyCrawler crawler = Danger<EnemyCrawler>("Crawler", 7800, Sphere(50, 50), "idle", "run", "dig", "ambush", "stand",
+			"explosion", "explosion_fast");
+		crawler.slowMoParameters = new SlowMoParameters();
+		crawler.track = new EnemyCrawler.TrackPoint[] {
+			Crawl(EnemyCrawler.eCrawlerState.idle, 0, -1, 700),
+			Crawl(EnemyCrawler.eCrawlerState.run, -300, -1, 450),
+			Crawl(EnemyCrawler.eCrawlerState.dig, 0, -1, -10000),
+			Crawl(EnemyCrawler.eCrawlerState.ambush, -100, -1, -10000) };
+		EnemyBrain brain = Danger<EnemyBrain>("Brain", 8600, Sphere(60, 0), "idle", "fly", "death", "attackAlt", "maneuver");
+		brain.transform.position += new Vector3(0, 150, 0);
+		Bone(brain.transform, "root/Hips_Joint", 0, 0);
+		Build.Anim(Build.Obj("Brain_Monster", brain.transform), 1.0f, "idle");
+		Build.Anim(Build.Obj("TeleportIn", brain.transform), 1.0f, "action");
+		Build.Anim(Build.Obj("TeleportOut", brain.transform), 1.0f, "action");
+		EnemyBrain.TeleportDescribe teleport = new EnemyBrain.TeleportDescribe();
+		teleport.turnOnDistance = 150;
+		teleport.teleportXOffset = 300;
+		teleport.teleportYPosition = 200;
+		brain.teleports = new EnemyBrain.TeleportDescribe[] { teleport };
 	}
 
+	/// <summary>
+	/// The turnskin: an archer that shoots, then teleports out and comes back as a thorny star.
+	/// </summary>
+	static void Turnskin(float x)
+	{
+		EnemyTurnskin turnskin = Danger<EnemyTurnskin>("Turnskin", x, null);
+		string[] models = { "Archer", "Star", "TeleportInArcher", "TeleportInStar", "TeleportOutArcher", "TeleportOutStar", "CommonDanger" };
+		turnskin.modelList = new EnemyTurnskin.ModelEntity[models.Length];
+		for (int i = 0; i < models.Length; i++)
+		{
+			turnskin.modelList[i] = new EnemyTurnskin.ModelEntity(models[i]);
+			turnskin.modelList[i].obj = Build.Obj(models[i], turnskin.transform);
+			Build.Anim(turnskin.modelList[i].obj, 0.5f, "idle", "aim", "shoot", "teleport", "attack", "death", "deathAlt");
+		}
+		Bone(turnskin.transform, "Archer/Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -40, 120);
+		turnskin.trackPoints = new EnemyTurnskin.TrackPoint[] {
+			Turn(EnemyTurnskin.eTurnskinState.archerWait, EnemyTurnskin.eModelEntity.archer, "idle", 500, -1, 0),
+			Turn(EnemyTurnskin.eTurnskinState.archerAim, EnemyTurnskin.eModelEntity.archer, "aim", -1, 0.3f, 0),
+			Turn(EnemyTurnskin.eTurnskinState.archerShoot, EnemyTurnskin.eModelEntity.archer, "shoot", -1, 0.2f, 0),
+			Turn(EnemyTurnskin.eTurnskinState.teleportOutArcher, EnemyTurnskin.eModelEntity.teleportOutArcher, "teleport", -1, 0.2f, 0),
+			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 80) };
+		turnskin.loopTrack = EnemyTurnskin.eTrackStyle.clamp;
+	}
+
+	static EnemyTurnskin.TrackPoint Turn(EnemyTurnskin.eTurnskinState state, EnemyTurnskin.eModelEntity model, string anim,
+		float distanceOut, float timeOut, float radius)
+	{
+		EnemyTurnskin.TrackPoint p = new EnemyTurnskin.TrackPoint();
+		p.state = state;
+		p.modelId = model;
+		p.animationName = anim;
+		p.distanceOut = distanceOut;
+		p.timeOut = timeOut;
+		p.colliderRadius = radius;
+		p.colliderTied = null;
+		p.posOut = -Vector2.right;
+		return p;
+	}
+
+	static EnemyCrawler.TrackPoint Crawl(EnemyCrawler.eCrawlerState state, float speed, float distance, float playerDistance)
+	{
+		EnemyCrawler.TrackPoint p = new EnemyCrawler.TrackPoint();
+		p.state = state;
+		p.horzSpeed = speed;
+		p.endingDistance = distance;
+		p.endingPlayerDistance = playerDistance;
+		return p;
+	}
+
+	/// <summary>
+	/// The spider's bomb: a template the spider clones where it drops one.
+	/// </summary>
+	static GameObject BombPrefab()
+	{
+		GameObject go = Build.Prefab("SpiderBomb");
+		DangerBomb bomb = go.AddComponent<DangerBomb>();
+		Serialized(bomb, 0);
+		Capsule(40)(go);
+		Build.Anim(go, 0.5f, "idle", "idle2", "explosion");
+		bomb.lifeTime = 1.5f;
+		return go;
+	}
+
+	/// <summary>
+	/// A chain of children along path; the last one at (x, y) from root.
+	/// </summary>
+	static Transform Bone(Transform root, string path, float x, float y)
+	{
+		Transform t = root;
+		foreach (string name in path.Split('/'))
+		{
+			Transform next = t.Find(name);
+			t = next != null ? next : Build.Obj(name, t).transform;
+		}
+		t.position = root.position + new Vector3(x, y, 0);
+		return t;
+	}
+
+	/// <summary>
+	/// Job 17. The poacher at 3100 opens the QTE screen when the player is 600 short of it, while the
+	/// world evil is moving in; the screen's tap button counts taps towards the poacher's need.
+	/// </summary>
 	static void Poacher()
 	{
+		EnemyPoacher poacher = Danger<EnemyPoacher>("Poacher", 3100, Box(80, 200), "idle", "prepare", "cast", "attack", "death");
+		poacher.castEffect = Build.Obj("CastEffect", poacher.transform);
+		ScreenQTE qte = (ScreenQTE)lvl.hud.qteScreen;
+		Transform t = qte.transform;
+		qte.alterPlayerAnimation = Build.Anim(Build.Obj("AlterPlayer", null), 1.0f, "idle", "run", "fall", "death");
+		qte.alterPlayerAniNameRun = "run";
+		qte.alterPlayerAniNameFall = "fall";
+		qte.alterPlayerAniNameDeath = "death";
+		qte.alterPlayerSpeed = 300;
+		qte.alterPlayerEffect = Build.Obj("AlterPlayerEffect", qte.alterPlayerAnimation.transform);
+		qte.refHelpMessage = Build.Text("QteHelp", t, 0, 200).gameObject;
+		ExecutorTapProgress taps = Build.Add<ExecutorTapProgress>("TapButton", t, 0, 0);
+		ExecutorQteSuccess success = taps.gameObject.AddComponent<ExecutorQteSuccess>();
+		success.screenQTE = qte;
+		taps.countReachExecutor = success;
+		TouchButtonSquare button = taps.gameObject.AddComponent<TouchButtonSquare>();
+		button.executor = taps;
+		button.refCamera = lvl.hud.camera;
+		button.squareSize = new Vector2(960, 640);
+		qte.tapProgressExecutor = taps;
+		Evil();
 	}
 
+	/// <summary>
+	/// Job 18. The world evil (it starts at the first spawn) and, at 7000, the trigger that sends it
+	/// away for good.
+	/// </summary>
 	static void Evil()
 	{
+		GameObject go = Build.Obj("WorldEvil", null, 900, 300);
+		WorldEvil evil = go.AddComponent<WorldEvil>();
+		Serialized(evil, 0);
+		evil.refAnim = Build.Anim(go, 1.0f, "move", "attack", "away");
+		evil.refRender = Build.Quad(go);
+		evil.refEvilObj = Build.Obj("EvilBody", go.transform);
+		evil.sounds.away.sound = Build.Sound("evilAway");
+		evil.sounds.attack.sound = Build.Sound("evilAttack");
+		GameObject trigger = Build.Obj("TriggerWorldEvil", null, 7000, Ground(7000));
+		BoxCollider box = trigger.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(40, 2000, 400);
+		trigger.AddComponent<TriggerWorldEvil>();
 	}
 
 	static DangerLevitate.TrackPoint Point(float x, float y, float time)
@@ -101,6 +264,7 @@ public static class LevelDangers
 	{
 		GameObject go = Build.Obj(name, null, x, Ground(x));
 		T danger = go.AddComponent<T>();
+		danger.name = name;
 		Serialized(danger, 0);
 		if (collider != null)
 		{
@@ -215,5 +379,47 @@ public static class LevelDangers
 				Serialized(v, depth + 1);
 			}
 		}
+	}
+}
+
+/// <summary>
+/// Host only: prints each state change of the level's dangers (and of the world evil) to the trace.
+/// </summary>
+public class DangerTrace : MonoBehaviour
+{
+	public DangerObject[] list;
+	DangerObject.eDangerObjectState[] last;
+	string evil = "";
+
+	void LateUpdate()
+	{
+		if (last == null)
+		{
+			last = new DangerObject.eDangerObjectState[list.Length];
+		}
+		for (int i = 0; i < list.Length; i++)
+		{
+			DangerObject.eDangerObjectState state = list[i].GetDangerState();
+			if (state != last[i])
+			{
+				Debug.Log("[frame " + Engine.frame + "] " + list[i].name + " " + last[i] + " -> " + state);
+				last[i] = state;
+			}
+		}
+		if (WorldEvil.instance != null)
+		{
+			string now = WorldEvilState();
+			if (now != evil)
+			{
+				Debug.Log("[frame " + Engine.frame + "] WorldEvil " + evil + " -> " + now);
+				evil = now;
+			}
+		}
+	}
+
+	public static string WorldEvilState()
+	{
+		return typeof(WorldEvil).GetField("curState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.GetValue(WorldEvil.instance).ToString();
 	}
 }

@@ -248,7 +248,7 @@ public class EnemyTurnskin : DangerObject
 
 	public override void DangerUpdate()
 	{
-		if (dangerState == DangerObject.eDangerObjectState.unused)
+		if (dangerState == DangerObject.eDangerObjectState.unused || currentData.trackCurrent < 0)
 		{
 			return;
 		}
@@ -322,8 +322,8 @@ public class EnemyTurnskin : DangerObject
 
 		Vector3 newPosition;
 
-		// Requires trackCurrent to be valid here; an unused danger returns above before this
-		// index.
+		// Requires trackCurrent to be valid here; an unused or not yet entered danger returns
+		// above before this index.
 		TrackPoint trackPoint = trackPoints[currentData.trackCurrent];
 		switch (currentData.moveStyle)
 		{
