@@ -1,9 +1,162 @@
 // What the levels hold for what the pause, level-complete, achievement and tutorial jobs need (jobs 22 to 25).
+// Every level: the achievement pop-up and collector. Tutorial (3): the tutorial processor and its hints.
+// Level2_3 (10) and Level2_4 (11): a short path with score points worth three stars; Level2_3 also a gem
+// and just after it an encounter trigger, so when the gem wins an achievement the encounter waits its turn.
+using System;
 using UnityEngine;
 
 public static class LevelScreens
 {
+	public const int Tutorial = 3;
+	public const int ShortLevelA = 10;
+	public const int ShortLevelB = 11;
+
 	public static void Add(LevelBuilder level, int index)
 	{
+		Achievements(level);
+		if (index == ShortLevelA || index == ShortLevelB)
+		{
+			EndAt(level, 3000);
+			Liftup(level);
+			for (int i = 0; i < 3; i++)
+			{
+				Trigger<ScorePointTrigger>("ScorePoint" + i, 800 + 400 * i).score = 300;
+			}
+			if (index == ShortLevelA)
+			{
+				Pickup<CrystalBonus>(level, "Gem", 500, 40);
+				Trigger<AchievementTrigger>("AchievementBrain", 560).achievementId = AchievementSystem.eAchievementID.enc_brain;
+			}
+		}
+		if (index == Tutorial)
+		{
+			EndAt(level, 3600);
+			Tutorials(level);
+		}
+	}
+
+	/// <summary>
+	/// The camera ends the level once the player passes the level bounds (and 150 more).
+	/// </summary>
+	static void EndAt(LevelBuilder level, float end)
+	{
+		Rect b = level.attributes.bounds;
+		level.attributes.bounds = new Rect(b.x, b.y, end - b.x, b.height);
+	}
+
+	/// <summary>
+	/// The pop-up on the HUD camera, below the screen's top, and the collector of feats.
+	/// </summary>
+	static void Achievements(LevelBuilder level)
+	{
+		Transform hud = level.hud.transform;
+		AchievementSystem popup = Build.Add<AchievementSystem>("AchievementPopup", hud, 0, 220);
+		popup.transform.localPosition = new Vector3(0, 220, 60);
+		popup.refText = Build.Text("AchievementText", popup.transform, 0, 0);
+		popup.refBackRenderer = Build.Quad(Build.Obj("AchievementBack", popup.transform));
+		popup.refCheckRenderer = Build.Quad(Build.Obj("AchievementCheck", popup.transform, -200, 0));
+		popup.backTextureAchievement = Build.Tex();
+		popup.backTextureEncounter = Build.Tex();
+		popup.backTextureEncounter2 = Build.Tex();
+		new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
+	}
+
+	/// <summary>
+	/// The floating score texts that score points show.
+	/// </summary>
+	static void Liftup(LevelBuilder level)
+	{
+		LiftupMessage liftup = new GameObject("LiftupMessage").AddComponent<LiftupMessage>();
+		liftup.sound = Build.Sound("liftup");
+		for (int i = 0; i < liftup.list.Length; i++)
+		{
+			liftup.list[i] = new LiftupMessage.LiftupMessageEntity();
+			liftup.list[i].textMesh = Build.Text("Liftup" + i, liftup.transform, 0, 0);
+			liftup.list[i].textMesh.gameObject.active = false;
+		}
+	}
+
+	/// <summary>
+	/// A tall trigger across the path at x, which the player runs through.
+	/// </summary>
+	static T Trigger<T>(string name, float x) where T : Component
+	{
+		GameObject go = Build.Obj(name, null, x, 0);
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(40, 2000, 2000);
+		return go.AddComponent<T>();
+	}
+
+	static void Tutorials(LevelBuilder level)
+	{
+		Transform hud = level.hud.transform;
+		TutorialProcessor processor = new GameObject("TutorialProcessor").AddComponent<TutorialProcessor>();
+		processor.enableButtonDistance_SkinBoar = 1000;
+		processor.enableButtonDistance_SkinEagle = 2600;
+		processor.enableButtonDistance_GrowGrass = 1600;
+		processor.enableButtonDistance_PowerUp = 100000;
+
+		TutorialMessageChoose choose = Hint<TutorialMessageChoose>("HintChooseControl", 300, hud, TutorialMessage.eBreakTutorialType.chooseControl);
+		choose.refMessageRender.transform.localPosition = new Vector3(-200, 0, 50);
+		choose.refOtherRender = Picture("HintChooseTilt", hud, 200);
+		choose.refOtherRender.gameObject.active = false;
+
+		Hint<TutorialMessage>("HintBoar", 1000, hud, TutorialMessage.eBreakTutorialType.boarForm);
+
+		// The seed lets the man grow grass; the grass hint comes at 10 grass, the gem hint at 3 gems.
+		Pickup<HerbalSeed>(level, "Seed", 1400, 100).herbariumName = "herbal2";
+		processor.beginGrassQuantity = 10;
+		processor.beginGrassMessage = Hint<TutorialMessage>("HintGrass", -100000, hud, TutorialMessage.eBreakTutorialType.touchScreen);
+		for (int i = 0; i < 3; i++)
+		{
+			Pickup<CrystalBonus>(level, "Gem" + i, 2000 + 100 * i, 40);
+		}
+		processor.beginCrystalQuantity = 3;
+		processor.beginCrystalMessage = Hint<TutorialMessage>("HintGems", -100000, hud, TutorialMessage.eBreakTutorialType.touchScreen);
+	}
+
+	/// <summary>
+	/// A hint whose trigger stands at x on the path, and its picture on the HUD, hidden until shown.
+	/// </summary>
+	static T Hint<T>(string name, float x, Transform hud, TutorialMessage.eBreakTutorialType action) where T : TutorialMessage
+	{
+		T hint = Trigger<T>(name, x);
+		hint.breakAction = action;
+		hint.backPictList = new TextAsset[0];
+		hint.refMessageRender = Picture(name + "Picture", hud, 0);
+		hint.refMessageRender.gameObject.active = false;
+		return hint;
+	}
+
+	/// <summary>
+	/// A 300-unit picture on the HUD, whose mesh bounds a tap is tested against.
+	/// </summary>
+	static MeshRenderer Picture(string name, Transform hud, float x)
+	{
+		GameObject go = Build.Obj(name, hud, x, 0);
+		go.transform.localPosition = new Vector3(x, 0, 50);
+		go.transform.localScale = new Vector3(300, 300, 1);
+		go.AddComponent<MeshFilter>().mesh.bounds = new Bounds(Vector3.zero, Vector3.one);
+		return Build.Quad(go);
+	}
+
+	/// <summary>
+	/// A pickup the camera switches on by distance, with its idle and take clips.
+	/// </summary>
+	static T Pickup<T>(LevelBuilder level, string name, float x, float y) where T : BonusItem
+	{
+		GameObject go = Build.Obj(name, null, x, y);
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(60, 60, 2000);
+		Build.Anim(Build.Obj("Model", go.transform), 0.5f, "idle", "take");
+		T item = go.AddComponent<T>();
+		ObjectEnabledByDistance[] list = level.cam.listOfObjectsForVisibleActivation2;
+		Array.Resize(ref list, list.Length + 1);
+		list[list.Length - 1] = item;
+		Array.Sort(list, (a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
+		level.cam.listOfObjectsForVisibleActivation2 = list;
+		return item;
 	}
 }

@@ -239,6 +239,11 @@ public class Session
 				+ " kills " + stat.ItemCount(GameStatistic.eStatisticItem.kill)
 				+ " deaths " + stat.ItemCount(GameStatistic.eStatisticItem.deathCount);
 		}
+		AchievementSystem popup = Find<AchievementSystem>();
+		if (popup != null && popup.refText != null && popup.refText.text != "")
+		{
+			s += " | achievement " + popup.refText.text;
+		}
 		return s + " | timeScale " + F(Time.timeScale);
 	}
 

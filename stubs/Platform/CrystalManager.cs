@@ -38,11 +38,13 @@ public static class CrystalManager
 	public static void ReportAchievement(string achId, float percent)
 	{
 		reports.Add("achievement " + achId + " " + percent);
+		Debug.Log("CrystalManager: " + reports[reports.Count - 1]);
 	}
 
 	public static void SetLeaderboardValue(eLeaderBoardID boardId, int value)
 	{
 		reports.Add("leaderboard " + boardId + " " + value);
+		Debug.Log("CrystalManager: " + reports[reports.Count - 1]);
 	}
 
 	public static void ResetAchievements()
