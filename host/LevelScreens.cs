@@ -1,28 +1,27 @@
 // What the levels hold for what the pause, level-complete, achievement and tutorial jobs need (jobs 22 to 25).
 // Every level: the achievement pop-up and collector. Tutorial (3): the tutorial processor and its hints.
-// Level2_3 (10) and Level2_4 (11): a short path with score points worth three stars; Level2_3 also a gem
-// and just after it an encounter trigger, so when the gem wins an achievement the encounter waits its turn.
+// Level1_3 (6) and Level1_4 (7): score points worth three stars; Level1_3 also a gem and just after it an
+// encounter trigger, so when the gem wins an achievement the encounter waits its turn.
 using System;
 using UnityEngine;
 
 public static class LevelScreens
 {
 	public const int Tutorial = 3;
-	public const int ShortLevelA = 10;
-	public const int ShortLevelB = 11;
+	public const int ScoreLevelA = 6;
+	public const int ScoreLevelB = 7;
 
 	public static void Add(LevelBuilder level, int index)
 	{
 		Achievements(level);
-		if (index == ShortLevelA || index == ShortLevelB)
+		if (index == ScoreLevelA || index == ScoreLevelB)
 		{
-			EndAt(level, 3000);
 			Liftup(level);
 			for (int i = 0; i < 3; i++)
 			{
 				Trigger<ScorePointTrigger>("ScorePoint" + i, 800 + 400 * i).score = 300;
 			}
-			if (index == ShortLevelA)
+			if (index == ScoreLevelA)
 			{
 				Pickup<CrystalBonus>(level, "Gem", 500, 40);
 				Trigger<AchievementTrigger>("AchievementBrain", 560).achievementId = AchievementSystem.eAchievementID.enc_brain;
@@ -107,21 +106,22 @@ public static class LevelScreens
 		// The seed lets the man grow grass; the grass hint comes at 10 grass, the gem hint at 3 gems.
 		Pickup<HerbalSeed>(level, "Seed", 1400, 100).herbariumName = "herbal2";
 		processor.beginGrassQuantity = 10;
-		processor.beginGrassMessage = Hint<TutorialMessage>("HintGrass", -100000, hud, TutorialMessage.eBreakTutorialType.touchScreen);
+		processor.beginGrassMessage = Hint<TutorialMessage>("HintGrass", null, hud, TutorialMessage.eBreakTutorialType.touchScreen);
 		for (int i = 0; i < 3; i++)
 		{
 			Pickup<CrystalBonus>(level, "Gem" + i, 2000 + 100 * i, 40);
 		}
 		processor.beginCrystalQuantity = 3;
-		processor.beginCrystalMessage = Hint<TutorialMessage>("HintGems", -100000, hud, TutorialMessage.eBreakTutorialType.touchScreen);
+		processor.beginCrystalMessage = Hint<TutorialMessage>("HintGems", null, hud, TutorialMessage.eBreakTutorialType.touchScreen);
 	}
 
 	/// <summary>
-	/// A hint whose trigger stands at x on the path, and its picture on the HUD, hidden until shown.
+	/// A hint whose trigger stands at x on the path (none when the processor starts it), and its picture
+	/// on the HUD, hidden until shown.
 	/// </summary>
-	static T Hint<T>(string name, float x, Transform hud, TutorialMessage.eBreakTutorialType action) where T : TutorialMessage
+	static T Hint<T>(string name, float? x, Transform hud, TutorialMessage.eBreakTutorialType action) where T : TutorialMessage
 	{
-		T hint = Trigger<T>(name, x);
+		T hint = x.HasValue ? Trigger<T>(name, x.Value) : Build.Add<T>(name, null, 0, 0);
 		hint.breakAction = action;
 		hint.backPictList = new TextAsset[0];
 		hint.refMessageRender = Picture(name + "Picture", hud, 0);
