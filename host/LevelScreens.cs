@@ -113,6 +113,7 @@ public static class LevelScreens
 		}
 		processor.beginCrystalQuantity = 3;
 		processor.beginCrystalMessage = Hint<TutorialMessage>("HintGems", null, hud, TutorialMessage.eBreakTutorialType.touchScreen);
+		Hint<TutorialMessage>("HintPowerUp", 3200, hud, TutorialMessage.eBreakTutorialType.powerUp);
 	}
 
 	/// <summary>

@@ -414,8 +414,8 @@ public class TutorialMessage : MonoBehaviour
                 GameInput.instance.HideControl(eGameInputButton.powerUp, false);
                 GuiGameHud.instance.powerUpScreen.Enabled(false);
                 // Tops up gemSummary by the gems still missing for ghostCost; with a cost of 5 and
-                // 2 gems owned, 3 are added.
-                int powerQty = GuiGameHud.ghostCost-GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gem);
+                // 2 gems banked, 3 are added.
+                int powerQty = GuiGameHud.ghostCost-GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gemSummary);
                 if (powerQty > 0) {
                     GameStatistic.instance.AddItem(GameStatistic.eStatisticItem.gemSummary, powerQty);
                 }

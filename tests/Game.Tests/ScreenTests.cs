@@ -111,6 +111,7 @@ public class ScreenTests
 	{
 		Session s = new Session(null);
 		s.Input("150 click 680 320\n230 touch down 0 200 300\n240 touch up 0 200 300\n330 click 480 500\n360 click 480 500");
+		PlayerPrefs.SetInt("CrystalSummary", 100);
 		s.Load("Tutorial");
 		s.Run(100);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.tutorial, Hud());
@@ -131,9 +132,13 @@ public class ScreenTests
 		Assert.Equal(GuiGameHud.eGuiGameHudState.tutorial, Hud());
 		Assert.Equal(3, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gem));
 		Assert.True(GameInput.IsHiddenButton(eGameInputButton.skinEagle));
-		s.Run(100);
+		s.Run(80);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, Hud());
 		Assert.False(GameInput.IsHiddenButton(eGameInputButton.skinEagle));
+		// The power-up hint tops the gems banked up to the ghost's cost; 103 banked are enough already.
+		s.Run(40);
+		Assert.Equal(GuiGameHud.eGuiGameHudState.tutorial, Hud());
+		Assert.Equal(103, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gemSummary));
 		Assert.Empty(s.errors);
 	}
 }
