@@ -1,5 +1,7 @@
 // Scene 1, "MainMenu": ChooseLevelGUI on an orthographic camera (one unit a pixel) and the screens it
-// slides between: title and options at x 0, level blocks from x 2000, herbarium at -2000, cut scene at -4000.
+// slides between: title and options at x 0, level blocks from x 2000, herbarium at -2000, cut scene at -4000;
+// the achievements list slides in over the title from the left.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class MenuScene
@@ -31,6 +33,8 @@ public static class MenuScene
 		MessageBox(gui, hud);
 		Herbarium(gui);
 		CutScene(gui);
+		Achievements(gui);
+		cam.gameObject.AddComponent<MenuWatch>();
 	}
 
 	public static TouchReactButton Button(string name, Transform parent, float x, float y, string id)
@@ -240,19 +244,21 @@ public static class MenuScene
 	}
 
 	/// <summary>
-	/// The achievements list: a slider panel whose lines ChooseLevelGUI makes from achLinePrefab. Not
-	/// built yet: its Awake walks 52 achievements and GameSettings holds 45 (GAPS.md D).
+	/// The achievements list: a slider panel whose lines ChooseLevelGUI makes from achLinePrefab. Awake
+	/// moves it right by 512 less the camera's half width (480) and the pop-up by 512 more, so it
+	/// rests off screen at x -512 and shows at x 0.
 	/// </summary>
-	public static void Achievements(ChooseLevelGUI gui)
+	static void Achievements(ChooseLevelGUI gui)
 	{
-		Transform view = Build.Obj("AchievementsView", null, 0, 0).transform;
+		Transform view = Build.Obj("AchievementsView", null, -544, 0).transform;
 		gui.achViewTransform = view;
 		TouchReactSlider slider = view.gameObject.AddComponent<TouchReactSlider>();
 		slider.activeRect = new Rect(-480, -320, 960, 640);
 		slider.snapStepH = 164;
-		slider.refTransform = Build.Obj("VertPanel", view).transform;
+		slider.refTransform = Build.Obj("VertPanel", view, 0, -40).transform;
 		Button("Up", view, 400, 200, "achUp").zOrder = 5;
 		Button("Down", view, 400, -200, "achDown").zOrder = 5;
+		Button("Close", view, -400, 260, "achievView").zOrder = 5;
 
 		GameObject line = Build.Prefab("AchievementLine");
 		Build.Text("TopText", line.transform, 0, 40);
@@ -261,5 +267,61 @@ public static class MenuScene
 		Build.Text("BottomText2", line.transform, 0, -40);
 		gui.achLinePrefab = line;
 		view.gameObject.SetActiveRecursively(false);
+	}
+}
+
+/// <summary>
+/// The host's eye on the menu: when the menu's state or what the camera shows has changed and then
+/// held for a frame (not while it slides), one trace line with the state, the camera x, each level tile in view (open or locked, stars) and the texts
+/// in view ("[v]" before an achievement whose check mark shows).
+/// </summary>
+public class MenuWatch : MonoBehaviour
+{
+	string last = string.Empty;
+	string previous = string.Empty;
+
+	void LateUpdate()
+	{
+		Vector3 cam = transform.position;
+		List<string> shown = new List<string>();
+		foreach (TouchReactButton btn in FindObjectsOfType(typeof(TouchReactButton)))
+		{
+			if (btn.clickEvent.eventType == TouchReactButton.eTouchEventType.launchLevel && InView(btn.transform, cam))
+			{
+				Transform tile = btn.transform.parent;
+				int stars = 0;
+				for (int s = 1; s <= 3; s++)
+				{
+					Transform star = tile.Find("StarSlot" + s);
+					stars += star != null && star.gameObject.active ? 1 : 0;
+				}
+				shown.Add(tile.name + (btn.buttonState == TouchReactButton.eReactButtonState.disable ? " locked" : " open " + stars + " stars"));
+			}
+			else if (btn.animation != null && InView(btn.transform, cam))
+			{
+				shown.Add(btn.name + (btn.animation.IsPlaying("idleDisabled") || btn.animation.IsPlaying("toDisable") ? " off" : " on"));
+			}
+		}
+		foreach (TextMesh text in FindObjectsOfType(typeof(TextMesh)))
+		{
+			if (text.text.Length > 0 && InView(text.transform, cam))
+			{
+				Transform check = text.name == "TopText" ? text.transform.parent.Find("Check") : null;
+				shown.Add((check != null && check.renderer.enabled ? "[v] " : "") + text.text.Replace("\n", " "));
+			}
+		}
+		string now = ChooseLevelGUI.instance.GetGUIState() + " at x " + cam.x + ": " + string.Join(" | ", shown.ToArray());
+		if (now == previous && now != last)
+		{
+			last = now;
+			Debug.Log("menu " + now);
+		}
+		previous = now;
+	}
+
+	static bool InView(Transform t, Vector3 cam)
+	{
+		Vector3 p = t.position;
+		return Mathf.Abs(p.x - cam.x) < 480 && Mathf.Abs(p.y - cam.y) < 320;
 	}
 }

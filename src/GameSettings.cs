@@ -111,6 +111,13 @@ public class GameSettings : MonoBehaviour
 		new AchievementSystem.AchievementData("Encounter 18", AchievementSystem.eAchievementType.encounter),
 		new AchievementSystem.AchievementData("Encounter 19", AchievementSystem.eAchievementType.encounter),
 		new AchievementSystem.AchievementData("Encounter 20", AchievementSystem.eAchievementType.encounter),
+		new AchievementSystem.AchievementData("Achievement 46", AchievementSystem.eAchievementType.achievement), 	//45
+		new AchievementSystem.AchievementData("Achievement 47", AchievementSystem.eAchievementType.achievement), 	//46
+		new AchievementSystem.AchievementData("Achievement 48", AchievementSystem.eAchievementType.achievement), 	//47
+		new AchievementSystem.AchievementData("Achievement 49", AchievementSystem.eAchievementType.achievement), 	//48
+		new AchievementSystem.AchievementData("Achievement 50", AchievementSystem.eAchievementType.achievement), 	//49
+		new AchievementSystem.AchievementData("Achievement 51", AchievementSystem.eAchievementType.achievement), 	//50
+		new AchievementSystem.AchievementData("Achievement 52", AchievementSystem.eAchievementType.achievement), 	//51
 	};
 	public GameParameters gameParam;
 	public static GameSettings gameSettings; 

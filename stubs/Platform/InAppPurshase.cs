@@ -41,7 +41,9 @@ namespace com.valsarix.iap
 				return string.Empty;
 			}
 			isRequested = false;
-			return testResponse != null ? testResponse : "refused";
+			string answer = testResponse != null ? testResponse : "refused";
+			Debug.Log("InAppPurshase: " + answer);
+			return answer;
 		}
 
 		public static void FinishPurchase()
