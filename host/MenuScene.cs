@@ -25,6 +25,8 @@ public static class MenuScene
 		gui.materialLevelBackPictureUncomplete = Build.Mat("levelIncomplete");
 		gui.materialLabelComplete = Build.Mat("labelComplete");
 		gui.materialLabelIncomplete = Build.Mat("labelIncomplete");
+		gui.loadingTexture = Build.Tex();
+		gui.loadingLabel = Build.Tex();
 
 		TitleScreen(gui);
 		LevelSelect(gui, hud);
@@ -217,10 +219,12 @@ public static class MenuScene
 	}
 
 	/// <summary>
-	/// The intro cut scene: one scene animation with its captions; the movie goes to the player stand-in.
+	/// The intro cut scene: one scene animation with its captions; the movie, as long as the scene, goes
+	/// to the player stand-in.
 	/// </summary>
 	static void CutScene(ChooseLevelGUI gui)
 	{
+		IngameVideoPlayer.movieLength = 6.0f;
 		gui.cutsceneScreenBlock = Build.Obj("CutsceneScreen", null, CutsceneX, 0).transform;
 		gui.cutsceneSceneFolder = Build.Obj("Scenes", gui.cutsceneScreenBlock).transform;
 		CutSceneController.CutSceneDescribe scene = new CutSceneController.CutSceneDescribe();
@@ -271,9 +275,10 @@ public static class MenuScene
 }
 
 /// <summary>
-/// The host's eye on the menu: when the menu's state or what the camera shows has changed and then
-/// held for a frame (not while it slides), one trace line with the state, the camera x, each level tile in view (open or locked, stars) and the texts
-/// in view ("[v]" before an achievement whose check mark shows).
+/// The host's eye on the menu and the almanac: when the menu's state or what the camera shows has changed and then
+/// held for a frame (not while it slides), one trace line with the state, the camera x, each level
+/// tile in view (open or locked, stars), each herb in view (on or off) and the texts in view that are
+/// not faded out ("[v]" before an achievement whose check mark shows).
 /// </summary>
 public class MenuWatch : MonoBehaviour
 {
@@ -304,13 +309,15 @@ public class MenuWatch : MonoBehaviour
 		}
 		foreach (TextMesh text in FindObjectsOfType(typeof(TextMesh)))
 		{
-			if (text.text.Length > 0 && InView(text.transform, cam))
+			Material mat = text.renderer.sharedMaterial;
+			if (text.text.Length > 0 && InView(text.transform, cam) && (mat == null || mat.color.a > 0))
 			{
 				Transform check = text.name == "TopText" ? text.transform.parent.Find("Check") : null;
 				shown.Add((check != null && check.renderer.enabled ? "[v] " : "") + text.text.Replace("\n", " "));
 			}
 		}
-		string now = ChooseLevelGUI.instance.GetGUIState() + " at x " + cam.x + ": " + string.Join(" | ", shown.ToArray());
+		string state = ChooseLevelGUI.instance != null ? ChooseLevelGUI.instance.GetGUIState().ToString() : Engine.sceneName;
+		string now = state + " at x " + cam.x + ": " + string.Join(" | ", shown.ToArray());
 		if (now == previous && now != last)
 		{
 			last = now;

@@ -111,9 +111,10 @@ public static class Scenes
 		Camera cam = MainCamera("Main Camera", 0, 0, -100, true);
 		TouchSlidingCamera sliding = cam.gameObject.AddComponent<TouchSlidingCamera>();
 		sliding.afterUpdatedObjects = new AfterCameraUpdated[0];
+		cam.gameObject.AddComponent<MenuWatch>();
 		for (int i = 0; i < sliding.enemyList.Length; i++)
 		{
-			Build.Text("Page" + i + "_" + sliding.enemyList[i], null, sliding.snapOffset + sliding.snapStep * i, 0);
+			Build.Text("Page" + i + "_" + sliding.enemyList[i], null, sliding.snapOffset + sliding.snapStep * i, 0).text = sliding.enemyList[i].ToString();
 		}
 	}
 }

@@ -1923,7 +1923,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
                 if (guiState == eStateGUI.titleScreen)
                 {
                     CrystalManager.LaunchGCUI();
-                    ShowMessageBox("Connect to GameCenter", 3, -1);
+                    ShowMessageBox("Connect to GameCenter", 3, 0);
                 }
                 break;
             case "mPlay":

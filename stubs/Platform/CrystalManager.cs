@@ -33,6 +33,7 @@ public static class CrystalManager
 
 	public static void ShowProfile(bool show)
 	{
+		Debug.Log("CrystalManager: profile " + (show ? "shown" : "hidden") + ", not signed in");
 	}
 
 	public static void ReportAchievement(string achId, float percent)
