@@ -250,14 +250,15 @@ public static class MenuScene
 	/// <summary>
 	/// The achievements list: a slider panel whose lines ChooseLevelGUI makes from achLinePrefab. Awake
 	/// moves it right by 512 less the camera's half width (480) and the pop-up by 512 more, so it
-	/// rests off screen at x -512 and shows at x 0.
+	/// rests off screen at x -512 and shows at x 0. The drag area leaves out the arrows on the right:
+	/// a touch the slider takes ends in its snap, which would undo an arrow's scroll.
 	/// </summary>
 	static void Achievements(ChooseLevelGUI gui)
 	{
 		Transform view = Build.Obj("AchievementsView", null, -544, 0).transform;
 		gui.achViewTransform = view;
 		TouchReactSlider slider = view.gameObject.AddComponent<TouchReactSlider>();
-		slider.activeRect = new Rect(-480, -320, 960, 640);
+		slider.activeRect = new Rect(-480, -320, 820, 640);
 		slider.snapStepH = 164;
 		slider.refTransform = Build.Obj("VertPanel", view, 0, -40).transform;
 		Button("Up", view, 400, 200, "achUp").zOrder = 5;
