@@ -344,6 +344,7 @@ public class SoundEnvironment : MonoBehaviour
 		src.loop = false;
 		src.volume = vol * GameSettings.sound.soundVolume;
 		src.Play();
+		src.time = timeStart;
 		inst.timeDelay = 0.0f;
 		inst.timeLeft = timeLength;
 	}
