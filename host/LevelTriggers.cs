@@ -1,6 +1,7 @@
 // What the levels hold for level triggers, sounds, backdrop and effects (jobs 26 to 28):
 // Level4_1 the triggers and event executors, Level4_2 the sounds, Level4_3 the backdrop and effects,
-// each placed along the path so the running player enters them.
+// each placed along the path so the running player enters them; Level4_4 the triggers again before a
+// killing wall.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,12 +11,21 @@ public static class LevelTriggers
 	public const int TriggerLevel = 16;
 	public const int SoundLevel = 17;
 	public const int BackdropLevel = 18;
+	public const int RespawnLevel = 19;
 
 	public static void Add(LevelBuilder level, int index)
 	{
 		if (index == TriggerLevel)
 		{
 			Triggers(level);
+		}
+		else if (index == RespawnLevel)
+		{
+			// The same triggers with a wall at 5500 that kills the running man: after each respawn
+			// at the start the triggers before the wall fire again.
+			Triggers(level);
+			PathTimelineNode node = level.path.nodes[5];
+			node.keys = new Vector2[] { new Vector2(0, 20), new Vector2(500, 20), new Vector2(501, 320), new Vector2(1000, 320) };
 		}
 		else if (index == SoundLevel)
 		{
@@ -161,9 +171,9 @@ public static class LevelTriggers
 
 		// An animation trigger opening two doors half a second apart; the first door's clip runs an
 		// event chain: a sound, then an image switch, then a camera shake.
-		AnimationTrigger doors = Trigger<AnimationTrigger>("AnimationTrigger", 500);
-		Animation door1 = Prop("Door1", 700, 0, 1.0f, "open");
-		Animation door2 = Prop("Door2", 800, 0, 1.0f, "open");
+		AnimationTrigger doors = Trigger<AnimationTrigger>("AnimationTrigger", 700);
+		Animation door1 = Prop("Door1", 900, 0, 1.0f, "open");
+		Animation door2 = Prop("Door2", 1000, 0, 1.0f, "open");
 		doors.list = new AnimationTrigger.AnimationEntity[] { Entity(door1, "open", 0), Entity(door2, "open", 0.5f) };
 		doors.sound = Build.Sound("doorCreak");
 		AnimationEventer eventer = door1.gameObject.AddComponent<AnimationEventer>();
@@ -171,12 +181,12 @@ public static class LevelTriggers
 		eventer.animName = "open";
 		SoundExecutor soundExec = Build.Add<SoundExecutor>("SoundExecutor", door1.transform, 0, 0);
 		soundExec.sound = Build.Sound("doorBang");
-		SwitchImageExecutor imageExec = Build.Add<SwitchImageExecutor>("SwitchImageExecutor", null, 900, 200);
+		SwitchImageExecutor imageExec = Build.Add<SwitchImageExecutor>("SwitchImageExecutor", null, 1100, 200);
 		imageExec.refRenderer = Build.Quad(imageExec.gameObject);
 		imageExec.refRenderer.material.mainTexture = Build.Tex();
 		imageExec.textures = new Texture2D[] { Build.Tex(), Build.Tex() };
 		imageExec.shaderForSwitcher = Shader.Find("Blend2Textures");
-		CamShakerExecutor shakeExec = Build.Add<CamShakerExecutor>("CamShakerExecutor", null, 900, 0);
+		CamShakerExecutor shakeExec = Build.Add<CamShakerExecutor>("CamShakerExecutor", null, 1100, 0);
 		shakeExec.camShakeType = ECameraShakeType.ground;
 		soundExec.nextExecutor = imageExec;
 		imageExec.nextExecutor = shakeExec;
@@ -189,18 +199,18 @@ public static class LevelTriggers
 		w.Add("picture", () => imageExec.refRenderer.material.shader.name + " blend " + Step(imageExec.refRenderer.material.GetFloat("_Blend"), 0.5f));
 
 		// Shakes a bush only while the man runs or grows grass.
-		AnimationTriggerStateFiltred bush = Trigger<AnimationTriggerStateFiltred>("AnimationTriggerStateFiltred", 1000);
-		Animation bushAnim = Prop("Bush", 1100, 0, 0.5f, "shake");
+		AnimationTriggerStateFiltred bush = Trigger<AnimationTriggerStateFiltred>("AnimationTriggerStateFiltred", 1100);
+		Animation bushAnim = Prop("Bush", 1200, 0, 0.5f, "shake");
 		bush.list = new AnimationTrigger.AnimationEntity[] { Entity(bushAnim, "shake", 0) };
 		bush.stateFilterList = new EPlayerState[] { EPlayerState.manRun, EPlayerState.manAction };
 		w.Add("bush", () => Playing(bushAnim));
 
-		// A bird flies ahead of the player for 400 units, lands, then a second bird sits for half a
-		// second.
-		AnimationChainTrigger chain = Trigger<AnimationChainTrigger>("AnimationChainTrigger", 1400);
-		Animation bird = Prop("Bird", 1400, 300, 1.0f, "fly", "land");
+		// A moment after the player passes, a bird flies ahead of him for 400 units and lands, then a
+		// second bird sits for half a second.
+		AnimationChainTrigger chain = Trigger<AnimationChainTrigger>("AnimationChainTrigger", 1500);
+		Animation bird = Prop("Bird", 1500, 300, 1.0f, "fly", "land");
 		bird["fly"].wrapMode = WrapMode.Loop;
-		Animation bird2 = Prop("Bird2", 2000, 0, 1.0f, "sit");
+		Animation bird2 = Prop("Bird2", 2100, 0, 1.0f, "sit");
 		AnimationChainTrigger.AnimationEntity fly = ChainEntity(bird, "fly");
 		fly.followLength = 400;
 		fly.objOffset = new Vector2(0, 100);
@@ -209,13 +219,14 @@ public static class LevelTriggers
 		AnimationChainTrigger.AnimationEntity sit = ChainEntity(bird2, "sit");
 		sit.timeOut = 0.5f;
 		chain.list = new AnimationChainTrigger.AnimationEntity[] { fly, ChainEntity(bird, "land"), sit };
+		chain.timeDelay = 0.2f;
 		w.Add("bird", () => Playing(bird) + " at " + Pos(bird.transform, 100));
 		w.Add("bird2", () => Playing(bird2));
 
 		// A shadow tied to the player, its clip scrubbed over 600 units.
-		TieAnimatedObjectTrigger tie = Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2000);
+		TieAnimatedObjectTrigger tie = Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
 		tie.tieToObject = player;
-		tie.animatedObject = Prop("Shadow", 2000, 0, 1.0f, "idle");
+		tie.animatedObject = Prop("Shadow", 2100, 0, 1.0f, "idle");
 		w.Add("shadow", () => Playing(tie.animatedObject) + " " + (tie.animatedObject.gameObject.active ? Step(tie.animatedObject["idle"].normalizedTime, 0.25f) : ""));
 
 		// Two HUD lines a second apart.

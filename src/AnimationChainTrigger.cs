@@ -198,6 +198,6 @@ public class AnimationChainTrigger : BaseTrigger
 		}
 		// Every restart removes the chain from the list and hides it, whatever x is.
 		nCurAnimIndex = -1;
-		return true;
+		return base.RestartToX(x);
 	}
 }
