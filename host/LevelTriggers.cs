@@ -227,7 +227,7 @@ public static class LevelTriggers
 		TieAnimatedObjectTrigger tie = Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
 		tie.tieToObject = player;
 		tie.animatedObject = Prop("Shadow", 2100, 0, 1.0f, "idle");
-		w.Add("shadow", () => Playing(tie.animatedObject) + " " + (tie.animatedObject.gameObject.active ? Step(tie.animatedObject["idle"].normalizedTime, 0.25f) : ""));
+		w.Add("shadow", () => Playing(tie.animatedObject) + (tie.animatedObject.gameObject.active ? " " + Step(tie.animatedObject["idle"].normalizedTime, 0.25f) : ""));
 
 		// Two HUD lines a second apart.
 		ShowMessageTrigger msg = Trigger<ShowMessageTrigger>("ShowMessageTrigger", 2400);
@@ -574,7 +574,7 @@ public static class LevelTriggers
 		w.Add("glow", 20, () => glow.BlendFactor.ToString("0.##"));
 		w.Add("trail", () => trail.renderer.enabled ? "shown" : "hidden");
 		w.Add("beacon", 20, () => beacon.BlendFactor.ToString("0.##"));
-		w.Add("waterfall frame", 20, () => waterfall.curIndex.ToString());
+		w.Add("waterfall frame", 7, () => waterfall.curIndex.ToString());
 		w.Add("backdrop", () => backdrop.material.mainTexture.width + "x" + backdrop.material.mainTexture.height + " camera size " + backdropCam.orthographicSize);
 		w.Add("combined meshes", () => CombinedVertices(rocks));
 		w.Add("trees", () => Children(trees.transform));
