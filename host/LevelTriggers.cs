@@ -1,6 +1,6 @@
 // What the levels hold for level triggers, sounds, backdrop and effects (jobs 26 to 28):
-// Level4_1 the triggers and event executors, Level4_2 the sounds, Level4_3 the backdrop and effects,
-// each placed along the path so the running player enters them; Level4_4 the triggers again before a
+// Level2_1 the triggers and event executors, Level2_2 the sounds, Level2_3 the backdrop and effects,
+// each placed along the path so the running player enters them; Level2_4 the triggers again before a
 // killing wall.
 using System;
 using System.Collections.Generic;
@@ -8,10 +8,10 @@ using UnityEngine;
 
 public static class LevelTriggers
 {
-	public const int TriggerLevel = 16;
-	public const int SoundLevel = 17;
-	public const int BackdropLevel = 18;
-	public const int RespawnLevel = 19;
+	public const int TriggerLevel = 8;
+	public const int SoundLevel = 9;
+	public const int BackdropLevel = 10;
+	public const int RespawnLevel = 11;
 
 	public static void Add(LevelBuilder level, int index)
 	{

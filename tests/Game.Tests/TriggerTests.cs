@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 26 to 28: the player runs through Level4_1 to Level4_4 (host/LevelTriggers.cs), whose
+/// Jobs 26 to 28: the player runs through Level2_1 to Level2_4 (host/LevelTriggers.cs), whose
 /// watch logs "label: value" each time a watched object changes.
 /// </summary>
 public class TriggerTests
@@ -55,15 +55,15 @@ public class TriggerTests
 	[Fact]
 	public void TriggersAlongThePathFireInTurnAndTheEvilSoulEndsTheLevel()
 	{
-		Session s = Run("Level4_1", 850);
+		Session s = Run("Level2_1", 850);
 		InOrder(s, "door1: open", "door2: open", "bush: shake", "bird: land at 1900,400", "bird2: sit",
-			"shadow: idle 0.5", "hud message: Welcome to Level4_1", "shadow: hidden", "hud message: Run!",
+			"shadow: idle 0.5", "hud message: Welcome to Level2_1", "shadow: hidden", "hud message: Run!",
 			"level sounds: rumble", "timeScale: slow", "timeScale: 1", "log: hidden", "platform: moving 4000,200",
 			"bridge: shown", "lamp script: on", "achievement enc_egg: reached", "forms: Man allowed Man,Boar",
 			"forms: Star allowed Man,Star", "player: no control", "star fader: alpha 1", "player: in control",
 			"star fader: off", "evil soul: die");
 		Assert.Equal(15, At(s, "door2: open") - At(s, "door1: open"));
-		Assert.Equal(29, At(s, "hud message: Run!") - At(s, "hud message: Welcome to Level4_1"));
+		Assert.Equal(29, At(s, "hud message: Run!") - At(s, "hud message: Welcome to Level2_1"));
 		// The door's clip runs its executors in chain order: the sound and the picture, then the
 		// shake on the camera's next update.
 		int bang = At(s, "level sounds: doorCreak, doorBang");
@@ -82,10 +82,10 @@ public class TriggerTests
 	[Fact]
 	public void AfterADeathAtTheWallEachTriggerBeforeItFiresAgain()
 	{
-		Session s = Run("Level4_4", 1000);
+		Session s = Run("Level2_4", 1000);
 		Assert.Equal(1, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.deathCount));
 		foreach (string line in new string[] { "door1: open", "door2: open", "picture: Blend2Textures blend 0", "bush: shake",
-			"bird: land at 1900,400", "bird2: sit", "shadow: idle 0.5", "hud message: Welcome to Level4_4", "level sounds: rumble",
+			"bird: land at 1900,400", "bird2: sit", "shadow: idle 0.5", "hud message: Welcome to Level2_4", "level sounds: rumble",
 			"log: hidden" })
 		{
 			Assert.True(Count(s, line) == 2, line);
@@ -101,7 +101,7 @@ public class TriggerTests
 		s.traceEvery = 0;
 		PlayerPrefs.SetFloat("MusicVolume", 0.5f);
 		PlayerPrefs.SetFloat("SoundVolume", 0.4f);
-		s.Load("Level4_2");
+		s.Load("Level2_2");
 		s.Run(520);
 		Assert.Empty(s.errors);
 		GameSettings.sound = new GameSettings.SoundParameters(1, 1);
@@ -127,7 +127,7 @@ public class TriggerTests
 	[Fact]
 	public void BackdropFollowsTheCameraAndEffectsBuildTheirMeshesAndColours()
 	{
-		Session s = Run("Level4_3", 420);
+		Session s = Run("Level2_3", 420);
 		InOrder(s, "sky: mesh 5500x3600", "sun: mesh 4 overlay order 80", "hills: 0", "fence: 4 vertices, u to 3",
 			"backdrop: 960x640 camera size 320", "combined meshes: 4 + 0 vertices", "trees: 1",
 			"rain drops: 50", "title card: alpha 0", "title card: alpha 1", "title card: off", "combined meshes: 4 + 3 vertices",
