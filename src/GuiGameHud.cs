@@ -888,6 +888,12 @@ public class GuiGameHud : MonoBehaviour
                     return eButtonID.down;
                 }
             }
+
+            // In the joystick style the half the boar zone leaves free is the vertical stick.
+            if(GameInput.inputStyle == eInputStyle.eisJoystick && touchPos.x < (0.5f * guiScreenWidth))
+            {
+                return eButtonID.vertical;
+            }
         }
         
         // Outside the explicit buttons, each half of the screen is a shape zone. The left half
