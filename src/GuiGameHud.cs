@@ -1264,6 +1264,7 @@ public class GuiGameHud : MonoBehaviour
                 // Held up or down buttons ease the stick toward ±1. Releasing them snaps it to
                 // zero, unlike the joystick, which holds its direction.
                 case eInputStyle.eisButton:
+                case eInputStyle.eisVirtualButtons:
                 {
                     if(zoneFlyUp.actively)
                     {

@@ -1019,6 +1019,7 @@ public class PlayerController : MonoBehaviour, ITargetController
 				switch (GameInput.inputStyle)
 				{
 				case eInputStyle.eisButton:
+				case eInputStyle.eisVirtualButtons:
 				case eInputStyle.eisKeyboard:
 				case eInputStyle.eisJoystick:
 					verticalMovement = (GameInput.GetButton(eGameInputButton.flyVertical)) ?
@@ -1236,6 +1237,7 @@ public class PlayerController : MonoBehaviour, ITargetController
 				switch (GameInput.inputStyle)
 				{
 				case eInputStyle.eisButton:
+				case eInputStyle.eisVirtualButtons:
 				case eInputStyle.eisKeyboard:
 				case eInputStyle.eisJoystick:
 					verticalMovement = (GameInput.GetButton(eGameInputButton.flyVertical)) ?
