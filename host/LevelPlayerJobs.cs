@@ -29,7 +29,11 @@ public static class LevelPlayerJobs
 		items.Add(seed);
 		items.Add(CheckPoint("CheckPoint1", 1500));
 		items.Add(Bonus<UnlockItem>("UnlockItem", 1800, 60));
+		HerbalSeed seed2 = Bonus<HerbalSeed>("Seed2", 2300, 60);
+		seed2.herbariumName = "herbal3";
+		items.Add(seed2);
 		items.Add(CheckPoint("CheckPoint2", 3200));
+		items.Add(CheckPoint("CheckPoint3", 6500));
 		items.Add(Bonus<CrystalBonus>("Gem4", 3400, 60));
 		AddToCamera(level, items);
 
