@@ -1,0 +1,111 @@
+using UnityEngine;
+using Xunit;
+
+// The player's level jobs on Level1_2 as the host builds it: gems at 700-1000, a seed at 1100,
+// checkpoint 1500, unlock item 1800, score points 2000, a seed at 2300, a stump at 2600,
+// checkpoint 3200, a gem at 3400, a gap 5300-5700 with fly-help points, checkpoint 6500.
+public class PlayerTests
+{
+	// Eagle held over the stump (frames 240-290) and over the gap (450-505), the up button pressed.
+	const string OverStumpAndGap = "240 touch down 0 900 500\n245 touch down 1 720 224\n260 touch up 1 720 224\n"
+		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n462 touch up 1 720 224\n"
+		+ "505 touch up 0 900 500\n";
+
+	static Session Level(string input, int crystals = 0)
+	{
+		Session s = new Session(null);
+		PlayerPrefs.SetInt("CrystalSummary", crystals);
+		s.traceEvery = 0;
+		s.Input(input);
+		s.Load("Level1_2");
+		return s;
+	}
+
+	static float X { get { return PlayerController.instance.transform.position.x; } }
+	static float Y { get { return PlayerController.instance.transform.position.y; } }
+	static EPlayerSkin Skin { get { return LevelAttributes.instance.PlayerSkin; } }
+	static int Count(GameStatistic.eStatisticItem item) { return GameStatistic.instance.ItemCount(item); }
+
+	[Fact]
+	public void EagleRisesAndSinksInEachControlStyleAndTheBoarSideMakesTheBoar()
+	{
+		string hold = "100 touch down 0 900 500\n";
+		string release = "200 touch up 0 900 500\n215 touch down 0 100 500\n245 touch up 0 100 500\n";
+		string[] styles = {
+			"130 touch down 1 720 224\n160 touch up 1 720 224\n161 touch down 1 720 76\n190 touch up 1 720 76\n",
+			"130 key down UpArrow\n160 key up UpArrow\n161 key down DownArrow\n190 key up DownArrow\n",
+			"130 touch down 1 300 300\n132 touch move 1 300 360\n160 touch move 1 300 200\n190 touch up 1 300 200\n",
+			"1 tilt 0 0 -1\n130 tilt 0.2955 0 -0.9553\n160 tilt -0.2955 0 -0.9553\n190 tilt 0 0 -1\n",
+			"1 tilt 0 0 -1\n130 tilt 0.2955 0 -0.9553\n160 tilt -0.2955 0 -0.9553\n190 tilt 0 0 -1\n",
+		};
+		eInputStyle[] kinds = { eInputStyle.eisButton, eInputStyle.eisKeyboard, eInputStyle.eisJoystick,
+			eInputStyle.eisAcceleration, eInputStyle.eisAcceleration2 };
+		try
+		{
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				Session s = new Session(null);
+				GameInput.inputStyle = kinds[i];
+				s.Input(i == 1 ? "100 key down E\n130 key down UpArrow\n160 key up UpArrow\n161 key down DownArrow\n"
+					+ "190 key up DownArrow\n200 key up E\n215 key down B\n245 key up B\n" : hold + styles[i] + release);
+				s.Load("Level1_1");
+				s.Run(99);
+				Quaternion still = Camera.main.transform.rotation;
+				s.Run(2);
+				Assert.Equal(EPlayerSkin.Eagle, Skin);
+				AudioSource change = PlayerSoundList.instance.soundList[(int)ePlayerSoundID.skinSwitchToEagle].soundSource;
+				Assert.True(change != null && change.isPlaying, kinds[i] + " change sound");
+				Assert.NotEqual(still, Camera.main.transform.rotation);
+				float low = Y;
+				s.Run(57);
+				float high = Y;
+				Assert.True(high > low + 200 && high <= PlayerController.instance.eagleBehaviour.maxFlyHeight, kinds[i] + " up " + low + " -> " + high);
+				s.Run(30);
+				Assert.True(Y < high - 150, kinds[i] + " down " + high + " -> " + Y);
+				s.Run(12);
+				Assert.Equal(EPlayerSkin.Man, Skin);
+				s.Run(15);
+				Assert.Equal(EPlayerSkin.Boar, Skin);
+				s.Run(35);
+				Assert.Equal(EPlayerSkin.Man, Skin);
+				Assert.Empty(s.errors);
+			}
+		}
+		finally
+		{
+			GameInput.inputStyle = eInputStyle.eisButton;
+		}
+	}
+
+	[Fact]
+	public void PickupsCountAndTheLevelEndSavesGemsHerbsRecordAndStars()
+	{
+		Session s = Level(OverStumpAndGap, 7);
+		s.Run(100);
+		int grass = GrassGifManager.instance.GetGrassCount();
+		Assert.True(grass > 0, "grass " + grass);
+		Assert.Equal((300 - grass).ToString(), GuiGameHud.instance.grassTextMesh.text);
+		s.Run(60);
+		Assert.True(GrassGifManager.instance.GetGrassCount() > grass);
+		Assert.Equal(4, Count(GameStatistic.eStatisticItem.gem));
+		Assert.Equal(11, Count(GameStatistic.eStatisticItem.gemSummary));
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.seed));
+		Assert.True(GrassGifManager.instance.herbals[2].isTaken);
+		Assert.Equal(4 * 30 + 50, ScoreManager.CalculateScore());
+		Assert.Equal(170, GuiGameHud.instance.scoreCounter.GetCounter());
+		s.Run(55);
+		UnlockItem unlock = (UnlockItem)Object.FindObjectOfType(typeof(UnlockItem));
+		Assert.True(unlock.anim.IsPlaying("take"));
+		s.Run(35);
+		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
+		s.Run(700);
+		Assert.Equal(GuiGameHud.eGuiGameHudState.levelComplete, GuiGameHud.instance.GetGuiState());
+		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Equal(5 * 30 + 2 * 50 + 25, ScoreManager.CalculateScore());
+		Assert.Equal(7 + 5, PlayerPrefs.GetInt("CrystalSummary", -1));
+		Assert.Equal(1 | 4 | 8, PlayerPrefs.GetInt("HerbariumMask", -1));
+		Assert.Equal(275, PlayerPrefs.GetInt("level1_1_record", -1));
+		Assert.Equal(1, PlayerPrefs.GetInt("level1_1_stars", -1));
+		Assert.Empty(s.errors);
+	}
+}
