@@ -108,4 +108,82 @@ public class PlayerTests
 		Assert.Equal(1, PlayerPrefs.GetInt("level1_1_stars", -1));
 		Assert.Empty(s.errors);
 	}
+
+	[Fact]
+	public void DeathRespawnsAtTheLastCheckpointWithItsCountersHerbsAndForms()
+	{
+		Session s = Level("");
+		s.Run(200);
+		Assert.Equal(1500, PlayerController.instance.GetSpawnPointX());
+		// A form taken away after the checkpoint (as a skin trigger does) comes back with it.
+		LevelAttributes.instance.skinEnabled[(int)EPlayerSkin.Eagle] = false;
+		s.Run(60);
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.seed));
+		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
+		s.Run(15);
+		Assert.Equal(EPlayerState.manDeath, LevelAttributes.instance.GetPlayerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(85);
+		Assert.InRange(X, 1500, 1700);
+		Assert.Equal(EPlayerState.manAction, LevelAttributes.instance.GetPlayerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.seed));
+		Assert.Equal(0, Count(GameStatistic.eStatisticItem.addScore));
+		Assert.True(GrassGifManager.instance.herbals[2].isTaken);
+		Assert.False(GrassGifManager.instance.herbals[3].isTaken);
+		Assert.True(LevelAttributes.instance.skinEnabled[(int)EPlayerSkin.Eagle]);
+		Assert.False(LevelAttributes.instance.skinEnabled[(int)EPlayerSkin.Dragon]);
+		Assert.Equal(4 * 30 + 50 - 50, ScoreManager.CalculateScore());
+		LiftupMessage liftup = (LiftupMessage)Object.FindObjectOfType(typeof(LiftupMessage));
+		Assert.Equal("-50 sp", liftup.list[0].textMesh.text);
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void FallingBelowTheKillHeightRespawnsAtTheCheckpointPassedLast()
+	{
+		Session s = Level(OverStumpAndGap.Substring(0, OverStumpAndGap.IndexOf("450 ")));
+		s.Run(500);
+		Assert.Equal(3200, PlayerController.instance.GetSpawnPointX());
+		Assert.Equal(EPlayerState.manDeath, LevelAttributes.instance.GetPlayerState());
+		Assert.True(Y < GameSettings.gameSettings.level.killZoneY + 50, "y " + Y);
+		Assert.Equal(5, Count(GameStatistic.eStatisticItem.gem));
+		s.Run(90);
+		Assert.InRange(X, 3200, 3500);
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.seed));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void GhostPowerUpCostsFiftyGemsFliesOverTheGapAndEndsAtTheNextCheckpoint()
+	{
+		string ghost = OverStumpAndGap.Substring(0, OverStumpAndGap.IndexOf("450 "))
+			+ "345 click 883 563\n350 touch down 0 300 300\n352 touch move 0 450 300\n353 touch up 0 450 300\n";
+		Session s = Level(ghost, 40);
+		s.Run(347);
+		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
+		s = Level(ghost, 60);
+		s.Run(347);
+		Assert.Equal(GuiGameHud.eGuiGameHudState.powerUp, GuiGameHud.instance.GetGuiState());
+		s.Run(8);
+		Assert.Equal(EPlayerSkin.Ghost, Skin);
+		Assert.Equal(60 + 5 - 50, Count(GameStatistic.eStatisticItem.gemSummary));
+		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
+		float lowest = 1000;
+		while (X < 5700)
+		{
+			s.Run(1);
+			if (X > 5300)
+			{
+				lowest = Mathf.Min(lowest, Y);
+			}
+		}
+		Assert.True(lowest > 100, "over the gap at " + lowest);
+		Assert.Equal(EPlayerSkin.Ghost, Skin);
+		s.Run(30);
+		Assert.Equal(EPlayerSkin.Man, Skin);
+		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
 }
