@@ -18,6 +18,8 @@ public static class LevelPlayerJobs
 		{
 			return;
 		}
+		// Grass counts six times until 300, so the extra mode comes before the level's end.
+		level.attributes.grassPointScale = 6;
 		List<ObjectEnabledByDistance> items = new List<ObjectEnabledByDistance>();
 		// Apart, as a trigger touching another trigger takes the pickup.
 		for (int i = 0; i < 4; i++)

@@ -15,6 +15,7 @@ public class PlayerTests
 	{
 		Session s = new Session(null);
 		PlayerPrefs.SetInt("CrystalSummary", crystals);
+		GameInput.inputStyle = eInputStyle.eisButton;
 		s.traceEvery = 0;
 		s.Input(input);
 		s.Load("Level1_2");
@@ -101,11 +102,16 @@ public class PlayerTests
 		s.Run(700);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.levelComplete, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
-		Assert.Equal(5 * 30 + 2 * 50 + 25, ScoreManager.CalculateScore());
+		// Past 300 grass the extra mode shows and each blade adds a berry score.
+		int extra = GrassGifManager.instance.GetGrassCount() - 300;
+		Assert.True(extra > 0, "extra " + extra);
+		Assert.Equal("Extra: " + extra, GuiGameHud.instance.grassTextMesh.text);
+		int score = 5 * 30 + 2 * 50 + 25 + extra * 2;
+		Assert.Equal(score, ScoreManager.CalculateScore());
 		Assert.Equal(7 + 5, PlayerPrefs.GetInt("CrystalSummary", -1));
 		Assert.Equal(1 | 4 | 8, PlayerPrefs.GetInt("HerbariumMask", -1));
-		Assert.Equal(275, PlayerPrefs.GetInt("level1_1_record", -1));
-		Assert.Equal(1, PlayerPrefs.GetInt("level1_1_stars", -1));
+		Assert.Equal(score, PlayerPrefs.GetInt("level1_1_record", -1));
+		Assert.Equal(score >= 300 ? 2 : 1, PlayerPrefs.GetInt("level1_1_stars", -1));
 		Assert.Empty(s.errors);
 	}
 
