@@ -63,6 +63,11 @@ public static class LevelPlayerJobs
 		// A gap from 5300 to 5700 where the ground falls far below the kill height; the fly-help
 		// points carry the ghost over it.
 		Gap(level, 5300, 5700);
+		// The eagle's ceiling over the gap.
+		PathLayerNode ceiling = new PathLayerNode();
+		ceiling.begPos = new Vector2(5000, 250);
+		ceiling.endPos = new Vector2(5800, 250);
+		level.path.layer1Nodes = new PathLayerNode[] { ceiling };
 		FlyHelpPoints help = new GameObject("FlyHelpPoints").AddComponent<FlyHelpPoints>();
 		help.points = new Vector2[] { new Vector2(5250, 120), new Vector2(5500, 160), new Vector2(5750, 120) };
 	}

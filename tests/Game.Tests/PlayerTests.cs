@@ -6,9 +6,9 @@ using Xunit;
 // checkpoint 3200, a gem at 3400, a gap 5300-5700 with fly-help points, checkpoint 6500.
 public class PlayerTests
 {
-	// Eagle held over the stump (frames 240-290) and over the gap (450-505), the up button pressed.
+	// Eagle held over the stump (frames 240-290) and over the gap under its ceiling (450-505), going up.
 	const string OverStumpAndGap = "240 touch down 0 900 500\n245 touch down 1 720 224\n260 touch up 1 720 224\n"
-		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n462 touch up 1 720 224\n"
+		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n475 touch up 1 720 224\n"
 		+ "505 touch up 0 900 500\n";
 
 	static Session Level(string input, int crystals = 0)
@@ -99,7 +99,16 @@ public class PlayerTests
 		Assert.True(unlock.anim.IsPlaying("take"));
 		s.Run(35);
 		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
-		s.Run(700);
+		s.Run(200);
+		float top = -1000;
+		for (int i = 0; i < 60; i++)
+		{
+			s.Run(1);
+			top = Mathf.Max(top, Y);
+		}
+		// The ceiling at 250 less the eagle's collider centre.
+		Assert.Equal(250 - 45, top, 1);
+		s.Run(440);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.levelComplete, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
 		// Past 300 grass the extra mode shows and each blade adds a berry score.
