@@ -582,6 +582,25 @@ public static class LevelTriggers
 	}
 
 	/// <summary>
+	/// The almanac's page descriptions: a full-screen quad a page at 0,0 (for the GUI camera), each
+	/// faded in while the sliding camera rests on its page and out once a swipe moves it off.
+	/// </summary>
+	public static void AlmanacFaders(TouchSlidingCamera sliding)
+	{
+		Watch w = NewWatch();
+		List<FaderBySnapFactor> faders = new List<FaderBySnapFactor>();
+		for (int i = 0; i < sliding.enemyList.Length; i++)
+		{
+			FaderBySnapFactor fader = Quad("Description" + i, null, 0, 0).gameObject.AddComponent<FaderBySnapFactor>();
+			fader.refCam = sliding;
+			fader.snapIndex = i;
+			faders.Add(fader);
+		}
+		w.Add("snap", () => sliding.GetSnapIndex() + " factor " + Step(sliding.GetSnapFactor(), 1));
+		w.Add("descriptions", () => string.Join(", ", faders.FindAll(f => f.renderer.enabled).ConvertAll(f => f.snapIndex + " alpha " + Step(f.renderer.material.color.a, 0.25f))));
+	}
+
+	/// <summary>
 	/// A private field of a game object, read for the trace.
 	/// </summary>
 	public static T Field<T>(object obj, string name)

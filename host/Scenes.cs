@@ -112,6 +112,7 @@ public static class Scenes
 		TouchSlidingCamera sliding = cam.gameObject.AddComponent<TouchSlidingCamera>();
 		sliding.afterUpdatedObjects = new AfterCameraUpdated[0];
 		cam.gameObject.AddComponent<MenuWatch>();
+		LevelTriggers.AlmanacFaders(sliding);
 		for (int i = 0; i < sliding.enemyList.Length; i++)
 		{
 			Build.Text("Page" + i + "_" + sliding.enemyList[i], null, sliding.snapOffset + sliding.snapStep * i, 0).text = sliding.enemyList[i].ToString();

@@ -192,6 +192,12 @@ public class MenuTests
 		InOrder(s, "scene Stone_Enemy_Level (index 2)", "at x 150: enc_golem", "at x 1150: enc_star", "at x 2150: enc_poacher",
 			"at x 2400", "at x 2150", "at x 1150: enc_star", "scene MainMenu (index 1)");
 		Assert.DoesNotContain(s.trace, l => l.Contains("at x 3150"));
+		// Job 28 (host/LevelTriggers.cs): a page's description fades in while the camera rests on
+		// it, out once a swipe moves it a snap factor of 1 off, and in again after a spring-back.
+		InOrder(s, "descriptions: 0 alpha 1", "snap: 0 factor 1", "descriptions: 0 alpha 0.75", "snap: 1 factor 0",
+			"descriptions: 1 alpha 0.5", "descriptions: 1 alpha 1", "descriptions: 2 alpha 1", "snap: 2 factor 2",
+			"descriptions: 2 alpha 0.5", "snap: 2 factor 0", "descriptions: 2 alpha 1", "snap: 1 factor 0", "descriptions: 1 alpha 1");
+		Assert.DoesNotContain(s.trace, l => l.Contains("descriptions: ") && l.Contains(","));
 	}
 
 	[Fact]
