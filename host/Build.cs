@@ -78,4 +78,16 @@ public static class Build
 	{
 		return Engine.Prefab(new GameObject(name));
 	}
+
+	/// <summary>
+	/// A trigger volume across the path at x: tall and deep, so the player enters it at any height.
+	/// </summary>
+	public static T Trigger<T>(string name, float x) where T : Component
+	{
+		GameObject go = Obj(name, null, x, 0);
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(40, 4000, 2000);
+		return go.AddComponent<T>();
+	}
 }

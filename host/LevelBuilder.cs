@@ -53,6 +53,39 @@ public class LevelBuilder
 		path.player = player;
 		path.cam = cam.camera;
 		grass.target = player.transform;
+		Liftup();
+		Achievements();
+	}
+
+	/// <summary>
+	/// The rising score messages (a respawn with points left shows one).
+	/// </summary>
+	void Liftup()
+	{
+		LiftupMessage liftup = Build.Add<LiftupMessage>("LiftupMessage", null, 0, 0);
+		liftup.sound = Build.Sound("liftup");
+		for (int i = 0; i < liftup.list.Length; i++)
+		{
+			liftup.list[i] = new LiftupMessage.LiftupMessageEntity();
+			liftup.list[i].textMesh = Build.Text("Liftup" + i, liftup.transform, 0, 0);
+			liftup.list[i].textMesh.gameObject.active = false;
+		}
+	}
+
+	/// <summary>
+	/// The achievement pop-up on the HUD camera, below the screen's top, and the collector of feats.
+	/// </summary>
+	void Achievements()
+	{
+		AchievementSystem popup = Build.Add<AchievementSystem>("AchievementPopup", hud.transform, 0, 220);
+		popup.transform.localPosition = new Vector3(0, 220, 60);
+		popup.refText = Build.Text("AchievementText", popup.transform, 0, 0);
+		popup.refBackRenderer = Build.Quad(Build.Obj("AchievementBack", popup.transform));
+		popup.refCheckRenderer = Build.Quad(Build.Obj("AchievementCheck", popup.transform, -200, 0));
+		popup.backTextureAchievement = Build.Tex();
+		popup.backTextureEncounter = Build.Tex();
+		popup.backTextureEncounter2 = Build.Tex();
+		new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
 	}
 
 	void Attributes()

@@ -12,8 +12,6 @@ public static class LevelPlayerJobs
 
 	public static void Add(LevelBuilder level, int index)
 	{
-		// Every level's HUD holds the rising score messages (a respawn with points left shows one).
-		Liftup(level);
 		if (index != Level)
 		{
 			return;
@@ -70,18 +68,6 @@ public static class LevelPlayerJobs
 		level.path.layer1Nodes = new PathLayerNode[] { ceiling };
 		FlyHelpPoints help = new GameObject("FlyHelpPoints").AddComponent<FlyHelpPoints>();
 		help.points = new Vector2[] { new Vector2(5250, 120), new Vector2(5500, 160), new Vector2(5750, 120) };
-	}
-
-	static void Liftup(LevelBuilder level)
-	{
-		LiftupMessage liftup = Build.Add<LiftupMessage>("LiftupMessage", null, 0, 0);
-		liftup.sound = Build.Sound("liftup");
-		for (int i = 0; i < liftup.list.Length; i++)
-		{
-			liftup.list[i] = new LiftupMessage.LiftupMessageEntity();
-			liftup.list[i].textMesh = Build.Text("Liftup" + i, liftup.transform, 0, 0);
-			liftup.list[i].textMesh.gameObject.active = false;
-		}
 	}
 
 	static T Bonus<T>(string name, float x, float y) where T : BonusItem

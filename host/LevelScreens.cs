@@ -1,5 +1,5 @@
 // What the levels hold for what the pause, level-complete, achievement and tutorial jobs need (jobs 22 to 25).
-// Every level: the achievement pop-up and collector. Tutorial (3): the tutorial processor and its hints.
+// Tutorial (3): the tutorial processor and its hints.
 // Level1_3 (6) and Level1_4 (7): score points worth three stars; Level1_3 also a gem and just after it an
 // encounter trigger, so when the gem wins an achievement the encounter waits its turn.
 using System;
@@ -13,18 +13,16 @@ public static class LevelScreens
 
 	public static void Add(LevelBuilder level, int index)
 	{
-		Achievements(level);
 		if (index == ScoreLevelA || index == ScoreLevelB)
 		{
-			Liftup(level);
 			for (int i = 0; i < 3; i++)
 			{
-				Trigger<ScorePointTrigger>("ScorePoint" + i, 800 + 400 * i).score = 300;
+				Build.Trigger<ScorePointTrigger>("ScorePoint" + i, 800 + 400 * i).score = 300;
 			}
 			if (index == ScoreLevelA)
 			{
 				Pickup<CrystalBonus>(level, "Gem", 500, 40);
-				Trigger<AchievementTrigger>("AchievementBrain", 560).achievementId = AchievementSystem.eAchievementID.enc_brain;
+				Build.Trigger<AchievementTrigger>("AchievementBrain", 560).achievementId = AchievementSystem.eAchievementID.enc_brain;
 			}
 		}
 		if (index == Tutorial)
@@ -41,50 +39,6 @@ public static class LevelScreens
 	{
 		Rect b = level.attributes.bounds;
 		level.attributes.bounds = new Rect(b.x, b.y, end - b.x, b.height);
-	}
-
-	/// <summary>
-	/// The pop-up on the HUD camera, below the screen's top, and the collector of feats.
-	/// </summary>
-	static void Achievements(LevelBuilder level)
-	{
-		Transform hud = level.hud.transform;
-		AchievementSystem popup = Build.Add<AchievementSystem>("AchievementPopup", hud, 0, 220);
-		popup.transform.localPosition = new Vector3(0, 220, 60);
-		popup.refText = Build.Text("AchievementText", popup.transform, 0, 0);
-		popup.refBackRenderer = Build.Quad(Build.Obj("AchievementBack", popup.transform));
-		popup.refCheckRenderer = Build.Quad(Build.Obj("AchievementCheck", popup.transform, -200, 0));
-		popup.backTextureAchievement = Build.Tex();
-		popup.backTextureEncounter = Build.Tex();
-		popup.backTextureEncounter2 = Build.Tex();
-		new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
-	}
-
-	/// <summary>
-	/// The floating score texts that score points show.
-	/// </summary>
-	static void Liftup(LevelBuilder level)
-	{
-		LiftupMessage liftup = new GameObject("LiftupMessage").AddComponent<LiftupMessage>();
-		liftup.sound = Build.Sound("liftup");
-		for (int i = 0; i < liftup.list.Length; i++)
-		{
-			liftup.list[i] = new LiftupMessage.LiftupMessageEntity();
-			liftup.list[i].textMesh = Build.Text("Liftup" + i, liftup.transform, 0, 0);
-			liftup.list[i].textMesh.gameObject.active = false;
-		}
-	}
-
-	/// <summary>
-	/// A tall trigger across the path at x, which the player runs through.
-	/// </summary>
-	static T Trigger<T>(string name, float x) where T : Component
-	{
-		GameObject go = Build.Obj(name, null, x, 0);
-		BoxCollider box = go.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(40, 2000, 2000);
-		return go.AddComponent<T>();
 	}
 
 	static void Tutorials(LevelBuilder level)
@@ -122,7 +76,7 @@ public static class LevelScreens
 	/// </summary>
 	static T Hint<T>(string name, float? x, Transform hud, TutorialMessage.eBreakTutorialType action) where T : TutorialMessage
 	{
-		T hint = x.HasValue ? Trigger<T>(name, x.Value) : Build.Add<T>(name, null, 0, 0);
+		T hint = x.HasValue ? Build.Trigger<T>(name, x.Value) : Build.Add<T>(name, null, 0, 0);
 		hint.breakAction = action;
 		hint.backPictList = new TextAsset[0];
 		hint.refMessageRender = Picture(name + "Picture", hud, 0);

@@ -38,18 +38,6 @@ public static class LevelTriggers
 	}
 
 	/// <summary>
-	/// A trigger volume across the path at x: tall and deep, so the player enters it at any height.
-	/// </summary>
-	static T Trigger<T>(string name, float x) where T : Component
-	{
-		GameObject go = Build.Obj(name, null, x, 0);
-		BoxCollider box = go.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(40, 4000, 2000);
-		return go.AddComponent<T>();
-	}
-
-	/// <summary>
 	/// An animated prop: its clips and a skinned mesh child, as the animated scenery holds.
 	/// </summary>
 	static Animation Prop(string name, float x, float y, float length, params string[] clips)
@@ -171,7 +159,7 @@ public static class LevelTriggers
 
 		// An animation trigger opening two doors half a second apart; the first door's clip runs an
 		// event chain: a sound, then an image switch, then a camera shake.
-		AnimationTrigger doors = Trigger<AnimationTrigger>("AnimationTrigger", 700);
+		AnimationTrigger doors = Build.Trigger<AnimationTrigger>("AnimationTrigger", 700);
 		Animation door1 = Prop("Door1", 900, 0, 1.0f, "open");
 		Animation door2 = Prop("Door2", 1000, 0, 1.0f, "open");
 		doors.list = new AnimationTrigger.AnimationEntity[] { Entity(door1, "open", 0), Entity(door2, "open", 0.5f) };
@@ -199,7 +187,7 @@ public static class LevelTriggers
 		w.Add("picture", () => imageExec.refRenderer.material.shader.name + " blend " + Step(imageExec.refRenderer.material.GetFloat("_Blend"), 0.5f));
 
 		// Shakes a bush only while the man runs or grows grass.
-		AnimationTriggerStateFiltred bush = Trigger<AnimationTriggerStateFiltred>("AnimationTriggerStateFiltred", 1100);
+		AnimationTriggerStateFiltred bush = Build.Trigger<AnimationTriggerStateFiltred>("AnimationTriggerStateFiltred", 1100);
 		Animation bushAnim = Prop("Bush", 1200, 0, 0.5f, "shake");
 		bush.list = new AnimationTrigger.AnimationEntity[] { Entity(bushAnim, "shake", 0) };
 		bush.stateFilterList = new EPlayerState[] { EPlayerState.manRun, EPlayerState.manAction };
@@ -207,7 +195,7 @@ public static class LevelTriggers
 
 		// A moment after the player passes, a bird flies ahead of him for 400 units and lands, then a
 		// second bird sits for half a second.
-		AnimationChainTrigger chain = Trigger<AnimationChainTrigger>("AnimationChainTrigger", 1500);
+		AnimationChainTrigger chain = Build.Trigger<AnimationChainTrigger>("AnimationChainTrigger", 1500);
 		Animation bird = Prop("Bird", 1500, 300, 1.0f, "fly", "land");
 		bird["fly"].wrapMode = WrapMode.Loop;
 		Animation bird2 = Prop("Bird2", 2100, 0, 1.0f, "sit");
@@ -224,20 +212,20 @@ public static class LevelTriggers
 		w.Add("bird2", () => Playing(bird2));
 
 		// A shadow tied to the player, its clip scrubbed over 600 units.
-		TieAnimatedObjectTrigger tie = Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
+		TieAnimatedObjectTrigger tie = Build.Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
 		tie.tieToObject = player;
 		tie.animatedObject = Prop("Shadow", 2100, 0, 1.0f, "idle");
 		w.Add("shadow", () => Playing(tie.animatedObject) + (tie.animatedObject.gameObject.active ? " " + Step(tie.animatedObject["idle"].normalizedTime, 0.25f) : ""));
 
 		// Two HUD lines a second apart.
-		ShowMessageTrigger msg = Trigger<ShowMessageTrigger>("ShowMessageTrigger", 2400);
+		ShowMessageTrigger msg = Build.Trigger<ShowMessageTrigger>("ShowMessageTrigger", 2400);
 		msg.strings = new ShowMessageTrigger.StringData[] { Line(0, "Welcome to $levelName"), Line(1.0f, "Run!") };
 		msg.msgType = GuiGameHud.eMessageType.good;
 		TextMesh text = level.hud.messageString.textMesh;
 		w.Add("hud message", () => text.gameObject.active ? text.text : "none");
 
 		// Three shakes 0.3 s apart, with a rumble.
-		CameraShakeTrigger shake = Trigger<CameraShakeTrigger>("CameraShakeTrigger", 2800);
+		CameraShakeTrigger shake = Build.Trigger<CameraShakeTrigger>("CameraShakeTrigger", 2800);
 		shake.shakeType = ECameraShakeType.boarStep;
 		shake.shakeInterval = 0.3f;
 		shake.shakeTimeout = 0.6f;
@@ -245,13 +233,13 @@ public static class LevelTriggers
 		Transform cam = level.cam.transform;
 		w.Add("camera tilt", () => cam.rotation.x == 0 ? "level" : "shaking");
 
-		SlowmoTrigger slowmo = Trigger<SlowmoTrigger>("SlowmoTrigger", 3200);
+		SlowmoTrigger slowmo = Build.Trigger<SlowmoTrigger>("SlowmoTrigger", 3200);
 		slowmo.slowmoScale = 0.5f;
 		w.Add("timeScale", () => Time.timeScale == 1 ? "1" : Time.timeScale < 0.6f ? "slow" : "changing");
 
 		// Starts a platform going up and down, and half a second later a log rolling off, which
 		// hides itself once moved.
-		TurnOnBehaviourTrigger turnOn = Trigger<TurnOnBehaviourTrigger>("TurnOnBehaviourTrigger", 3600);
+		TurnOnBehaviourTrigger turnOn = Build.Trigger<TurnOnBehaviourTrigger>("TurnOnBehaviourTrigger", 3600);
 		MovingTrackTimeline platform = Build.Add<MovingTrackTimeline>("Platform", null, 4000, 0);
 		platform.track = new MovingTrackTimeline.TrackPoint[] { Point(1.0f, 0, 200), Point(1.0f, 0, -200) };
 		platform.trackType = MovingTrackTimeline.eTrackType.loop;
@@ -265,30 +253,29 @@ public static class LevelTriggers
 		w.Add("log", () => On(log.gameObject));
 
 		// A bridge shown and a lamp's blinking script switched on.
-		ActivateObjectsTrigger activate = Trigger<ActivateObjectsTrigger>("ActivateObjectsTrigger", 4400);
+		ActivateObjectsTrigger activate = Build.Trigger<ActivateObjectsTrigger>("ActivateObjectsTrigger", 4400);
 		activate.activatedObject = Quad("Bridge", null, 4600, 0).gameObject;
 		activate.activatedObject.active = false;
-		TriggerMonoBehaviour script = Trigger<TriggerMonoBehaviour>("TriggerMonoBehaviour", 4500);
+		TriggerMonoBehaviour script = Build.Trigger<TriggerMonoBehaviour>("TriggerMonoBehaviour", 4500);
 		MaterialBlink lamp = Quad("Lamp", null, 4700, 100).gameObject.AddComponent<MaterialBlink>();
 		lamp.enabled = false;
 		script.enableScript = lamp;
 		w.Add("bridge", () => On(activate.activatedObject));
 		w.Add("lamp script", () => lamp.enabled ? "on" : "off");
 
-		AchievementTrigger ach = Trigger<AchievementTrigger>("AchievementTrigger", 4800);
+		AchievementTrigger ach = Build.Trigger<AchievementTrigger>("AchievementTrigger", 4800);
 		ach.achievementId = AchievementSystem.eAchievementID.enc_egg;
-		Achievements(level);
 		w.Add("achievement enc_egg", () => GameSettings.gameSettings.achievements[(int)ach.achievementId].isReach ? "reached" : "not yet");
 
 		// Man and boar only, as the boar.
-		SkinSwitcherTrigger skins = Trigger<SkinSwitcherTrigger>("SkinSwitcherTrigger", 5200);
+		SkinSwitcherTrigger skins = Build.Trigger<SkinSwitcherTrigger>("SkinSwitcherTrigger", 5200);
 		skins.startSkin = EPlayerSkin.Boar;
 		skins.skinEnabled = new bool[] { true, false, true, false, false };
 		LevelAttributes att = level.attributes;
 		w.Add("forms", () => att.PlayerSkin + " allowed " + Allowed(att));
 
 		// The star: an animation, a fade, then the player is the star at a saved checkpoint at 7000.
-		SwitchSkinToStarTrigger star = Trigger<SwitchSkinToStarTrigger>("SwitchSkinToStarTrigger", 5800);
+		SwitchSkinToStarTrigger star = Build.Trigger<SwitchSkinToStarTrigger>("SwitchSkinToStarTrigger", 5800);
 		star.animObject = Prop("StarBirth", 6000, 200, 0.5f, "birth");
 		star.animObject.gameObject.active = false;
 		star.animName = "birth";
@@ -302,7 +289,7 @@ public static class LevelTriggers
 		w.Add("player", () => (level.player.gameObject.active ? (level.player.IsEnableControl() ? "in control" : "no control") : "hidden"));
 
 		// The evil soul dies and the level ends two seconds later.
-		EvilSoulTrigger soul = Trigger<EvilSoulTrigger>("EvilSoulTrigger", 8000);
+		EvilSoulTrigger soul = Build.Trigger<EvilSoulTrigger>("EvilSoulTrigger", 8000);
 		EvilSoulTrigger.LaunchAnimation dying = new EvilSoulTrigger.LaunchAnimation();
 		dying.refAnimation = Prop("EvilSoul", 8300, 100, 1.5f, "die");
 		dying.animationName = "die";
@@ -367,28 +354,6 @@ public static class LevelTriggers
 		return s;
 	}
 
-	/// <summary>
-	/// The achievement pop-up on the HUD, unless the level already holds one.
-	/// </summary>
-	static void Achievements(LevelBuilder level)
-	{
-		if (UnityEngine.Object.FindObjectOfType(typeof(AchievementSystem)) != null)
-		{
-			return;
-		}
-		AchievementSystem sys = Build.Add<AchievementSystem>("AchievementSystem", level.hud.transform, 0, 200);
-		sys.refText = Build.Text("AchievementText", sys.transform, 0, 0);
-		sys.refBackRenderer = Quad("AchievementBack", sys.transform, 0, 0);
-		sys.refCheckRenderer = Quad("AchievementCheck", sys.transform, 100, 0);
-		sys.backTextureAchievement = Build.Tex();
-		sys.backTextureEncounter = Build.Tex();
-		sys.backTextureEncounter2 = Build.Tex();
-		if (UnityEngine.Object.FindObjectOfType(typeof(AchievementCollector)) == null)
-		{
-			new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
-		}
-	}
-
 	// ---- job 27: sound ----
 
 	static void Sounds(LevelBuilder level)
@@ -401,26 +366,26 @@ public static class LevelTriggers
 		env.environmentVolume = 0.5f;
 
 		// A gong heard from half a second into its clip for one second.
-		SoundTrigger gong = Trigger<SoundTrigger>("SoundTrigger2D", 600);
+		SoundTrigger gong = Build.Trigger<SoundTrigger>("SoundTrigger2D", 600);
 		gong.soundType = SoundTrigger.eTriggerSoundType.sound2D;
 		gong.sound = new AudioClip("gong", 2);
 		gong.timeStart = 0.5f;
 		gong.timeLength = 1;
-		SoundTrigger owl = Trigger<SoundTrigger>("SoundTrigger3D", 1000);
+		SoundTrigger owl = Build.Trigger<SoundTrigger>("SoundTrigger3D", 1000);
 		owl.soundType = SoundTrigger.eTriggerSoundType.sound3D;
 		owl.sound = Build.Sound("owl");
 		// A danger theme over the music from 2 s into its clip, faded in, then faded out early.
-		SoundTrigger theme = Trigger<SoundTrigger>("SoundTriggerMusic", 1400);
+		SoundTrigger theme = Build.Trigger<SoundTrigger>("SoundTriggerMusic", 1400);
 		theme.soundType = SoundTrigger.eTriggerSoundType.music;
 		theme.sound = new AudioClip("dangerTheme", 10);
 		theme.timeStart = 2;
 		theme.timeLength = 4;
-		SoundTrigger fadeout = Trigger<SoundTrigger>("SoundTriggerFadeout", 2000);
+		SoundTrigger fadeout = Build.Trigger<SoundTrigger>("SoundTriggerFadeout", 2000);
 		fadeout.soundType = SoundTrigger.eTriggerSoundType.fadeoutMusic;
 		fadeout.fadeoutTime = 1;
 
 		// A mill whose creak loops while its wheel turns, started by a trigger.
-		AnimationTrigger start = Trigger<AnimationTrigger>("MillTrigger", 2400);
+		AnimationTrigger start = Build.Trigger<AnimationTrigger>("MillTrigger", 2400);
 		Animation mill = Prop("Mill", 2700, 0, 2.0f, "spin");
 		mill["spin"].wrapMode = WrapMode.Loop;
 		start.list = new AnimationTrigger.AnimationEntity[] { Entity(mill, "spin", 0) };
@@ -430,11 +395,11 @@ public static class LevelTriggers
 		creak.workAnimationNames = new string[] { "spin" };
 
 		// The boar's sounds, then the man's again.
-		Trigger<SkinSwitcherTrigger>("SkinSwitcherBoar", 3200).startSkin = EPlayerSkin.Boar;
-		Trigger<SkinSwitcherTrigger>("SkinSwitcherMan", 4400).startSkin = EPlayerSkin.Man;
+		Build.Trigger<SkinSwitcherTrigger>("SkinSwitcherBoar", 3200).startSkin = EPlayerSkin.Boar;
+		Build.Trigger<SkinSwitcherTrigger>("SkinSwitcherMan", 4400).startSkin = EPlayerSkin.Man;
 
 		// The player hides in a hollow; the camera turns to it.
-		PlayerHideTrigger hide = Trigger<PlayerHideTrigger>("PlayerHideTrigger", 5600);
+		PlayerHideTrigger hide = Build.Trigger<PlayerHideTrigger>("PlayerHideTrigger", 5600);
 		hide.cameraLockTarget = Build.Obj("Hollow", null, 5900, 0).transform;
 
 		Transform playerSounds = level.player.GetComponent<PlayerSoundList>().soundFolder;
@@ -561,7 +526,7 @@ public static class LevelTriggers
 
 		// The player's form-switch effect lives a second; a switcher to the boar at 3600 starts it.
 		Build.Add<SpriteObject>("Sparkle", level.player.commonBehaviour.effectOfSkinSwitch.effectInstance.transform, 0, 60).material = Build.Mat("sparkle");
-		Trigger<SkinSwitcherTrigger>("SkinSwitcherTrigger", 3600).startSkin = EPlayerSkin.Boar;
+		Build.Trigger<SkinSwitcherTrigger>("SkinSwitcherTrigger", 3600).startSkin = EPlayerSkin.Boar;
 
 		w.Add("sky", () => sky.mesh == null ? "none" : "mesh " + Step(sky.rect.width, 100) + "x" + Step(sky.rect.height, 100));
 		w.Add("sun", () => sun.mesh == null ? "none" : "mesh " + sun.mesh.vertexCount + " overlay order " + sun.GetSecondOrder());
