@@ -1,5 +1,5 @@
 // What the levels hold for dangers, enemies, the poacher and the world evil (jobs 15 to 18):
-// Level4_1 the dangers, Level4_2 the enemies, Level4_3 the poacher, Level4_4 the world evil.
+// Level4_1 the dangers, Level4_2, Level5_1 and Level5_2 the enemies, Level4_3 the poacher, Level4_4 the world evil.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,13 +11,15 @@ public static class LevelDangers
 	public const int EnemiesLevel = 17;
 	public const int PoacherLevel = 18;
 	public const int WorldEvilLevel = 19;
+	public const int EnemiesLevel2 = 20;
+	public const int BrainLevel = 21;
 
 	static List<DangerObject> list;
 	static LevelBuilder lvl;
 
 	public static void Add(LevelBuilder level, int index)
 	{
-		if (index < DangersLevel || index > WorldEvilLevel)
+		if (index < DangersLevel || index > BrainLevel)
 		{
 			return;
 		}
@@ -27,12 +29,19 @@ public static class LevelDangers
 		{
 			new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
 		}
+		// The player's forms carry the bone an archer's arrow sticks to.
+		foreach (string form in new string[] { "Man", "Eagle", "Boar" })
+		{
+			Bone(level.player.transform, form + "/" + EnemyArcher.boneNameTargetArrow, 10, form == "Man" ? 120 : 60);
+		}
 		switch (index)
 		{
 			case DangersLevel: Dangers(); break;
 			case EnemiesLevel: Enemies(); break;
 			case PoacherLevel: Poacher(); break;
 			case WorldEvilLevel: Evil(); break;
+			case EnemiesLevel2: Enemies2(); break;
+			case BrainLevel: Brain(); break;
 		}
 		// The editor keeps the list sorted by entry point (DangerHelper's binary searches need it).
 		list.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
@@ -76,31 +85,42 @@ public static class LevelDangers
 	}
 
 	/// <summary>
-	/// Job 16. Archer, bee, fatman, spider (its bombs from GameSettings.dangers.spider), turnskin,
-	/// crawler and brain, far enough apart that each meets the player alone.
+	/// Job 16. Archer, bee, a checkpoint and the fatman, far enough apart that each meets the player
+	/// alone and a boar that became one at the start no longer speeds when it meets the archer.
 	/// </summary>
 	static void Enemies()
 	{
-		EnemyArcher archer = Danger<EnemyArcher>("Archer", 1500, Box(80, 200), "idle", "attack", "death", "deathAlt");
-		Bone(archer.transform, "Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -40, 120);
-		EnemyBee bee = Danger<EnemyBee>("Bee", 2500, Sphere(40, 160), "idle", "prepare", "aiming", "attack", "death");
+		EnemyArcher archer = Danger<EnemyArcher>("Archer", 2800, Box(80, 200), "idle", "attack", "death", "deathAlt");
+		Bone(archer.transform, "Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -90, 120);
+		EnemyBee bee = Danger<EnemyBee>("Bee", 3700, Sphere(40, 160), "idle", "prepare", "aiming", "attack", "death");
 		bee.transform.position += new Vector3(0, 160, 0);
 		bee.attackMovementSpeed = 1200;
 		bee.keepDistance = 500;
 		bee.attackStartOffset = 600;
-		EnemyFatman fatman = Danger<EnemyFatman>("Fatman", 4200, Box(120, 250), "idle", "wait", "attack", "death");
+		EnemyFatman fatman = Danger<EnemyFatman>("Fatman", 5800, Box(120, 250), "idle", "wait", "attack", "death");
 		Bone(fatman.transform, "Bugai/bones/bip_pelvis/bip_spine_0/bip_spine_1/bip_collar_L/bip_upperArm_L/bip_lowerArm_L/bip_hand_L", -150, 120);
-		EnemySpider spider = Danger<EnemySpider>("Spider", 5600, Box(150, 150),
+		CheckPoint(4800);
+	}
+
+	/// <summary>
+	/// Job 16, the rest. Spider (its bombs from GameSettings.dangers.spider), a checkpoint, the
+	/// turnskin, a checkpoint and the crawler.
+	/// </summary>
+	static void Enemies2()
+	{
+		EnemySpider spider = Danger<EnemySpider>("Spider", 1800, Box(150, 150),
 			"idle", "walk", "ambush", "hide", "attack1", "attack2", "death", "turn", "prepare");
 		Build.Anim(Build.Obj("Vomit", spider.transform), 1.0f, "action");
 		spider.spiderBehaviour.movementSpeed = 200;
-		spider.spiderBehaviour.bombDropFirst = 300;
-		spider.spiderBehaviour.bombDropStep = 300;
+		spider.spiderBehaviour.bombDropFirst = 0;
+		spider.spiderBehaviour.bombDropStep = 100;
 		spider.spiderBehaviour.bombQuantity = 2;
 		spider.spiderBehaviour.slowMo = new SlowMoParameters();
 		((GameSettings)UnityEngine.Object.FindObjectOfType(typeof(GameSettings))).dangers.spider.bombPrefab = BombPrefab();
-		Turnskin(6800);
-		EnemyCrawler crawler = Danger<EnemyCrawler>("Crawler", 7800, Sphere(50, 50), "idle", "run", "dig", "ambush", "stand",
+		CheckPoint(3600);
+		Turnskin(4500);
+		CheckPoint(5300);
+		EnemyCrawler crawler = Danger<EnemyCrawler>("Crawler", 6200, Sphere(50, 50), "idle", "run", "dig", "ambush", "stand",
 			"explosion", "explosion_fast");
 		crawler.slowMoParameters = new SlowMoParameters();
 		crawler.track = new EnemyCrawler.TrackPoint[] {
@@ -108,7 +128,15 @@ public static class LevelDangers
 			Crawl(EnemyCrawler.eCrawlerState.run, -300, -1, 450),
 			Crawl(EnemyCrawler.eCrawlerState.dig, 0, -1, -10000),
 			Crawl(EnemyCrawler.eCrawlerState.ambush, -100, -1, -10000) };
-		EnemyBrain brain = Danger<EnemyBrain>("Brain", 8600, Sphere(60, 0), "idle", "fly", "death", "attackAlt", "maneuver");
+	}
+
+	/// <summary>
+	/// Job 16, the brain, alone: it waits, teleports ahead of the player, follows its height and
+	/// catches it.
+	/// </summary>
+	static void Brain()
+	{
+		EnemyBrain brain = Danger<EnemyBrain>("Brain", 1500, Sphere(60, 0), "idle", "fly", "death", "attackAlt", "maneuver");
 		brain.transform.position += new Vector3(0, 150, 0);
 		Bone(brain.transform, "root/Hips_Joint", 0, 0);
 		Build.Anim(Build.Obj("Brain_Monster", brain.transform), 1.0f, "idle");
@@ -135,7 +163,7 @@ public static class LevelDangers
 			turnskin.modelList[i].obj = Build.Obj(models[i], turnskin.transform);
 			Build.Anim(turnskin.modelList[i].obj, 0.5f, "idle", "aim", "shoot", "teleport", "attack", "death", "deathAlt");
 		}
-		Bone(turnskin.transform, "Archer/Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -40, 120);
+		Bone(turnskin.transform, "Archer/Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -90, 120);
 		turnskin.trackPoints = new EnemyTurnskin.TrackPoint[] {
 			Turn(EnemyTurnskin.eTurnskinState.archerWait, EnemyTurnskin.eModelEntity.archer, "idle", 500, -1, 0),
 			Turn(EnemyTurnskin.eTurnskinState.archerAim, EnemyTurnskin.eModelEntity.archer, "aim", -1, 0.3f, 0),
@@ -180,7 +208,8 @@ public static class LevelDangers
 		Serialized(bomb, 0);
 		Capsule(40)(go);
 		Build.Anim(go, 0.5f, "idle", "idle2", "explosion");
-		bomb.lifeTime = 1.5f;
+		bomb.lifeTime = 0.5f;
+		bomb.bombType = DangerBomb.eBombType.drop;
 		return go;
 	}
 
@@ -388,22 +417,21 @@ public static class LevelDangers
 public class DangerTrace : MonoBehaviour
 {
 	public DangerObject[] list;
-	DangerObject.eDangerObjectState[] last;
+	Dictionary<DangerObject, string[]> last = new Dictionary<DangerObject, string[]>();
 	string evil = "";
 
 	void LateUpdate()
 	{
-		if (last == null)
+		foreach (DangerObject danger in list)
 		{
-			last = new DangerObject.eDangerObjectState[list.Length];
+			Trace(danger);
 		}
-		for (int i = 0; i < list.Length; i++)
+		// The dangers made while the level runs (the spider's bombs).
+		if (DangerHelper.tempDangersFolder != null)
 		{
-			DangerObject.eDangerObjectState state = list[i].GetDangerState();
-			if (state != last[i])
+			foreach (Transform t in DangerHelper.tempDangersFolder)
 			{
-				Debug.Log("[frame " + Engine.frame + "] " + list[i].name + " " + last[i] + " -> " + state);
-				last[i] = state;
+				Trace(t.GetComponent<DangerObject>());
 			}
 		}
 		if (WorldEvil.instance != null)
@@ -415,6 +443,64 @@ public class DangerTrace : MonoBehaviour
 				evil = now;
 			}
 		}
+	}
+
+	/// <summary>
+	/// Prints what changed of a danger: its state, its arrow, the turnskin's model.
+	/// </summary>
+	void Trace(DangerObject danger)
+	{
+		if (danger == null)
+		{
+			return;
+		}
+		string[] was;
+		if (!last.TryGetValue(danger, out was))
+		{
+			was = new string[] { DangerObject.eDangerObjectState.inactive.ToString(), null, null };
+			last[danger] = was;
+		}
+		string[] now = { danger.GetDangerState().ToString(), Arrow(danger), Model(danger) };
+		string[] what = { "", " arrow", " model" };
+		for (int i = 0; i < now.Length; i++)
+		{
+			if (now[i] != was[i])
+			{
+				Debug.Log("[frame " + Engine.frame + "] " + danger.name + what[i] + " " + was[i] + " -> " + now[i]
+					+ (i == 0 && Array.IndexOf(list, danger) < 0 ? " at x " + danger.transform.position.x : ""));
+				was[i] = now[i];
+			}
+		}
+	}
+
+	/// <summary>
+	/// The turnskin's shown model; null for other kinds.
+	/// </summary>
+	public static string Model(DangerObject danger)
+	{
+		if (!(danger is EnemyTurnskin))
+		{
+			return null;
+		}
+		object data = typeof(EnemyTurnskin).GetField("currentData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(danger);
+		return data.GetType().GetField("currentModel").GetValue(data).ToString();
+	}
+
+	/// <summary>
+	/// An archer's or turnskin's arrow: its state and, when stuck, what it sticks to; null for none.
+	/// </summary>
+	public static string Arrow(DangerObject danger)
+	{
+		FieldInfo f = danger.GetType().GetField("arrow", BindingFlags.NonPublic | BindingFlags.Instance);
+		EnemyArcher.ArrowController arrow = f == null ? null : (EnemyArcher.ArrowController)f.GetValue(danger);
+		if (arrow == null)
+		{
+			return null;
+		}
+		EnemyArcher.ArrowController.eArrowState state = arrow.GetArrowState();
+		Transform parent = (Transform)typeof(EnemyArcher.ArrowController).GetField("parentTransform",
+			BindingFlags.NonPublic | BindingFlags.Instance).GetValue(arrow);
+		return state == EnemyArcher.ArrowController.eArrowState.tie && parent != null ? "tie " + parent.name : state.ToString();
 	}
 
 	public static string WorldEvilState()

@@ -213,7 +213,9 @@ public class OrderListLoop
 
             if (place <= count)
             {
-                curEnum++;
+                // An insert before first moves no node, so the enumerated node stays where it is.
+                if (place > 0)
+                    curEnum++;
                 enumQuantity++;
             }
         }

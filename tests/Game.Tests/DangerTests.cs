@@ -57,15 +57,63 @@ public class DangerTests
 	}
 
 	[Fact]
-	public void RunningBoarKillsTheArcherAndBeeAndDiesAtTheFatman()
+	public void ArrowBouncesOffTheBoarWhoKillsArcherAndBeeAndOnlyASpeedingBoarBeatsTheFatman()
 	{
 		Session s = Level("Level4_2", "85 key down B\n");
-		s.Run(240);
+		s.Run(166);
+		Assert.Equal("mirror", DangerTrace.Arrow(Find<EnemyArcher>("Archer")));
+		s.Run(114);
 		Assert.Equal(State.destroy, Find<EnemyArcher>("Archer").GetDangerState());
 		Assert.Equal(1, PlayerPrefs.GetInt("archerDeath", 0));
 		Assert.Equal(State.destroy, Find<EnemyBee>("Bee").GetDangerState());
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.kill));
+		// The boar's speed-up (2 s from becoming the boar) is long over: the fatman kills it.
+		s.Run(50);
 		Assert.Equal(State.attack, Find<EnemyFatman>("Fatman").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		// Back at the checkpoint the held key makes a fresh, speeding boar.
+		s.Run(110);
+		Assert.Equal(State.destroy, Find<EnemyFatman>("Fatman").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void SpiderBombsAndAttacksTurnskinShootsAndTurnsCrawlerRunsDigsAndExplodes()
+	{
+		Session s = Level("Level5_1", "600 key down B\n625 key up B\n800 key down B\n");
+		s.Run(200);
+		Assert.Equal(2, DangerHelper.tempDangersFolder.GetComponentsInChildren<DangerBomb>().Length);
+		s.Run(115);
+		Assert.Equal(State.attack, Find<EnemySpider>("Spider").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(295);
+		Assert.Equal(State.destroy, Find<EnemySpider>("Spider").GetDangerState());
+		EnemyTurnskin turnskin = Find<EnemyTurnskin>("Turnskin");
+		s.Run(95);
+		Assert.Equal("tie Arrow_Joint", DangerTrace.Arrow(turnskin));
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(40);
+		Assert.Equal("star", DangerTrace.Model(turnskin));
+		s.Run(80);
+		Assert.Equal(State.destroy, turnskin.GetDangerState());
+		s.Run(70);
+		Assert.Equal(State.destroy, Find<EnemyCrawler>("Crawler").GetDangerState());
+		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void BrainTeleportsAheadAndCatchesThePlayer()
+	{
+		Session s = Level("Level5_2", "");
+		s.Run(145);
+		Assert.Equal(State.teleport, Find<EnemyBrain>("Brain").GetDangerState());
+		s.Run(60);
+		Assert.Equal(State.maneuver, Find<EnemyBrain>("Brain").GetDangerState());
+		Assert.True(Find<EnemyBrain>("Brain").transform.position.x > PlayerX);
+		s.Run(115);
+		Assert.Equal(State.attackAlternative, Find<EnemyBrain>("Brain").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
@@ -129,5 +177,32 @@ public class DangerTests
 		s.Run(100);
 		Assert.Equal("wait", DangerTrace.WorldEvilState());
 		Assert.Empty(s.errors);
+	}
+
+	class Node : SortableByInt
+	{
+		public int order;
+		public int GetOrder() { return order; }
+	}
+
+	/// <summary>
+	/// A danger that drops another behind itself (the spider's bomb) while the visible list is being
+	/// walked: the walk goes on from the node it was on.
+	/// </summary>
+	[Fact]
+	public void AnInsertBeforeTheFirstNodeWhileWalkingTheVisibleListSkipsNoNode()
+	{
+		OrderListLoop list = new OrderListLoop(10);
+		list.InsertNod(new Node { order = 20 });
+		list.InsertNod(new Node { order = 40 });
+		list.StartEnum();
+		list.InsertNod(new Node { order = 10 });
+		System.Collections.Generic.List<int> seen = new System.Collections.Generic.List<int>();
+		while (list.IsHaveEnum())
+		{
+			seen.Add(list.GetEnum().GetOrder());
+			list.NextEnum();
+		}
+		Assert.Equal(new int[] { 20, 40 }, seen);
 	}
 }
