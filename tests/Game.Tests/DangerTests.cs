@@ -30,10 +30,13 @@ public class DangerTests
 	static float PlayerX { get { return PlayerController.instance.transform.position.x; } }
 
 	[Fact]
-	public void BoarBreaksTheBarrierBombsGoOffAndTheLevitatingAndMovingObstaclesKill()
+	public void BoarBreaksTheBarrierBombsGoOffAndEachOtherDangerKillsAndIsPassedFromItsCheckpoint()
 	{
 		Session s = Level("Level4_1", "85 key down B\n90 key down RightArrow\n200 key up B\n200 key up RightArrow\n"
-			+ "300 key down E\n300 key down UpArrow\n335 key up UpArrow\n345 key up E\n");
+			+ "300 key down E\n300 key down UpArrow\n335 key up UpArrow\n345 key up E\n"
+			+ "570 key down E\n570 key down UpArrow\n600 key up UpArrow\n700 key up E\n"
+			+ "845 key down E\n845 key down UpArrow\n875 key up UpArrow\n940 key up E\n"
+			+ "1068 key down E\n1068 key down UpArrow\n1098 key up UpArrow\n1143 key up E\n");
 		s.Run(200);
 		Assert.Equal(State.destroy, Find<DangerBarrier>("Barrier").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByDistance").GetDangerState());
@@ -53,6 +56,17 @@ public class DangerTests
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		s.Run(90);
 		Assert.InRange(PlayerX, 4300, 4500);
+		// The eagle flies over the moving obstacle; each of the rest kills the man as he lands in
+		// front of it, and the eagle takes him over it from its checkpoint.
+		s.Run(180);
+		Assert.Equal(State.attack, Find<DangerObstacle>("Obstacle").GetDangerState());
+		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(225);
+		Assert.Equal(State.attack, Find<DangerObstacleWithTiedCollider>("TiedObstacle").GetDangerState());
+		Assert.Equal(4, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(196);
+		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTouch").GetDangerState());
+		Assert.Equal(5, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
 
