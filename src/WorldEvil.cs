@@ -124,6 +124,7 @@ public class WorldEvil : MonoBehaviour
 			}
 			break;
 		case eEvilState.away:
+		case eEvilState.awayOneShot:
 		case eEvilState.awayFinal:
 			if (refAnim != null) {
 				refAnim.Stop();

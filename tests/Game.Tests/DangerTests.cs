@@ -140,8 +140,16 @@ public class DangerTests
 		{
 			taps += (266 + 2 * i) + " click 480 320\n";
 		}
-		Session s = Level("Level4_3", taps);
-		s.Run(265);
+		// The eagle grows no grass, so the world evil is moving in when the screen opens: it draws
+		// back from where it is (GAPS E).
+		Session s = Level("Level4_3", "85 key down E\n300 key up E\n" + taps);
+		s.Run(261);
+		Assert.Equal("move", DangerTrace.WorldEvilState());
+		float near = WorldEvil.instance.transform.position.x - PlayerX;
+		s.Run(2);
+		Assert.Equal("awayOneShot", DangerTrace.WorldEvilState());
+		Assert.InRange(WorldEvil.instance.transform.position.x - PlayerX, near - 20, near + 20);
+		s.Run(2);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.qte, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(State.prepare, Find<EnemyPoacher>("Poacher").GetDangerState());
 		s.Run(50);
