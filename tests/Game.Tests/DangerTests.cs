@@ -30,10 +30,13 @@ public class DangerTests
 	static float PlayerX { get { return PlayerController.instance.transform.position.x; } }
 
 	[Fact]
-	public void BoarBreaksTheBarrierBombsGoOffAndTheLevitatingAndMovingObstaclesKill()
+	public void BoarBreaksTheBarrierBombsGoOffAndEachOtherDangerKillsAndIsPassedFromItsCheckpoint()
 	{
 		Session s = Level("Level4_1", "85 key down B\n90 key down RightArrow\n200 key up B\n200 key up RightArrow\n"
-			+ "300 key down E\n300 key down UpArrow\n335 key up UpArrow\n345 key up E\n");
+			+ "300 key down E\n300 key down UpArrow\n335 key up UpArrow\n345 key up E\n"
+			+ "570 key down E\n570 key down UpArrow\n600 key up UpArrow\n700 key up E\n"
+			+ "845 key down E\n845 key down UpArrow\n875 key up UpArrow\n940 key up E\n"
+			+ "1068 key down E\n1068 key down UpArrow\n1098 key up UpArrow\n1143 key up E\n");
 		s.Run(200);
 		Assert.Equal(State.destroy, Find<DangerBarrier>("Barrier").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByDistance").GetDangerState());
@@ -53,19 +56,78 @@ public class DangerTests
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		s.Run(90);
 		Assert.InRange(PlayerX, 4300, 4500);
+		// The eagle flies over the moving obstacle; each of the rest kills the man as he lands in
+		// front of it, and the eagle takes him over it from its checkpoint.
+		s.Run(180);
+		Assert.Equal(State.attack, Find<DangerObstacle>("Obstacle").GetDangerState());
+		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(225);
+		Assert.Equal(State.attack, Find<DangerObstacleWithTiedCollider>("TiedObstacle").GetDangerState());
+		Assert.Equal(4, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(196);
+		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTouch").GetDangerState());
+		Assert.Equal(5, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
 
 	[Fact]
-	public void RunningBoarKillsTheArcherAndBeeAndDiesAtTheFatman()
+	public void ArrowBouncesOffTheBoarWhoKillsArcherAndBeeAndOnlyASpeedingBoarBeatsTheFatman()
 	{
 		Session s = Level("Level4_2", "85 key down B\n");
-		s.Run(240);
+		s.Run(166);
+		Assert.Equal("mirror", DangerTrace.Arrow(Find<EnemyArcher>("Archer")));
+		s.Run(114);
 		Assert.Equal(State.destroy, Find<EnemyArcher>("Archer").GetDangerState());
 		Assert.Equal(1, PlayerPrefs.GetInt("archerDeath", 0));
 		Assert.Equal(State.destroy, Find<EnemyBee>("Bee").GetDangerState());
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.kill));
+		// The boar's speed-up (2 s from becoming the boar) is long over: the fatman kills it.
+		s.Run(50);
 		Assert.Equal(State.attack, Find<EnemyFatman>("Fatman").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		// Back at the checkpoint the held key makes a fresh, speeding boar.
+		s.Run(110);
+		Assert.Equal(State.destroy, Find<EnemyFatman>("Fatman").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void SpiderBombsAndAttacksTurnskinShootsAndTurnsCrawlerRunsDigsAndExplodes()
+	{
+		Session s = Level("Level5_1", "600 key down B\n625 key up B\n800 key down B\n");
+		s.Run(200);
+		Assert.Equal(2, DangerHelper.tempDangersFolder.GetComponentsInChildren<DangerBomb>().Length);
+		s.Run(115);
+		Assert.Equal(State.attack, Find<EnemySpider>("Spider").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(295);
+		Assert.Equal(State.destroy, Find<EnemySpider>("Spider").GetDangerState());
+		EnemyTurnskin turnskin = Find<EnemyTurnskin>("Turnskin");
+		s.Run(95);
+		Assert.Equal("tie Arrow_Joint", DangerTrace.Arrow(turnskin));
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(40);
+		Assert.Equal("star", DangerTrace.Model(turnskin));
+		s.Run(80);
+		Assert.Equal(State.destroy, turnskin.GetDangerState());
+		s.Run(70);
+		Assert.Equal(State.destroy, Find<EnemyCrawler>("Crawler").GetDangerState());
+		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void BrainTeleportsAheadAndCatchesThePlayer()
+	{
+		Session s = Level("Level5_2", "");
+		s.Run(145);
+		Assert.Equal(State.teleport, Find<EnemyBrain>("Brain").GetDangerState());
+		s.Run(60);
+		Assert.Equal(State.maneuver, Find<EnemyBrain>("Brain").GetDangerState());
+		Assert.True(Find<EnemyBrain>("Brain").transform.position.x > PlayerX);
+		s.Run(115);
+		Assert.Equal(State.attackAlternative, Find<EnemyBrain>("Brain").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
@@ -78,8 +140,16 @@ public class DangerTests
 		{
 			taps += (266 + 2 * i) + " click 480 320\n";
 		}
-		Session s = Level("Level4_3", taps);
-		s.Run(265);
+		// The eagle grows no grass, so the world evil is moving in when the screen opens: it draws
+		// back from where it is (GAPS E).
+		Session s = Level("Level4_3", "85 key down E\n300 key up E\n" + taps);
+		s.Run(261);
+		Assert.Equal("move", DangerTrace.WorldEvilState());
+		float near = WorldEvil.instance.transform.position.x - PlayerX;
+		s.Run(2);
+		Assert.Equal("awayOneShot", DangerTrace.WorldEvilState());
+		Assert.InRange(WorldEvil.instance.transform.position.x - PlayerX, near - 20, near + 20);
+		s.Run(2);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.qte, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(State.prepare, Find<EnemyPoacher>("Poacher").GetDangerState());
 		s.Run(50);
@@ -129,5 +199,32 @@ public class DangerTests
 		s.Run(100);
 		Assert.Equal("wait", DangerTrace.WorldEvilState());
 		Assert.Empty(s.errors);
+	}
+
+	class Node : SortableByInt
+	{
+		public int order;
+		public int GetOrder() { return order; }
+	}
+
+	/// <summary>
+	/// A danger that drops another behind itself (the spider's bomb) while the visible list is being
+	/// walked: the walk goes on from the node it was on.
+	/// </summary>
+	[Fact]
+	public void AnInsertBeforeTheFirstNodeWhileWalkingTheVisibleListSkipsNoNode()
+	{
+		OrderListLoop list = new OrderListLoop(10);
+		list.InsertNod(new Node { order = 20 });
+		list.InsertNod(new Node { order = 40 });
+		list.StartEnum();
+		list.InsertNod(new Node { order = 10 });
+		System.Collections.Generic.List<int> seen = new System.Collections.Generic.List<int>();
+		while (list.IsHaveEnum())
+		{
+			seen.Add(list.GetEnum().GetOrder());
+			list.NextEnum();
+		}
+		Assert.Equal(new int[] { 20, 40 }, seen);
 	}
 }
