@@ -90,4 +90,18 @@ public static class Build
 		box.size = new Vector3(40, 4000, 2000);
 		return go.AddComponent<T>();
 	}
+
+	/// <summary>
+	/// A pickup with its idle and take clips, its take sound and a trigger sphere.
+	/// </summary>
+	public static T Bonus<T>(string name, float x, float y) where T : BonusItem
+	{
+		T item = Add<T>(name, null, x, y);
+		Anim(Obj("Model", item.transform), 0.5f, "idle", "take");
+		item.takeSound = Sound("take" + name);
+		SphereCollider sphere = item.gameObject.AddComponent<SphereCollider>();
+		sphere.radius = 30;
+		sphere.isTrigger = true;
+		return item;
+	}
 }

@@ -25,10 +25,6 @@ public static class LevelDangers
 		}
 		lvl = level;
 		list = new List<DangerObject>();
-		if (UnityEngine.Object.FindObjectOfType(typeof(AchievementCollector)) == null)
-		{
-			new GameObject("AchievementCollector").AddComponent<AchievementCollector>();
-		}
 		// The player's forms carry the bone an archer's arrow sticks to.
 		foreach (string form in new string[] { "Man", "Eagle", "Boar" })
 		{

@@ -22,19 +22,19 @@ public static class LevelPlayerJobs
 		// Apart, as a trigger touching another trigger takes the pickup.
 		for (int i = 0; i < 4; i++)
 		{
-			items.Add(Bonus<CrystalBonus>("Gem" + i, 700 + 100 * i, 60));
+			items.Add(Build.Bonus<CrystalBonus>("Gem" + i, 700 + 100 * i, 60));
 		}
-		HerbalSeed seed = Bonus<HerbalSeed>("Seed", 1100, 60);
+		HerbalSeed seed = Build.Bonus<HerbalSeed>("Seed", 1100, 60);
 		seed.herbariumName = "herbal2";
 		items.Add(seed);
 		items.Add(CheckPoint("CheckPoint1", 1500));
-		items.Add(Bonus<UnlockItem>("UnlockItem", 1800, 60));
-		HerbalSeed seed2 = Bonus<HerbalSeed>("Seed2", 2300, 60);
+		items.Add(Build.Bonus<UnlockItem>("UnlockItem", 1800, 60));
+		HerbalSeed seed2 = Build.Bonus<HerbalSeed>("Seed2", 2300, 60);
 		seed2.herbariumName = "herbal3";
 		items.Add(seed2);
 		items.Add(CheckPoint("CheckPoint2", 3200));
 		items.Add(CheckPoint("CheckPoint3", 6500));
-		items.Add(Bonus<CrystalBonus>("Gem4", 3400, 60));
+		items.Add(Build.Bonus<CrystalBonus>("Gem4", 3400, 60));
 		AddToCamera(level, items);
 
 		ScorePointTrigger points = Build.Add<ScorePointTrigger>("ScorePoints", null, 2000, 0);
@@ -68,17 +68,6 @@ public static class LevelPlayerJobs
 		level.path.layer1Nodes = new PathLayerNode[] { ceiling };
 		FlyHelpPoints help = new GameObject("FlyHelpPoints").AddComponent<FlyHelpPoints>();
 		help.points = new Vector2[] { new Vector2(5250, 120), new Vector2(5500, 160), new Vector2(5750, 120) };
-	}
-
-	static T Bonus<T>(string name, float x, float y) where T : BonusItem
-	{
-		T item = Build.Add<T>(name, null, x, y);
-		Build.Anim(Build.Obj("Model", item.transform), 0.5f, "idle", "take");
-		item.takeSound = Build.Sound("take" + name);
-		SphereCollider sphere = item.gameObject.AddComponent<SphereCollider>();
-		sphere.radius = 30;
-		sphere.isTrigger = true;
-		return item;
 	}
 
 	static CheckPoint CheckPoint(string name, float x)

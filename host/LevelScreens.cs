@@ -101,12 +101,7 @@ public static class LevelScreens
 	/// </summary>
 	static T Pickup<T>(LevelBuilder level, string name, float x, float y) where T : BonusItem
 	{
-		GameObject go = Build.Obj(name, null, x, y);
-		BoxCollider box = go.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(60, 60, 2000);
-		Build.Anim(Build.Obj("Model", go.transform), 0.5f, "idle", "take");
-		T item = go.AddComponent<T>();
+		T item = Build.Bonus<T>(name, x, y);
 		ObjectEnabledByDistance[] list = level.cam.listOfObjectsForVisibleActivation2;
 		Array.Resize(ref list, list.Length + 1);
 		list[list.Length - 1] = item;
