@@ -127,21 +127,31 @@ public static class LevelDangers
 	}
 
 	/// <summary>
-	/// Job 16, the brain, alone: it waits, teleports ahead of the player, follows its height and
-	/// catches it.
+	/// Job 16, the brains. The first waits, teleports ahead of the man and catches him. The second,
+	/// past a checkpoint, waits; the eagle flies over it, it chases, teleports ahead low, the eagle
+	/// passes over it again and the chase ends in the catch.
 	/// </summary>
 	static void Brain()
 	{
-		EnemyBrain brain = Danger<EnemyBrain>("Brain", 1500, Sphere(60, 0), "idle", "fly", "death", "attackAlt", "maneuver");
+		Brain("Brain", 1500, 150, 300, 200);
+		CheckPoint(3000);
+		Brain("Brain2", 4200, 1000, 300, 100);
+		// The gap closes fast enough for a catch within the level (the default, 6.5, takes 16 s and more).
+		((GameSettings)UnityEngine.Object.FindObjectOfType(typeof(GameSettings))).dangers.brain.horizontalRelativeSpeed = 25;
+	}
+
+	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)
+	{
+		EnemyBrain brain = Danger<EnemyBrain>(name, x, Sphere(60, 0), "idle", "fly", "death", "attackAlt", "maneuver");
 		brain.transform.position += new Vector3(0, 150, 0);
 		Bone(brain.transform, "root/Hips_Joint", 0, 0);
 		Build.Anim(Build.Obj("Brain_Monster", brain.transform), 1.0f, "idle");
 		Build.Anim(Build.Obj("TeleportIn", brain.transform), 1.0f, "action");
 		Build.Anim(Build.Obj("TeleportOut", brain.transform), 1.0f, "action");
 		EnemyBrain.TeleportDescribe teleport = new EnemyBrain.TeleportDescribe();
-		teleport.turnOnDistance = 150;
-		teleport.teleportXOffset = 300;
-		teleport.teleportYPosition = 200;
+		teleport.turnOnDistance = turnOnDistance;
+		teleport.teleportXOffset = teleportX;
+		teleport.teleportYPosition = teleportY;
 		brain.teleports = new EnemyBrain.TeleportDescribe[] { teleport };
 	}
 

@@ -120,15 +120,27 @@ public class DangerTests
 	[Fact]
 	public void BrainTeleportsAheadAndCatchesThePlayer()
 	{
-		Session s = Level("Level5_2", "");
+		Session s = Level("Level5_2", "420 key down E\n420 key down UpArrow\n450 key up UpArrow\n");
 		s.Run(145);
 		Assert.Equal(State.teleport, Find<EnemyBrain>("Brain").GetDangerState());
 		s.Run(60);
 		Assert.Equal(State.maneuver, Find<EnemyBrain>("Brain").GetDangerState());
 		Assert.True(Find<EnemyBrain>("Brain").transform.position.x > PlayerX);
-		s.Run(115);
+		s.Run(120);
 		Assert.Equal(State.attackAlternative, Find<EnemyBrain>("Brain").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		// From the checkpoint the eagle flies over the second brain, which chases, teleports ahead,
+		// is flown over again, chases and catches.
+		EnemyBrain brain = Find<EnemyBrain>("Brain2");
+		s.Run(255);
+		Assert.Equal(State.chase, brain.GetDangerState());
+		s.Run(100);
+		Assert.Equal(State.maneuver, brain.GetDangerState());
+		s.Run(80);
+		Assert.Equal(State.chase, brain.GetDangerState());
+		s.Run(80);
+		Assert.Equal(State.attack, brain.GetDangerState());
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
 
