@@ -1,5 +1,6 @@
 // What the levels hold for dangers, enemies, the poacher and the world evil (jobs 15 to 18):
-// Level4_1 the dangers, Level4_2, Level5_1 and Level5_2 the enemies, Level4_3 the poacher, Level4_4 the world evil.
+// Level4_1 the dangers, Level4_2, Level5_1 and Level5_2 the enemies, Level4_3 the poacher, Level4_4 the world evil,
+// Level5_3 the bombs that the flowers set off.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,13 +14,14 @@ public static class LevelDangers
 	public const int WorldEvilLevel = 19;
 	public const int EnemiesLevel2 = 20;
 	public const int BrainLevel = 21;
+	public const int FloweringLevel = 22;
 
 	static List<DangerObject> list;
 	static LevelBuilder lvl;
 
 	public static void Add(LevelBuilder level, int index)
 	{
-		if (index < DangersLevel || index > BrainLevel)
+		if (index < DangersLevel || index > FloweringLevel)
 		{
 			return;
 		}
@@ -38,6 +40,7 @@ public static class LevelDangers
 			case WorldEvilLevel: Evil(); break;
 			case EnemiesLevel2: Enemies2(); break;
 			case BrainLevel: Brain(); break;
+			case FloweringLevel: Flowering(); break;
 		}
 		// The editor keeps the list sorted by entry point (DangerHelper's binary searches need it).
 		list.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
@@ -138,6 +141,23 @@ public static class LevelDangers
 		Brain("Brain2", 4200, 1000, 300, 100);
 		// The gap closes fast enough for a catch within the level (the default, 6.5, takes 16 s and more).
 		((GameSettings)UnityEngine.Object.FindObjectOfType(typeof(GameSettings))).dangers.brain.horizontalRelativeSpeed = 25;
+	}
+
+	/// <summary>
+	/// Job 15, the bombs that wait for the flower front (the player's x + the flowers' offsetX + rangeX - 130)
+	/// while grass grows: one for the growing man, one far enough on for a boar that grows none.
+	/// </summary>
+	static void Flowering()
+	{
+		// The flowers spread 100 ahead of the man here: with none, their front (x + 70) sets a bomb
+		// off only as he touches it.
+		lvl.grass.flowers.offsetX = 100;
+		foreach (float x in new float[] { 2000, 4000 })
+		{
+			DangerBomb bomb = Danger<DangerBomb>("BombByFlowers" + x, x, Capsule(40), "idle", "idle2", "explosion");
+			bomb.destroyByFlowering = true;
+			bomb.lifeTime = 30;
+		}
 	}
 
 	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)

@@ -71,6 +71,26 @@ public class DangerTests
 	}
 
 	[Fact]
+	public void FlowersSetOffABombWhileTheManGrowsGrassButTheBoarSetsItOffByTouch()
+	{
+		Session s = Level("Level5_3", "240 key down B\n");
+		s.Run(211);
+		// The flower front (x + offsetX 100 + rangeX 200 - 130) reaches the bomb before the man does.
+		Assert.Equal(State.destroy, Find<DangerBomb>("BombByFlowers2000").GetDangerState());
+		Assert.True(PlayerX < 2000 - 70, "touching at " + PlayerX);
+		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(79);
+		DangerBomb bomb = Find<DangerBomb>("BombByFlowers4000");
+		Assert.Equal(EPlayerSkin.Boar, LevelAttributes.instance.PlayerSkin);
+		Assert.True(PlayerX + 170 > 4000, "front short of the bomb at " + PlayerX);
+		Assert.Equal(State.wait, bomb.GetDangerState());
+		s.Run(2);
+		Assert.Equal(State.destroy, bomb.GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
 	public void ArrowBouncesOffTheBoarWhoKillsArcherAndBeeAndOnlyASpeedingBoarBeatsTheFatman()
 	{
 		Session s = Level("Level4_2", "85 key down B\n");
