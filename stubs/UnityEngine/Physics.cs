@@ -35,6 +35,12 @@ namespace UnityEngine
 			return new Bounds(t.TransformPoint(center), ext * 2f);
 		}
 
+		// A capsule along the local y axis (Unity's default direction).
+		internal Bounds CapsuleToWorld(Vector3 center, float radius, float height)
+		{
+			return BoxToWorld(center, new Vector3(radius, Mathf.Max(height * 0.5f, radius), radius));
+		}
+
 		internal static float MaxAbs(Vector3 v) { return Mathf.Max(Mathf.Abs(v.x), Mathf.Max(Mathf.Abs(v.y), Mathf.Abs(v.z))); }
 
 		// Hits the world bounds; a ray starting inside them does not hit (as Unity's colliders).
@@ -78,12 +84,7 @@ namespace UnityEngine
 		public float radius = 0.5f;
 		public float height = 2f;
 
-		// Along the local y axis (Unity's default direction).
-		internal override Bounds WorldBounds()
-		{
-			float half = Mathf.Max(height * 0.5f, radius);
-			return BoxToWorld(center, new Vector3(radius, half, radius));
-		}
+		internal override Bounds WorldBounds() { return CapsuleToWorld(center, radius, height); }
 	}
 
 	public class CharacterController : Collider
@@ -92,11 +93,7 @@ namespace UnityEngine
 		public float radius = 0.5f;
 		public float height = 2f;
 
-		internal override Bounds WorldBounds()
-		{
-			float half = Mathf.Max(height * 0.5f, radius);
-			return BoxToWorld(center, new Vector3(radius, half, radius));
-		}
+		internal override Bounds WorldBounds() { return CapsuleToWorld(center, radius, height); }
 
 		// Moves the transform by motion; nothing blocks it.
 		public CollisionFlags Move(Vector3 motion)
