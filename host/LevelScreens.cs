@@ -2,6 +2,8 @@
 // Tutorial (3): the tutorial processor and its hints.
 // Level1_3 (6) and Level1_4 (7): score points worth three stars; Level1_3 also a gem and just after it an
 // encounter trigger, so when the gem wins an achievement the encounter waits its turn.
+// Level3_1 (12): the level tasks form, its goals before the start and their results at the end, and a
+// world evil that waits out the level (the form switches it off and on).
 using System;
 using UnityEngine;
 
@@ -10,6 +12,7 @@ public static class LevelScreens
 	public const int Tutorial = 3;
 	public const int ScoreLevelA = 6;
 	public const int ScoreLevelB = 7;
+	public const int TasksLevel = 12;
 
 	public static void Add(LevelBuilder level, int index)
 	{
@@ -30,6 +33,49 @@ public static class LevelScreens
 			EndAt(level, 3600);
 			Tutorials(level);
 		}
+		if (index == TasksLevel)
+		{
+			EndAt(level, 3000);
+			Tasks(level);
+		}
+	}
+
+	/// <summary>
+	/// The goals form on the HUD: task1 to task3, each a text with an image and a "complete" text with
+	/// its own image; one template a task id (gems, seeds, time, kill). The trace shows each task's text.
+	/// </summary>
+	static void Tasks(LevelBuilder level)
+	{
+		Build.Add<WorldEvil>("WorldEvil", null, 900, 300).behaviour.waitTimeout = 1000;
+		LevelTaskManager manager = Build.Add<LevelTaskManager>("LevelTaskManager", null, 0, 0);
+		string[] describe = { "Collect#/n gems", "Find#/n seeds", "Finish#in /t", "Defeat#/n enemies" };
+		for (int i = 0; i < describe.Length; i++)
+		{
+			manager.tasks[i] = new LevelTaskManager.TaskTemplate();
+			manager.tasks[i].describe = describe[i];
+			manager.tasks[i].image = Build.Tex();
+		}
+		manager.incompleteFontMaterial = Build.Mat("incompleteFont");
+		Transform form = Build.Obj("TasksForm", level.hud.transform).transform;
+		LevelTriggers.Watch watch = Build.Add<LevelTriggers.Watch>("TasksWatch", null, 0, 0);
+		for (int i = 1; i <= 3; i++)
+		{
+			TextMesh task = Build.Text("task" + i, form, 0, 200 - 100 * i);
+			Build.Quad(Build.Obj("image", task.transform, -200, 0));
+			TextMesh complete = Build.Text("complete", task.transform, 0, 0);
+			complete.text = "complete";
+			Build.Quad(Build.Obj("image", complete.transform, -200, 0));
+			watch.Add("task" + i, delegate
+			{
+				if (!form.gameObject.active)
+				{
+					return "closed";
+				}
+				return (task.renderer.enabled ? task.text.Replace("\n", " ") : "(hidden)")
+					+ (complete.gameObject.active ? ", " + complete.text : "");
+			});
+		}
+		manager.formTransform = form;
 	}
 
 	/// <summary>

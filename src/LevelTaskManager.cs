@@ -56,6 +56,8 @@ public class LevelTaskManager : EventExecutor
 		curTask=new TasksDescribe[3];
 		for (int i=0; i<3; i++)
 			curTask[i]=new TasksDescribe();
+		// The goals form stands in for the player's launch (PlayerController.Start leaves it here).
+		ShowTasks();
 	}
 	
 	//-------------------------------------------------------------------

@@ -515,7 +515,9 @@ public class PlayerController : MonoBehaviour, ITargetController
 		manBehaviour.grassLeft = 1.0f;
 		if (spawnPoint.position.x > 0.0f)
 			DangerHelper.instance.StartFirstRespawn(spawnPoint.position.x);
-		LaunchPlayer();
+		// A level with a tasks form launches the player when the form closes.
+		if (LevelTaskManager.instance == null)
+			LaunchPlayer();
 	}
 
 	public void LaunchPlayer()

@@ -246,7 +246,11 @@ public class StatisticScreen : GuiScreen
 			//	Wait end level fx finish
 			if ((endLevelFx == null) || !endLevelFx.isPlaying)
 			{
-				ChangeState(eStatisticState.fadein);
+				// A level with a tasks form shows the results first; its tap calls LaunchAfterTask.
+				if (LevelTaskManager.instance == null)
+					ChangeState(eStatisticState.fadein);
+				else if (!LevelTaskManager.instance.IsShowForm)
+					LevelTaskManager.instance.ShowCompleteResult();
 			}
  		}
 

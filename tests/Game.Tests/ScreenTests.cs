@@ -141,4 +141,36 @@ public class ScreenTests
 		Assert.Equal(103, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gemSummary));
 		Assert.Empty(s.errors);
 	}
+
+	/// <summary>
+	/// Level3_1 holds the tasks form: the goals stop time until a tap that is not the touch held when
+	/// the form opened; at the end the results mark the time met and the gems missed; a tap goes on.
+	/// </summary>
+	[Fact]
+	public void TasksFormShowsGoalsBeforeTheRunAndResultsBeforeTheStatistics()
+	{
+		Session s = new Session(null);
+		s.Input("1 touch down 0 480 320\n20 touch up 0 480 320\n60 click 480 320\n400 click 480 320");
+		s.Load("Level3_1");
+		s.Run(59);
+		Transform form = LevelTaskManager.instance.formTransform;
+		Assert.Equal("Collect\n10 gems", form.Find("task1").GetComponent<TextMesh>().text);
+		Assert.Equal("Finish\nin 02 : 30", form.Find("task2").GetComponent<TextMesh>().text);
+		Assert.Equal(0, Time.timeScale);
+		Assert.Equal(100, PlayerController.instance.transform.position.x);
+		s.Run(90);
+		Assert.False(form.gameObject.active);
+		Assert.True(PlayerController.instance.transform.position.x > 100);
+		s.Run(250);
+		Assert.True(form.gameObject.active);
+		Assert.False(form.Find("task2").renderer.enabled);
+		Assert.Equal("complete", form.Find("task2/complete").GetComponent<TextMesh>().text);
+		Assert.Equal("incomplete", form.Find("task1/complete").GetComponent<TextMesh>().text);
+		Renderer back = StatisticScreen.instance.nodeList.backFillerRenderer;
+		Assert.Equal(1, back.material.color.a);
+		s.Run(10);
+		Assert.False(form.gameObject.active);
+		Assert.InRange(back.material.color.a, 0.1f, 0.9f);
+		Assert.Empty(s.errors);
+	}
 }
