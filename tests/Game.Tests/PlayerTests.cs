@@ -100,6 +100,9 @@ public class PlayerTests
 		s.Run(35);
 		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
 		s.Run(200);
+		// The unlock item's HUD line, shown for 3 s (two frames more for the slow motion at 290).
+		Assert.Equal(new[] { "[frame 1] hud unlock: none", "[frame 204] hud unlock: Unlock new concept art screen",
+			"[frame 296] hud unlock: none" }, s.trace.FindAll(t => t.Contains("] hud unlock: ")));
 		float top = -1000;
 		for (int i = 0; i < 60; i++)
 		{
