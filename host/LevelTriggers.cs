@@ -522,7 +522,10 @@ public static class LevelTriggers
 		Build.Anim(tree, 2.0f, "sway");
 		Build.Obj("Mesh", tree.transform).AddComponent<SkinnedMeshRenderer>().material = Build.Mat("tree");
 		trees.prefabList = new GameObject[] { tree };
-		trees.instances = new SkinnedInstanceEntity[] { Tree(3, 12, 800), Tree(20, 30, 2500), Tree(40, 60, 5000) };
+		trees.instances = new SkinnedInstanceEntity[] { Tree(3, 12, 800), Tree(20, 30, 2500), Tree(40, 60, 5000), Tree(50, 80, 6000) };
+		// A wall at 5500 that kills the running man; the camera goes on to the tree at 6000, so the
+		// respawn at the start drops it and builds each tree again.
+		level.path.nodes[5].keys = new Vector2[] { new Vector2(0, 20), new Vector2(500, 20), new Vector2(501, 320), new Vector2(1000, 320) };
 
 		// The player's form-switch effect lives a second; a switcher to the boar at 3600 starts it.
 		Build.Add<SpriteObject>("Sparkle", level.player.commonBehaviour.effectOfSkinSwitch.effectInstance.transform, 0, 60).material = Build.Mat("sparkle");
@@ -542,7 +545,7 @@ public static class LevelTriggers
 		w.Add("waterfall frame", 7, () => waterfall.curIndex.ToString());
 		w.Add("backdrop", () => backdrop.material.mainTexture.width + "x" + backdrop.material.mainTexture.height + " camera size " + backdropCam.orthographicSize);
 		w.Add("combined meshes", () => CombinedVertices(rocks));
-		w.Add("trees", () => Children(trees.transform));
+		w.Add("trees", () => Places(trees.transform));
 		w.Add("effect clones", () => Clones("SkinSwitchEffect(Clone)"));
 	}
 
@@ -583,14 +586,17 @@ public static class LevelTriggers
 		return s + " vertices";
 	}
 
-	static string Children(Transform t)
+	/// <summary>
+	/// The x of each child, or "none".
+	/// </summary>
+	static string Places(Transform t)
 	{
-		int n = 0;
+		string s = "";
 		foreach (Transform c in t)
 		{
-			n++;
+			s += (s == "" ? "" : ", ") + c.position.x;
 		}
-		return n.ToString();
+		return s == "" ? "none" : s;
 	}
 
 	static string Clones(string name)

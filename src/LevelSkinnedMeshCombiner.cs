@@ -95,6 +95,10 @@ public class LevelSkinnedMeshCombiner : MonoBehaviour {
 	
 	void ResetToX() {
 		oldCamGrid 		= -1;
-		visibleList.ClearList();
+		nextVisibleIndex= 0;
+		while( visibleList.GetListQuantity() > 0 ) {
+			MakeInvisible( visibleList.GetFirstSortable() as SkinnedInstanceEntity );
+			visibleList.ShiftNod();
+		}
 	}
 }

@@ -1454,6 +1454,7 @@ public class PlayerController : MonoBehaviour, ITargetController
 		DangerHelper.ResetToX(spawningX);
 		RestartObjectsList.ResetToX(spawningX);
 		LevelMeshCombiner.ResetAllToX();
+		LevelSkinnedMeshCombiner.ResetAllToX();
 
 		// Invalidates the path height cache, because the player has moved since the last lookup.
 		lastGetPathFrame = Time.frameCount - 1;
