@@ -91,7 +91,8 @@ public static class LevelDangers
 	{
 		EnemyArcher archer = Danger<EnemyArcher>("Archer", 2800, Box(80, 200), "idle", "attack", "death", "deathAlt");
 		Bone(archer.transform, "Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -90, 120);
-		EnemyBee bee = Danger<EnemyBee>("Bee", 3700, Sphere(40, 160), "idle", "prepare", "aiming", "attack", "death");
+		// Its sphere on the bee, 160 up: the dive takes it to the man's height 160 (the boar's 100).
+		EnemyBee bee = Danger<EnemyBee>("Bee", 3700, Sphere(40, 0), "idle", "prepare", "aiming", "attack", "death");
 		bee.transform.position += new Vector3(0, 160, 0);
 		bee.attackMovementSpeed = 1200;
 		bee.keepDistance = 500;

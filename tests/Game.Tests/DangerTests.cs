@@ -91,7 +91,7 @@ public class DangerTests
 	}
 
 	[Fact]
-	public void ArrowBouncesOffTheBoarWhoKillsArcherAndBeeAndOnlyASpeedingBoarBeatsTheFatman()
+	public void ArrowBouncesOffTheBoarWhoKillsArcherAndBeeTheBeeKillsTheManAndOnlyASpeedingBoarBeatsTheFatman()
 	{
 		Session s = Level("Level4_2", "85 key down B\n");
 		s.Run(166);
@@ -113,6 +113,12 @@ public class DangerTests
 	}
 
 	[Fact]
+		// The man again once the archer is down: the bee's dive meets him and kills him.
+		s = Level("Level4_2", "85 key down B\n175 key up B\n");
+		s.Run(300);
+		Assert.Equal(State.attack, Find<EnemyBee>("Bee").GetDangerState());
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
 	public void SpiderBombsAndAttacksTurnskinShootsAndTurnsCrawlerRunsDigsAndExplodes()
 	{
 		Session s = Level("Level5_1", "600 key down B\n625 key up B\n800 key down B\n");
