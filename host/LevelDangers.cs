@@ -49,9 +49,9 @@ public static class LevelDangers
 	}
 
 	/// <summary>
-	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, the
-	/// moving obstacle, a checkpoint, the obstacle, a checkpoint, the obstacle with a tied collider and a bomb
-	/// that waits for a touch.
+	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, a
+	/// checkpoint before the moving obstacle's entry (1400 short of it), the moving obstacle, a checkpoint,
+	/// the obstacle, a checkpoint, the obstacle with a tied collider and a bomb that waits for a touch.
 	/// </summary>
 	static void Dangers()
 	{
@@ -67,7 +67,7 @@ public static class LevelDangers
 		levitate.targetDeathType = PlayerDeathType.impact;
 		levitate.trackType = DangerLevitate.eTrackType.loop;
 		levitate.trackPoints = new DangerLevitate.TrackPoint[] { Point(0, 0, 0), Point(0, 150, 0.5f), Point(0, -150, 0.5f) };
-		CheckPoint(4300);
+		CheckPoint(4100);
 		DangerMovingObstacle moving = Danger<DangerMovingObstacle>("MovingObstacle", 5600, Sphere(80, 80), "idle", "bowl", "jump");
 		moving.movingSpeed = -400;
 		moving.movingMode = DangerMovingObstacle.eMoveMode.bowl;

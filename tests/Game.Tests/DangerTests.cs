@@ -55,10 +55,13 @@ public class DangerTests
 		Assert.True(moving.transform.position.x < 5600, "rolled in: " + moving.transform.position.x);
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		s.Run(90);
-		Assert.InRange(PlayerX, 4300, 4500);
-		// The eagle flies over the moving obstacle; each of the rest kills the man as he lands in
-		// front of it, and the eagle takes him over it from its checkpoint.
-		s.Run(180);
+		Assert.InRange(PlayerX, 4100, 4300);
+		// From the checkpoint before its entry the moving obstacle rolls in again and the eagle flies
+		// over it; each of the rest kills the man as he lands in front of it, and the eagle takes him
+		// over it from its checkpoint.
+		s.Run(60);
+		Assert.Equal(State.wait, moving.GetDangerState());
+		s.Run(140);
 		Assert.Equal(State.attack, Find<DangerObstacle>("Obstacle").GetDangerState());
 		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
 		s.Run(225);
@@ -110,15 +113,15 @@ public class DangerTests
 		Assert.Equal(State.destroy, Find<EnemyFatman>("Fatman").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
-	}
-
-	[Fact]
 		// The man again once the archer is down: the bee's dive meets him and kills him.
 		s = Level("Level4_2", "85 key down B\n175 key up B\n");
 		s.Run(300);
 		Assert.Equal(State.attack, Find<EnemyBee>("Bee").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
+	}
+
+	[Fact]
 	public void SpiderBombsAndAttacksTurnskinShootsAndTurnsCrawlerRunsDigsAndExplodes()
 	{
 		Session s = Level("Level5_1", "600 key down B\n625 key up B\n800 key down B\n");
