@@ -223,7 +223,8 @@ public class LevelBuilder
 		hud.buttonDown = HudButton("down", 75, 12);
 		hud.buttonPwrUpGhost = HudButton("ghost", 92, 88);
 		hud.preRenderedList = new InnerRenderingObject[0];
-		hud.postRenderedList = new InnerRenderingObject[0];
+		hud.ghostProgress = GhostProgress(t);
+		hud.postRenderedList = new InnerRenderingObject[] { hud.ghostProgress };
 		hud.messageString = new GuiGameHud.MessageString();
 		hud.messageString.textMesh = Build.Text("Message", t, 0, 200);
 		hud.messageString.textMesh.gameObject.active = false;
@@ -232,6 +233,7 @@ public class LevelBuilder
 		hud.berryBlinkMaterial = hud.berryPicture.material;
 		hud.scoreCounter = Build.Text("Score", t, 300, 280).gameObject.AddComponent<CounterUI>();
 		Build.Obj("HUDUnlockContent", t).AddComponent<GUIText>();
+		hud.levelProgress = LevelProgress(t);
 
 		hud.pauseScreen = Pause(t);
 		hud.levelCompleteScreen = Statistic(t);
@@ -239,6 +241,34 @@ public class LevelBuilder
 		powerUp.refAnimation = Build.Anim(powerUp.gameObject, 1.0f, "powerUpHelp");
 		hud.powerUpScreen = powerUp;
 		hud.qteScreen = Build.Add<ScreenQTE>("QteScreen", t, 0, 0);
+	}
+
+	/// <summary>
+	/// The level's progress bar at the top: a 400 by 20 back quad, whose size the bar takes.
+	/// </summary>
+	static ProgressBar LevelProgress(Transform hud)
+	{
+		ProgressBar bar = Build.Add<ProgressBar>("LevelProgress", hud, 0, 300);
+		MeshFilter back = Build.Obj("Back", bar.transform).AddComponent<MeshFilter>();
+		back.mesh.vertices = new Vector3[] { new Vector3(-200, -10, 0), new Vector3(-200, 10, 0), new Vector3(200, -10, 0), new Vector3(200, 10, 0) };
+		back.mesh.triangles = new int[] { 0, 1, 2, 1, 3, 2 };
+		Build.Quad(back.gameObject);
+		bar.backMesh = back;
+		bar.progressMaterial = Build.Mat("progress");
+		return bar;
+	}
+
+	/// <summary>
+	/// The ring over the ghost button: the banked gems towards the next ghost, and its text the
+	/// ghosts they buy.
+	/// </summary>
+	static ProgressOnButton GhostProgress(Transform hud)
+	{
+		ProgressOnButton ring = Build.Text("GhostProgress", hud, 0, 0).gameObject.AddComponent<ProgressOnButton>();
+		ring.buttonId = GuiGameHud.eButtonID.powerUpGhost;
+		ring.progressMaterial = Build.Mat("ghostProgress");
+		ring.backMaterial = Build.Mat("ghostBack");
+		return ring;
 	}
 
 	static GuiGameHud.ButtonParams HudButton(string name, float x, float y)

@@ -229,6 +229,15 @@ public class Session
 		if (hud != null)
 		{
 			s += " | hud " + hud.GetGuiState();
+			if (hud.levelProgress != null)
+			{
+				s += " progress " + F(hud.levelProgress.GetProgress());
+			}
+			if (hud.ghostProgress != null)
+			{
+				s += " | ghost " + hud.buttonPwrUpGhost.State() + " counter " + hud.ghostProgress.GetComponent<TextMesh>().text
+					+ " progress " + F(hud.ghostProgress.progressValue);
+			}
 		}
 		GameStatistic stat = Find<GameStatistic>();
 		if (stat != null && Find<GrassGifManager>() != null)

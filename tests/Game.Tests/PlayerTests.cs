@@ -178,6 +178,10 @@ public class PlayerTests
 		Session s = Level(ghost, 40);
 		s.Run(347);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
+		// 45 banked: the button shows disabled, its ring 45/50 with no ghost to count.
+		Assert.Equal(GuiGameHud.eButtonState.disabled, GuiGameHud.instance.buttonPwrUpGhost.State());
+		Assert.Equal("0", GuiGameHud.instance.ghostProgress.GetComponent<TextMesh>().text);
+		Assert.Equal(0.9f, GuiGameHud.instance.ghostProgress.progressValue);
 		s = Level(ghost, 60);
 		s.Run(347);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.powerUp, GuiGameHud.instance.GetGuiState());

@@ -30,6 +30,7 @@ public class StartTests
 		Assert.Equal(PathTimeline.instance.GetHeightByX(p.x), p.y, 0);
 		ScrollingCamera cam = (ScrollingCamera)Object.FindObjectOfType(typeof(ScrollingCamera));
 		Assert.InRange(cam.transform.position.x - p.x, 0, 400);
+		Assert.Equal(p.x / LevelAttributes.instance.bounds.xMax, GuiGameHud.instance.levelProgress.GetProgress(), 0.01);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
 		Assert.Empty(s.errors);
 	}
