@@ -396,7 +396,7 @@ public static class LevelDangers
 	/// What the editor's serializer gives a component: every null field of a [Serializable] class
 	/// holds a new instance, every null array is empty, strings are empty.
 	/// </summary>
-	static void Serialized(object obj, int depth)
+	public static void Serialized(object obj, int depth)
 	{
 		if (depth > 6)
 		{
@@ -404,7 +404,7 @@ public static class LevelDangers
 		}
 		foreach (FieldInfo f in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 		{
-			if (f.IsNotSerialized || f.IsInitOnly)
+			if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly)
 			{
 				continue;
 			}

@@ -46,14 +46,7 @@ public static class LevelPlayerJobs
 		DangerObstacle stump = Build.Add<DangerObstacle>("Stump", level.dangers.transform, 2600, 60);
 		stump.topBound = 100;
 		stump.bottomBound = 0;
-		stump.sounds = new DangerObject.SoundsList();
-		foreach (System.Reflection.FieldInfo f in typeof(DangerObject.SoundsList).GetFields())
-		{
-			f.SetValue(stump.sounds, new DangerObject.SoundDescriber());
-		}
-		stump.events = new DangerObject.DangerObjectEvents();
-		stump.events.death = Executors();
-		stump.events.attack = Executors();
+		LevelDangers.Serialized(stump, 0);
 		Box(stump.gameObject, new Vector3(60, 100, 200));
 		stump.posGrid = stump.CalculateGrid();
 		level.dangers.dangerList = Append(level.dangers.dangerList, stump);
@@ -85,13 +78,6 @@ public static class LevelPlayerJobs
 		box.size = size;
 		box.center = new Vector3(0, size.y * 0.5f, 0);
 		box.isTrigger = true;
-	}
-
-	static ExecutorsTimeFollowList Executors()
-	{
-		ExecutorsTimeFollowList list = new ExecutorsTimeFollowList();
-		list.executes = new ExecutorsTimeFollowList.ExecutionNode[0];
-		return list;
 	}
 
 	/// <summary>
