@@ -45,7 +45,7 @@ public static class LevelDangers
 		// The editor keeps the list sorted by entry point (DangerHelper's binary searches need it).
 		list.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
 		level.dangers.dangerList = list.ToArray();
-		level.dangers.gameObject.AddComponent<DangerTrace>().list = level.dangers.dangerList;
+		DangerTrace.Add(level.dangers.dangerList);
 	}
 
 	/// <summary>
@@ -441,63 +441,45 @@ public static class LevelDangers
 /// <summary>
 /// Host only: prints each state change of the level's dangers (and of the world evil) to the trace.
 /// </summary>
-public class DangerTrace : MonoBehaviour
+public static class DangerTrace
 {
-	public DangerObject[] list;
-	Dictionary<DangerObject, string[]> last = new Dictionary<DangerObject, string[]>();
-	string evil = "";
-
-	void LateUpdate()
+	public static void Add(DangerObject[] list)
 	{
+		LevelTriggers.Watch w = new GameObject("DangerTrace").AddComponent<LevelTriggers.Watch>();
 		foreach (DangerObject danger in list)
 		{
-			Trace(danger);
+			Add(w, danger, null);
 		}
-		// The dangers made while the level runs (the spider's bombs).
-		if (DangerHelper.tempDangersFolder != null)
+		// The dangers made while the level runs (the spider's bombs), added as they come by a value
+		// that never changes.
+		List<Transform> seen = new List<Transform>();
+		w.Add("", "", delegate
 		{
-			foreach (Transform t in DangerHelper.tempDangersFolder)
+			if (DangerHelper.tempDangersFolder != null)
 			{
-				Trace(t.GetComponent<DangerObject>());
+				foreach (Transform t in DangerHelper.tempDangersFolder)
+				{
+					DangerObject danger = t.GetComponent<DangerObject>();
+					if (danger != null && !seen.Contains(t))
+					{
+						seen.Add(t);
+						Add(w, danger, () => " at x " + danger.transform.position.x);
+					}
+				}
 			}
-		}
-		if (WorldEvil.instance != null)
-		{
-			string now = WorldEvilState();
-			if (now != evil)
-			{
-				Debug.Log("[frame " + Engine.frame + "] WorldEvil " + evil + " -> " + now);
-				evil = now;
-			}
-		}
+			return "";
+		}, null);
+		w.Add("WorldEvil", "", () => WorldEvil.instance != null ? WorldEvilState() : "", null);
 	}
 
 	/// <summary>
-	/// Prints what changed of a danger: its state, its arrow, the turnskin's model.
+	/// What changes of a danger: its state (and where, when at is given), its arrow, the turnskin's model.
 	/// </summary>
-	void Trace(DangerObject danger)
+	static void Add(LevelTriggers.Watch w, DangerObject danger, Func<string> at)
 	{
-		if (danger == null)
-		{
-			return;
-		}
-		string[] was;
-		if (!last.TryGetValue(danger, out was))
-		{
-			was = new string[] { DangerObject.eDangerObjectState.inactive.ToString(), null, null };
-			last[danger] = was;
-		}
-		string[] now = { danger.GetDangerState().ToString(), Arrow(danger), Model(danger) };
-		string[] what = { "", " arrow", " model" };
-		for (int i = 0; i < now.Length; i++)
-		{
-			if (now[i] != was[i])
-			{
-				Debug.Log("[frame " + Engine.frame + "] " + danger.name + what[i] + " " + was[i] + " -> " + now[i]
-					+ (i == 0 && Array.IndexOf(list, danger) < 0 ? " at x " + danger.transform.position.x : ""));
-				was[i] = now[i];
-			}
-		}
+		w.Add(danger.name, DangerObject.eDangerObjectState.inactive.ToString(), () => danger.GetDangerState().ToString(), at);
+		w.Add(danger.name + " arrow", null, () => Arrow(danger), null);
+		w.Add(danger.name + " model", null, () => Model(danger), null);
 	}
 
 	/// <summary>

@@ -59,13 +59,24 @@ public static class LevelTriggers
 	public class Watch : MonoBehaviour
 	{
 		public readonly List<KeyValuePair<string, Func<string>>> items = new List<KeyValuePair<string, Func<string>>>();
-		readonly Dictionary<string, string> last = new Dictionary<string, string>();
+		readonly Dictionary<int, string> last = new Dictionary<int, string>();
+		readonly Dictionary<int, Func<string>> changes = new Dictionary<int, Func<string>>();
 
 		readonly Dictionary<string, int> every = new Dictionary<string, int>();
 
 		public void Add(string label, Func<string> value)
 		{
 			items.Add(new KeyValuePair<string, Func<string>>(label, value));
+		}
+
+		/// <summary>
+		/// A value logged as "label was -> now" and what tail gives then (if any), from first on.
+		/// </summary>
+		public void Add(string label, string first, Func<string> value, Func<string> tail)
+		{
+			last[items.Count] = first;
+			changes[items.Count] = tail ?? (() => "");
+			Add(label, value);
 		}
 
 		/// <summary>
@@ -79,8 +90,10 @@ public static class LevelTriggers
 
 		void LateUpdate()
 		{
-			foreach (KeyValuePair<string, Func<string>> item in items)
+			// By index, as a value may add items (they are looked at in the same frame).
+			for (int i = 0; i < items.Count; i++)
 			{
+				KeyValuePair<string, Func<string>> item = items[i];
 				int n;
 				if (every.TryGetValue(item.Key, out n) && Engine.frame % n != 1)
 				{
@@ -88,10 +101,12 @@ public static class LevelTriggers
 				}
 				string v = item.Value();
 				string old;
-				if (!last.TryGetValue(item.Key, out old) || old != v)
+				if (!last.TryGetValue(i, out old) || old != v)
 				{
-					last[item.Key] = v;
-					Debug.Log("[frame " + Engine.frame + "] " + item.Key + ": " + v);
+					last[i] = v;
+					Func<string> tail;
+					Debug.Log("[frame " + Engine.frame + "] " + item.Key
+						+ (changes.TryGetValue(i, out tail) ? " " + old + " -> " + v + tail() : ": " + v));
 				}
 			}
 		}
