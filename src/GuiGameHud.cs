@@ -889,7 +889,8 @@ public class GuiGameHud : MonoBehaviour
                 }
             }
 
-            // In the joystick style the half the boar zone leaves free is the vertical stick.
+            // In the joystick style a touch on the left half of the screen, which is the boar's
+            // zone in other forms, is the vertical stick.
             if(GameInput.inputStyle == eInputStyle.eisJoystick && touchPos.x < (0.5f * guiScreenWidth))
             {
                 return eButtonID.vertical;
