@@ -32,15 +32,17 @@ public class PlayerTests
 	{
 		string hold = "100 touch down 0 900 500\n";
 		string release = "200 touch up 0 900 500\n215 touch down 0 100 500\n245 touch up 0 100 500\n";
+		string buttons = "130 touch down 1 720 224\n160 touch up 1 720 224\n161 touch down 1 720 76\n190 touch up 1 720 76\n";
 		string[] styles = {
-			"130 touch down 1 720 224\n160 touch up 1 720 224\n161 touch down 1 720 76\n190 touch up 1 720 76\n",
+			buttons,
 			"130 key down UpArrow\n160 key up UpArrow\n161 key down DownArrow\n190 key up DownArrow\n",
 			"130 touch down 1 300 300\n132 touch move 1 300 360\n160 touch move 1 300 200\n190 touch up 1 300 200\n",
 			"1 tilt 0 0 -1\n130 tilt 0.2955 0 -0.9553\n160 tilt -0.2955 0 -0.9553\n190 tilt 0 0 -1\n",
 			"1 tilt 0 0 -1\n130 tilt 0.2955 0 -0.9553\n160 tilt -0.2955 0 -0.9553\n190 tilt 0 0 -1\n",
+			buttons,
 		};
 		eInputStyle[] kinds = { eInputStyle.eisButton, eInputStyle.eisKeyboard, eInputStyle.eisJoystick,
-			eInputStyle.eisAcceleration, eInputStyle.eisAcceleration2 };
+			eInputStyle.eisAcceleration, eInputStyle.eisAcceleration2, eInputStyle.eisVirtualButtons };
 		try
 		{
 			for (int i = 0; i < kinds.Length; i++)
