@@ -8,10 +8,7 @@ namespace UnityEngine
 	{
 		Default = 0,
 		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8
+		Loop = 2
 	}
 
 	public class TrackedReference
@@ -25,9 +22,6 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		float clipLength;
-		public WrapMode wrapMode = WrapMode.Default;
-
-		public AnimationClip() {}
 
 		// Host only: a clip without curves, known by its name and length.
 		public AnimationClip(string name, float length)
@@ -36,7 +30,7 @@ namespace UnityEngine
 			clipLength = length;
 		}
 
-		public float length { get { return clipLength; } }
+		internal float length { get { return clipLength; } }
 	}
 
 	public class AnimationState : TrackedReference
@@ -45,16 +39,14 @@ namespace UnityEngine
 		public string name;
 		public bool enabled;
 		public int layer;
-		public float weight;
 		public float speed = 1f;
 		public float time;
 		public WrapMode wrapMode;
 
-		internal AnimationState(AnimationClip clip, string name, WrapMode wrapMode)
+		internal AnimationState(AnimationClip clip, string name)
 		{
 			this.clip = clip;
 			this.name = name;
-			this.wrapMode = wrapMode;
 		}
 
 		public float length { get { return clip != null ? clip.length : 0f; } }
@@ -80,16 +72,12 @@ namespace UnityEngine
 			switch (wrapMode)
 			{
 			case WrapMode.Loop:
-			case WrapMode.PingPong:
 				if (len > 0f)
 				{
 					time %= len;
 					if (time < 0f)
 						time += len;
 				}
-				break;
-			case WrapMode.ClampForever:
-				time = time < 0f ? 0f : len;
 				break;
 			default:
 				Stop();
@@ -102,20 +90,8 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 		public bool playAutomatically = true;
-		WrapMode animWrapMode = WrapMode.Default;
 		List<AnimationState> states = new List<AnimationState>();
 		bool autoPlayDone;
-
-		public WrapMode wrapMode
-		{
-			get { return animWrapMode; }
-			set
-			{
-				animWrapMode = value;
-				foreach (AnimationState s in States)
-					s.wrapMode = value;
-			}
-		}
 
 		// The default clip always has a state, as in the editor's animation list.
 		List<AnimationState> States
@@ -138,8 +114,7 @@ namespace UnityEngine
 			AnimationState old = Find(newName);
 			if (old != null)
 				states.Remove(old);
-			WrapMode mode = clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : animWrapMode;
-			states.Add(new AnimationState(clip, newName, mode));
+			states.Add(new AnimationState(clip, newName));
 		}
 
 		public AnimationState this[string name]
@@ -184,7 +159,6 @@ namespace UnityEngine
 				if (s != target)
 					s.Stop();
 			target.enabled = true;
-			target.weight = 1f;
 			return true;
 		}
 
@@ -202,14 +176,6 @@ namespace UnityEngine
 		{
 			autoPlayDone = true;
 			foreach (AnimationState s in States)
-				s.Stop();
-		}
-
-		public void Stop(string name)
-		{
-			autoPlayDone = true;
-			AnimationState s = this[name];
-			if (s != null)
 				s.Stop();
 		}
 

@@ -5,31 +5,19 @@ namespace UnityEngine
 	{
 		public float time;
 		public float value;
-		public float inTangent;
-		public float outTangent;
 
 		public Keyframe(float time, float value)
 		{
 			this.time = time;
 			this.value = value;
-			inTangent = 0f;
-			outTangent = 0f;
-		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time;
-			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
 		}
 	}
 
-	// Hermite between keys with their tangents (0 for Keyframe(time, value)), clamped outside.
+	// Hermite between keys with flat tangents (as Keyframe(time, value) gives), clamped outside.
 	[System.Serializable]
 	public sealed class AnimationCurve
 	{
-		public Keyframe[] keys;
+		Keyframe[] keys;
 
 		public AnimationCurve(params Keyframe[] keys)
 		{
@@ -55,8 +43,7 @@ namespace UnityEngine
 				return k1.value;
 			float s = (time - k0.time) / dt;
 			float s2 = s * s, s3 = s2 * s;
-			return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * k0.outTangent * dt
-				+ (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * k1.inTangent * dt;
+			return (2f * s3 - 3f * s2 + 1f) * k0.value + (-2f * s3 + 3f * s2) * k1.value;
 		}
 	}
 }

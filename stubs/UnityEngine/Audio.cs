@@ -4,8 +4,7 @@ namespace UnityEngine
 	public enum AudioRolloffMode
 	{
 		Logarithmic = 0,
-		Linear = 1,
-		Custom = 2
+		Linear = 1
 	}
 
 	public class AudioClip : Object
@@ -26,9 +25,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public float dopplerLevel = 1f;
 		public float panLevel = 1f;
@@ -111,7 +108,7 @@ namespace UnityEngine
 				deltaTime = -delay;
 				delay = 0f;
 			}
-			time += deltaTime * pitch;
+			time += deltaTime;
 			float len = clip.length;
 			if (time < len)
 				return;

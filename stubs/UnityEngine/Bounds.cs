@@ -14,41 +14,21 @@ namespace UnityEngine
 			m_Extents = size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 center { get { return m_Center; } }
+		public Vector3 extents { get { return m_Extents; } }
 		public Vector3 min { get { return m_Center - m_Extents; } }
 		public Vector3 max { get { return m_Center + m_Extents; } }
 
-		public bool Contains(Vector3 p)
+		internal bool Contains(Vector3 p)
 		{
 			Vector3 lo = min, hi = max;
 			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
 		}
 
-		public bool Intersects(Bounds b)
+		internal bool Intersects(Bounds b)
 		{
 			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
 			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-		}
-
-		public void Encapsulate(Vector3 p)
-		{
-			Vector3 lo = min, hi = max;
-			SetMinMax(new Vector3(Mathf.Min(lo.x, p.x), Mathf.Min(lo.y, p.y), Mathf.Min(lo.z, p.z)),
-				new Vector3(Mathf.Max(hi.x, p.x), Mathf.Max(hi.y, p.y), Mathf.Max(hi.z, p.z)));
-		}
-
-		public void Encapsulate(Bounds b)
-		{
-			Encapsulate(b.min);
-			Encapsulate(b.max);
-		}
-
-		void SetMinMax(Vector3 lo, Vector3 hi)
-		{
-			m_Extents = (hi - lo) * 0.5f;
-			m_Center = lo + m_Extents;
 		}
 
 		public bool IntersectRay(Ray ray)
@@ -58,7 +38,7 @@ namespace UnityEngine
 		}
 
 		// Slab test; distance is 0 when the origin is inside.
-		public bool IntersectRay(Ray ray, out float distance)
+		internal bool IntersectRay(Ray ray, out float distance)
 		{
 			Vector3 o = ray.origin, d = ray.direction, lo = min, hi = max;
 			float tMin = 0f, tMax = float.PositiveInfinity;

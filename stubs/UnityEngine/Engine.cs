@@ -10,7 +10,7 @@ namespace UnityEngine
 		public static bool quitRequested;
 		public static int frame;
 		public static string sceneName = "";
-		public static int sceneIndex = -1;
+		internal static int sceneIndex = -1;
 		public static Action<string> onLog = DefaultLog;
 		public static Action<string, int> onSceneLoaded;
 		public static List<string> errors = new List<string>();

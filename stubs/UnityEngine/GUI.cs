@@ -3,9 +3,7 @@ namespace UnityEngine
 {
 	public enum ScaleMode
 	{
-		StretchToFill = 0,
-		ScaleAndCrop = 1,
-		ScaleToFit = 2
+		StretchToFill = 0
 	}
 
 	public class GUIStyleState
@@ -15,7 +13,6 @@ namespace UnityEngine
 
 	public class GUIStyle
 	{
-		public string name = "";
 		public GUIStyleState normal = new GUIStyleState();
 		public GUIStyleState active = new GUIStyleState();
 
@@ -23,16 +20,13 @@ namespace UnityEngine
 
 		public GUIStyle(GUIStyle other)
 		{
-			name = other.name;
 			normal.background = other.normal.background;
 			active.background = other.active.background;
 		}
 
 		public static implicit operator GUIStyle(string str)
 		{
-			GUIStyle style = new GUIStyle();
-			style.name = str;
-			return style;
+			return new GUIStyle();
 		}
 	}
 

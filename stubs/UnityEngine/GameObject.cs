@@ -29,7 +29,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 
 		// Unity 4's obsolete `active`: reads activeInHierarchy, writes SetActive.
 		public bool active

@@ -14,7 +14,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId;
+		internal int fingerId;
 		public Vector2 position;
 		public Vector2 deltaPosition;
 		public TouchPhase phase;
@@ -22,22 +22,14 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
 		Escape = 27,
 		Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		B = 98,
+		E = 101,
+		G = 103,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
-		LeftArrow = 276,
-		RightShift = 303,
-		LeftShift = 304,
-		RightControl = 305,
-		LeftControl = 306,
 		Menu = 319
 	}
 

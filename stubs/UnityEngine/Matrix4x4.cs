@@ -10,7 +10,7 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public float this[int row, int column]
+		internal float this[int row, int column]
 		{
 			get { return this[row + column * 4]; }
 			set { this[row + column * 4] = value; }
@@ -29,7 +29,7 @@ namespace UnityEngine
 					default: throw new System.IndexOutOfRangeException("Invalid matrix index!");
 				}
 			}
-			set
+			internal set
 			{
 				switch (index)
 				{
@@ -54,7 +54,7 @@ namespace UnityEngine
 
 		public Vector4 GetColumn(int i)
 		{
-			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
+			return new Vector4 { x = this[0, i], y = this[1, i], z = this[2, i], w = this[3, i] };
 		}
 
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
@@ -76,14 +76,6 @@ namespace UnityEngine
 			return new Vector3(x * w, y * w, z * w);
 		}
 
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			float r00, r01, r02, r10, r11, r12, r20, r21, r22;
@@ -99,52 +91,6 @@ namespace UnityEngine
 		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			this = TRS(pos, q, s);
-		}
-
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				// Gauss-Jordan with partial pivoting; zero matrix when singular.
-				double[,] a = new double[4, 8];
-				for (int r = 0; r < 4; r++)
-				{
-					for (int c = 0; c < 4; c++)
-						a[r, c] = this[r, c];
-					a[r, 4 + r] = 1.0;
-				}
-				for (int c = 0; c < 4; c++)
-				{
-					int p = c;
-					for (int r = c + 1; r < 4; r++)
-						if (System.Math.Abs(a[r, c]) > System.Math.Abs(a[p, c]))
-							p = r;
-					if (System.Math.Abs(a[p, c]) < 1e-12)
-						return new Matrix4x4();
-					if (p != c)
-						for (int k = 0; k < 8; k++)
-						{
-							double t = a[c, k]; a[c, k] = a[p, k]; a[p, k] = t;
-						}
-					double d = a[c, c];
-					for (int k = 0; k < 8; k++)
-						a[c, k] /= d;
-					for (int r = 0; r < 4; r++)
-					{
-						if (r == c)
-							continue;
-						double f = a[r, c];
-						if (f != 0.0)
-							for (int k = 0; k < 8; k++)
-								a[r, k] -= f * a[c, k];
-					}
-				}
-				Matrix4x4 m = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-					for (int c = 0; c < 4; c++)
-						m[r, c] = (float)a[r, 4 + c];
-				return m;
-			}
 		}
 
 		public override string ToString()

@@ -6,14 +6,11 @@ namespace UnityEngine
 	public enum CollisionFlags
 	{
 		None = 0,
-		CollidedSides = 1,
-		CollidedAbove = 2,
-		CollidedBelow = 4
+		CollidedAbove = 2
 	}
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
 		public bool isTrigger;
 
 		// World-space box around the shape.
@@ -49,12 +46,7 @@ namespace UnityEngine
 			hitInfo = new RaycastHit();
 			Bounds b = bounds;
 			float d;
-			if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > distance)
-				return false;
-			hitInfo.point = ray.GetPoint(d);
-			hitInfo.distance = d;
-			hitInfo.collider = this;
-			return true;
+			return !b.Contains(ray.origin) && b.IntersectRay(ray, out d) && d <= distance;
 		}
 	}
 
@@ -126,7 +118,7 @@ namespace UnityEngine
 			foreach (Component c in Engine.SceneComponents(true))
 			{
 				Collider col = c as Collider;
-				if (col != null && col.enabled)
+				if (col != null)
 					list.Add(col);
 			}
 			return list;

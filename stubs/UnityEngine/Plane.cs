@@ -6,12 +6,6 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 
-		public Plane(Vector3 inNormal, Vector3 inPoint)
-		{
-			normal = inNormal.normalized;
-			distance = -Vector3.Dot(normal, inPoint);
-		}
-
 		public float GetDistanceToPoint(Vector3 inPt) { return Vector3.Dot(normal, inPt) + distance; }
 	}
 }

@@ -4,15 +4,6 @@ namespace UnityEngine
 	public sealed class Random
 	{
 		static System.Random rng = new System.Random();
-		static int s_Seed;
-
-		// Reseeds the generator (host and tests, for repeatable runs).
-		public static int seed
-		{
-			get { return s_Seed; }
-			set { s_Seed = value; rng = new System.Random(value); }
-		}
-
 		// 0..1 inclusive.
 		public static float value { get { return rng.Next(0x1000001) / (float)0x1000000; } }
 

@@ -5,16 +5,13 @@ namespace UnityEngine
 {
 	public enum FilterMode
 	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
+		Bilinear = 1
 	}
 
 	public enum TextureFormat
 	{
 		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5
+		RGBA32 = 4
 	}
 
 	public class Shader : Object
@@ -76,7 +73,7 @@ namespace UnityEngine
 			textures["_MainTex"] = null;
 		}
 
-		public Material(Material source)
+		internal Material(Material source)
 		{
 			name = source.name;
 			shader = source.shader;
@@ -102,11 +99,11 @@ namespace UnityEngine
 			return colors.ContainsKey(propertyName) || floats.ContainsKey(propertyName) || textures.ContainsKey(propertyName);
 		}
 
-		public void SetColor(string propertyName, Color value) { colors[propertyName] = value; }
+		internal void SetColor(string propertyName, Color value) { colors[propertyName] = value; }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public void SetTexture(string propertyName, Texture value) { textures[propertyName] = value; }
 
-		public Color GetColor(string propertyName)
+		internal Color GetColor(string propertyName)
 		{
 			Color c;
 			return colors.TryGetValue(propertyName, out c) ? c : new Color(0f, 0f, 0f, 0f);
@@ -118,7 +115,7 @@ namespace UnityEngine
 			return floats.TryGetValue(propertyName, out f) ? f : 0f;
 		}
 
-		public Texture GetTexture(string propertyName)
+		internal Texture GetTexture(string propertyName)
 		{
 			Texture t;
 			return textures.TryGetValue(propertyName, out t) ? t : null;
@@ -138,7 +135,7 @@ namespace UnityEngine
 		Material[] shared = new Material[0];
 		Material[] owned = new Material[0];
 
-		public Material[] sharedMaterials
+		internal Material[] sharedMaterials
 		{
 			get { return (Material[])shared.Clone(); }
 			set
@@ -200,7 +197,6 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public bool updateWhenOffscreen;
-		public Mesh sharedMesh;
 	}
 
 	public struct CombineInstance
@@ -244,7 +240,6 @@ namespace UnityEngine
 
 		public Color[] colors
 		{
-			get { return (Color[])meshColors.Clone(); }
 			set { meshColors = value != null ? (Color[])value.Clone() : new Color[0]; }
 		}
 
@@ -252,7 +247,6 @@ namespace UnityEngine
 
 		public int subMeshCount
 		{
-			get { return subMeshes.Count; }
 			set
 			{
 				while (subMeshes.Count > value && subMeshes.Count > 1)
@@ -265,13 +259,6 @@ namespace UnityEngine
 		// All submeshes together; setting makes one submesh and recalculates the bounds.
 		public int[] triangles
 		{
-			get
-			{
-				List<int> all = new List<int>();
-				foreach (int[] t in subMeshes)
-					all.AddRange(t);
-				return all.ToArray();
-			}
 			set
 			{
 				subMeshes = new List<int[]> { value != null ? (int[])value.Clone() : new int[0] };
@@ -286,7 +273,7 @@ namespace UnityEngine
 
 		public void SetTriangles(int[] triangles, int submesh)
 		{
-			subMeshCount = System.Math.Max(subMeshCount, submesh + 1);
+			subMeshCount = System.Math.Max(subMeshes.Count, submesh + 1);
 			subMeshes[submesh] = triangles != null ? (int[])triangles.Clone() : new int[0];
 		}
 
@@ -314,17 +301,12 @@ namespace UnityEngine
 			bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
 		}
 
+		// Into one submesh.
 		public void CombineMeshes(CombineInstance[] combine)
-		{
-			CombineMeshes(combine, true);
-		}
-
-		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
 		{
 			List<Vector3> verts = new List<Vector3>();
 			List<Vector2> uvs = new List<Vector2>();
 			List<Color> cols = new List<Color>();
-			List<int[]> subs = new List<int[]>();
 			List<int> merged = new List<int>();
 			bool anyUv = false, anyColor = false;
 			foreach (CombineInstance ci in combine)
@@ -343,20 +325,13 @@ namespace UnityEngine
 				anyUv |= m.meshUv.Length > 0;
 				anyColor |= m.meshColors.Length > 0;
 				int[] tris = ci.subMeshIndex < m.subMeshes.Count ? m.subMeshes[ci.subMeshIndex] : new int[0];
-				int[] moved = new int[tris.Length];
-				for (int i = 0; i < tris.Length; i++)
-					moved[i] = tris[i] + offset;
-				if (mergeSubMeshes)
-					merged.AddRange(moved);
-				else
-					subs.Add(moved);
+				foreach (int i in tris)
+					merged.Add(i + offset);
 			}
-			if (mergeSubMeshes || subs.Count == 0)
-				subs = new List<int[]> { merged.ToArray() };
 			meshVertices = verts.ToArray();
 			meshUv = anyUv ? uvs.ToArray() : new Vector2[0];
 			meshColors = anyColor ? cols.ToArray() : new Color[0];
-			subMeshes = subs;
+			subMeshes = new List<int[]> { merged.ToArray() };
 			RecalculateBounds();
 		}
 	}
@@ -414,7 +389,6 @@ namespace UnityEngine
 		}
 
 		public byte[] bytes { get { return data; } }
-		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
 	}
 
 	public class TextMesh : Component
@@ -436,19 +410,15 @@ namespace UnityEngine
 					fontMaterial = new Material((Shader)null);
 				return fontMaterial;
 			}
-			set { fontMaterial = value; }
 		}
 	}
 
 	public class ParticleSystem : Component
 	{
 		public float time;
-		bool playing;
 
-		public bool isPlaying { get { return playing; } }
-
-		public void Play() { playing = true; }
-		public void Stop() { playing = false; }
+		public void Play() {}
+		public void Stop() {}
 		public void Clear() {}
 	}
 
