@@ -45,13 +45,13 @@ public static class LevelDangers
 		// The editor keeps the list sorted by entry point (DangerHelper's binary searches need it).
 		list.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
 		level.dangers.dangerList = list.ToArray();
-		level.dangers.gameObject.AddComponent<DangerTrace>().list = level.dangers.dangerList;
+		DangerTrace.Add(level.dangers.dangerList);
 	}
 
 	/// <summary>
-	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, the
-	/// moving obstacle, a checkpoint, the obstacle, a checkpoint, the obstacle with a tied collider and a bomb
-	/// that waits for a touch.
+	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, a
+	/// checkpoint before the moving obstacle's entry (1400 short of it), the moving obstacle, a checkpoint,
+	/// the obstacle, a checkpoint, the obstacle with a tied collider and a bomb that waits for a touch.
 	/// </summary>
 	static void Dangers()
 	{
@@ -67,7 +67,7 @@ public static class LevelDangers
 		levitate.targetDeathType = PlayerDeathType.impact;
 		levitate.trackType = DangerLevitate.eTrackType.loop;
 		levitate.trackPoints = new DangerLevitate.TrackPoint[] { Point(0, 0, 0), Point(0, 150, 0.5f), Point(0, -150, 0.5f) };
-		CheckPoint(4300);
+		CheckPoint(4100);
 		DangerMovingObstacle moving = Danger<DangerMovingObstacle>("MovingObstacle", 5600, Sphere(80, 80), "idle", "bowl", "jump");
 		moving.movingSpeed = -400;
 		moving.movingMode = DangerMovingObstacle.eMoveMode.bowl;
@@ -91,7 +91,8 @@ public static class LevelDangers
 	{
 		EnemyArcher archer = Danger<EnemyArcher>("Archer", 2800, Box(80, 200), "idle", "attack", "death", "deathAlt");
 		Bone(archer.transform, "Root/Hips_Joint/Spine/Root_Arm_n_Head/Arm_Left/Elbow_Left/Hand_Left/Bow/Arrow", -90, 120);
-		EnemyBee bee = Danger<EnemyBee>("Bee", 3700, Sphere(40, 160), "idle", "prepare", "aiming", "attack", "death");
+		// Its sphere on the bee, 160 up: the dive takes it to the man's height 160 (the boar's 100).
+		EnemyBee bee = Danger<EnemyBee>("Bee", 3700, Sphere(40, 0), "idle", "prepare", "aiming", "attack", "death");
 		bee.transform.position += new Vector3(0, 160, 0);
 		bee.attackMovementSpeed = 1200;
 		bee.keepDistance = 500;
@@ -395,7 +396,7 @@ public static class LevelDangers
 	/// What the editor's serializer gives a component: every null field of a [Serializable] class
 	/// holds a new instance, every null array is empty, strings are empty.
 	/// </summary>
-	static void Serialized(object obj, int depth)
+	public static void Serialized(object obj, int depth)
 	{
 		if (depth > 6)
 		{
@@ -403,7 +404,7 @@ public static class LevelDangers
 		}
 		foreach (FieldInfo f in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 		{
-			if (f.IsNotSerialized || f.IsInitOnly)
+			if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly)
 			{
 				continue;
 			}
@@ -440,63 +441,45 @@ public static class LevelDangers
 /// <summary>
 /// Host only: prints each state change of the level's dangers (and of the world evil) to the trace.
 /// </summary>
-public class DangerTrace : MonoBehaviour
+public static class DangerTrace
 {
-	public DangerObject[] list;
-	Dictionary<DangerObject, string[]> last = new Dictionary<DangerObject, string[]>();
-	string evil = "";
-
-	void LateUpdate()
+	public static void Add(DangerObject[] list)
 	{
+		LevelTriggers.Watch w = new GameObject("DangerTrace").AddComponent<LevelTriggers.Watch>();
 		foreach (DangerObject danger in list)
 		{
-			Trace(danger);
+			Add(w, danger, null);
 		}
-		// The dangers made while the level runs (the spider's bombs).
-		if (DangerHelper.tempDangersFolder != null)
+		// The dangers made while the level runs (the spider's bombs), added as they come by a value
+		// that never changes.
+		List<Transform> seen = new List<Transform>();
+		w.Add("", "", delegate
 		{
-			foreach (Transform t in DangerHelper.tempDangersFolder)
+			if (DangerHelper.tempDangersFolder != null)
 			{
-				Trace(t.GetComponent<DangerObject>());
+				foreach (Transform t in DangerHelper.tempDangersFolder)
+				{
+					DangerObject danger = t.GetComponent<DangerObject>();
+					if (danger != null && !seen.Contains(t))
+					{
+						seen.Add(t);
+						Add(w, danger, () => " at x " + danger.transform.position.x);
+					}
+				}
 			}
-		}
-		if (WorldEvil.instance != null)
-		{
-			string now = WorldEvilState();
-			if (now != evil)
-			{
-				Debug.Log("[frame " + Engine.frame + "] WorldEvil " + evil + " -> " + now);
-				evil = now;
-			}
-		}
+			return "";
+		}, null);
+		w.Add("WorldEvil", "", () => WorldEvil.instance != null ? WorldEvilState() : "", null);
 	}
 
 	/// <summary>
-	/// Prints what changed of a danger: its state, its arrow, the turnskin's model.
+	/// What changes of a danger: its state (and where, when at is given), its arrow, the turnskin's model.
 	/// </summary>
-	void Trace(DangerObject danger)
+	static void Add(LevelTriggers.Watch w, DangerObject danger, Func<string> at)
 	{
-		if (danger == null)
-		{
-			return;
-		}
-		string[] was;
-		if (!last.TryGetValue(danger, out was))
-		{
-			was = new string[] { DangerObject.eDangerObjectState.inactive.ToString(), null, null };
-			last[danger] = was;
-		}
-		string[] now = { danger.GetDangerState().ToString(), Arrow(danger), Model(danger) };
-		string[] what = { "", " arrow", " model" };
-		for (int i = 0; i < now.Length; i++)
-		{
-			if (now[i] != was[i])
-			{
-				Debug.Log("[frame " + Engine.frame + "] " + danger.name + what[i] + " " + was[i] + " -> " + now[i]
-					+ (i == 0 && Array.IndexOf(list, danger) < 0 ? " at x " + danger.transform.position.x : ""));
-				was[i] = now[i];
-			}
-		}
+		w.Add(danger.name, DangerObject.eDangerObjectState.inactive.ToString(), () => danger.GetDangerState().ToString(), at);
+		w.Add(danger.name + " arrow", null, () => Arrow(danger), null);
+		w.Add(danger.name + " model", null, () => Model(danger), null);
 	}
 
 	/// <summary>
