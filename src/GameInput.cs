@@ -124,6 +124,11 @@ public class GameInput : MonoBehaviour
 		if (hud != null)
 		{
 			hud.HideButton(btnId, hideFlag);
+			// A shown power-up button is disabled again while too few gems are banked for the ghost.
+			if (!hideFlag && btnId == eGameInputButton.powerUp)
+			{
+				GuiGameHud.UpdateCrystalProgress();
+			}
 		}
 	}
 

@@ -194,6 +194,7 @@ public class PlayerTests
 		Assert.Equal(EPlayerSkin.Ghost, Skin);
 		Assert.Equal(60 + 5 - 50, Count(GameStatistic.eStatisticItem.gemSummary));
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
+		Assert.Equal(GuiGameHud.eButtonState.disabled, GuiGameHud.instance.buttonPwrUpGhost.State());
 		float lowest = 1000;
 		while (X < 5700)
 		{
