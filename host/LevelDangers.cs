@@ -445,7 +445,7 @@ public static class DangerTrace
 {
 	public static void Add(DangerObject[] list)
 	{
-		LevelTriggers.Watch w = new GameObject("DangerTrace").AddComponent<LevelTriggers.Watch>();
+		LevelTriggers.Watch w = LevelTriggers.NewWatch();
 		foreach (DangerObject danger in list)
 		{
 			Add(w, danger, null);

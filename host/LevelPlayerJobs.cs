@@ -31,7 +31,7 @@ public static class LevelPlayerJobs
 		items.Add(Build.Bonus<UnlockItem>("UnlockItem", 1800, 60));
 		// The HUD line the unlock item shows, logged as it comes and goes.
 		GUIText unlock = level.hud.transform.Find("HUDUnlockContent").GetComponent<GUIText>();
-		new GameObject("Watch").AddComponent<LevelTriggers.Watch>().Add("hud unlock", () => unlock.gameObject.active ? unlock.text : "none");
+		LevelTriggers.NewWatch().Add("hud unlock", () => unlock.gameObject.active ? unlock.text : "none");
 		HerbalSeed seed2 = Build.Bonus<HerbalSeed>("Seed2", 2300, 60);
 		seed2.herbariumName = "herbal3";
 		items.Add(seed2);

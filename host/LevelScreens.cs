@@ -57,7 +57,7 @@ public static class LevelScreens
 		}
 		manager.incompleteFontMaterial = Build.Mat("incompleteFont");
 		Transform form = Build.Obj("TasksForm", level.hud.transform).transform;
-		LevelTriggers.Watch watch = Build.Add<LevelTriggers.Watch>("TasksWatch", null, 0, 0);
+		LevelTriggers.Watch watch = LevelTriggers.NewWatch();
 		for (int i = 1; i <= 3; i++)
 		{
 			TextMesh task = Build.Text("task" + i, form, 0, 200 - 100 * i);

@@ -112,7 +112,7 @@ public static class LevelTriggers
 		}
 	}
 
-	static Watch NewWatch()
+	public static Watch NewWatch()
 	{
 		return new GameObject("Watch").AddComponent<Watch>();
 	}
