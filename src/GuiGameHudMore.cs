@@ -578,7 +578,7 @@ public class PowerUpScreen : GuiScreen
         // it is already far enough right; otherwise the screen closes.
         if (timeout >= 0f && (Time.realtimeSinceStartup - startRealTime) >= timeout)
         {
-            if (touchIndex < 0 || !CheckPowerUpOn(GetTouchPoint(touchIndex)))
+            if (touchIndex < 0 || touchIndex >= Input.touchCount || !CheckPowerUpOn(GetTouchPoint(touchIndex)))
             {
                 StopShow();
             }
@@ -610,8 +610,11 @@ public class PowerUpScreen : GuiScreen
             else if (IsTouchEnd(touchIndex))
             {
                 // A finished touch that was not a swipe just clears tracking, so a new touch can
-                // start.
-                CheckPowerUpOn(GetTouchPoint(touchIndex));
+                // start. A lifted finger can leave the index past the touches: nothing to check then.
+                if (touchIndex < Input.touchCount)
+                {
+                    CheckPowerUpOn(GetTouchPoint(touchIndex));
+                }
                 touchIndex = -1;
             }
         }

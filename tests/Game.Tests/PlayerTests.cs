@@ -210,5 +210,12 @@ public class PlayerTests
 		Assert.Equal(EPlayerSkin.Man, Skin);
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
+		// A finger resting since before the screen lifts while the next one is tracked (index 1): the
+		// tracking ends, and a fresh swipe buys the ghost.
+		s = Level(ghost.Substring(0, ghost.IndexOf("345 ")) + "343 touch down 1 480 320\n345 click 883 563\n350 touch down 0 300 300\n"
+			+ "351 touch up 1 480 320\n353 touch up 0 300 300\n356 touch down 0 300 300\n358 touch move 0 450 300\n359 touch up 0 450 300\n", 60);
+		s.Run(362);
+		Assert.Equal(EPlayerSkin.Ghost, Skin);
+		Assert.Empty(s.errors);
 	}
 }
