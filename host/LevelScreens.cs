@@ -1,5 +1,5 @@
 // What the levels hold for what the pause, level-complete, achievement and tutorial jobs need (jobs 22 to 25).
-// Tutorial (3): the tutorial processor and its hints.
+// Tutorial (3): the tutorial processor and its hints; a checkpoint, and a wall past the power-up hint.
 // Level1_3 (6) and Level1_4 (7): score points worth three stars; Level1_3 also a gem and just after it an
 // encounter trigger, so when the gem wins an achievement the encounter waits its turn.
 // Level3_1 (12): the level tasks form, its goals before the start and their results at the end, and a
@@ -114,6 +114,13 @@ public static class LevelScreens
 		processor.beginCrystalQuantity = 3;
 		processor.beginCrystalMessage = Hint<TutorialMessage>("HintGems", null, hud, TutorialMessage.eBreakTutorialType.touchScreen);
 		Hint<TutorialMessage>("HintPowerUp", 3200, hud, TutorialMessage.eBreakTutorialType.powerUp);
+
+		// A checkpoint past the gems, and past the power-up hint a wall that kills the man: back at the
+		// checkpoint he meets that hint again.
+		CheckPoint point = Build.Trigger<CheckPoint>("CheckPoint", 2300);
+		Build.Anim(Build.Obj("Flag", point.transform), 1.0f, "checkpoint", "spawn");
+		point.sound = Build.Sound("checkpoint");
+		level.path.nodes[3].keys = new Vector2[] { new Vector2(0, 60), new Vector2(400, 20), new Vector2(401, 320), new Vector2(1000, 320) };
 	}
 
 	/// <summary>

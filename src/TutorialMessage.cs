@@ -245,9 +245,10 @@ public class TutorialMessage : MonoBehaviour
                 break;
             case eBreakTutorialType.powerUpSliding:
                 // Never returns true; it only stops updating once the HUD has left the power-up
-                // state.
+                // state, and is the power-up hint again for the next entry of its trigger.
                 if (GuiGameHud.instance.GetGuiState() != GuiGameHud.eGuiGameHudState.powerUp) {
                     isUpdating = false;
+                    breakAction = eBreakTutorialType.powerUp;
                     if (helpMessageText != null) {
                         helpMessageText.SetActiveRecursively(false);
                     }

@@ -110,7 +110,9 @@ public class ScreenTests
 	public void TutorialHintsPauseShowTheirControlAndGoOnAfterTheInputTheyAsk()
 	{
 		Session s = new Session(null);
-		s.Input("150 click 680 320\n230 touch down 0 200 300\n240 touch up 0 200 300\n330 click 480 500\n360 click 480 500");
+		s.Input("150 click 680 320\n230 touch down 0 200 300\n240 touch up 0 200 300\n330 click 480 500\n360 click 480 500\n"
+			+ "470 click 883 563\n480 touch down 0 300 300\n482 touch move 0 450 300\n483 touch up 0 450 300\n"
+			+ "670 click 883 563\n680 touch down 0 300 300\n682 touch move 0 450 300\n683 touch up 0 450 300");
 		PlayerPrefs.SetInt("CrystalSummary", 100);
 		s.Load("Tutorial");
 		s.Run(100);
@@ -139,6 +141,17 @@ public class ScreenTests
 		s.Run(40);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.tutorial, Hud());
 		Assert.Equal(103, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gemSummary));
+		// With the ghost taken away (as a skin trigger does) the ghost button and a swipe close the
+		// hint with no ghost; the wall at 3400 kills the man, and back at the checkpoint (2300) he
+		// meets the hint again: its ghost button shows, and buys the ghost the respawn gave back.
+		LevelAttributes.instance.skinEnabled[(int)EPlayerSkin.Ghost] = false;
+		s.Run(200);
+		Assert.Equal(1, GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.deathCount));
+		Assert.Equal(GuiGameHud.eGuiGameHudState.tutorial, Hud());
+		Assert.False(GameInput.IsHiddenButton(eGameInputButton.powerUp));
+		s.Run(25);
+		Assert.Equal(EPlayerSkin.Ghost, LevelAttributes.instance.PlayerSkin);
+		Assert.Equal(1, Time.timeScale);
 		Assert.Empty(s.errors);
 	}
 
