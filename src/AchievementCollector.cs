@@ -6,7 +6,8 @@ using UnityEngine;
 /// </summary>
 public class AchievementCollector : MonoBehaviour {
 	/// <summary>
-	/// Set in Awake; the static entry points return early or skip work while this is null.
+	/// Set in Awake, and cleared there when the scene has no AchievementSystem; the static entry
+	/// points return early or skip work while this is null.
 	/// </summary>
 	private static AchievementCollector achCollector;
 	
@@ -27,14 +28,15 @@ public class AchievementCollector : MonoBehaviour {
 	private static AchievementSystem achSystem = null;
 
 	/// <summary>
-	/// With no AchievementSystem in the scene the component disables itself, so Update never calls
-	/// into a null achSystem.
+	/// With no AchievementSystem in the scene the component disables itself and unregisters, so
+	/// neither Update nor the static entry points call into a null achSystem.
 	/// </summary>
 	void Awake() {
 		achCollector = this;
 		achSystem = AchievementSystem.Instance();
 		if (!achSystem) {
 			enabled = false;
+			achCollector = null;
 		}
 	}
 	
@@ -102,6 +104,9 @@ public class AchievementCollector : MonoBehaviour {
 	/// Called on level completion; every check here reads the state of the level just finished.
 	/// </summary>
 	public static void CompleteLevelCheck() {
+		if (!achCollector) {
+			return;
+		}
 		switch (Application.loadedLevel) {
 			case 16:
 				if (GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.deathCount) == 0) {
@@ -254,7 +259,7 @@ public class AchievementCollector : MonoBehaviour {
 	/// </summary>
 	public static void AddGrassSeed(int seedIdx) {
 		GrassGifManager man = GrassGifManager.instance;
-		if (man && man.herbals[GrassGifManager.superGrassIndex].isTaken) {
+		if (achCollector && man && man.herbals[GrassGifManager.superGrassIndex].isTaken) {
 			achSystem.ReachAchievement (AchievementSystem.eAchievementID.ach_herbalist);
 		}
 	}

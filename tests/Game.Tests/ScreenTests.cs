@@ -104,6 +104,19 @@ public class ScreenTests
 		Assert.Equal("Amenti Kara", popup.refText.text);
 		Assert.True(popup.gameObject.active);
 		Assert.Empty(s.errors);
+		// The same level with the collector and no achievement system, finished with five stars in
+		// all: the level's end wins nothing, and its stars are saved.
+		s = new Session(null);
+		Engine.RegisterScene("Level1_3 without pop-up", 6, delegate
+		{
+			LevelBuilder.Make(6);
+			((AchievementSystem)Object.FindObjectOfType(typeof(AchievementSystem))).gameObject.active = false;
+		});
+		PlayerPrefs.SetInt("level1_0_stars", 2);
+		s.Load("Level1_3 without pop-up");
+		s.Run(880);
+		Assert.Equal(3, PlayerPrefs.GetInt("level1_2_stars", -1));
+		Assert.Empty(s.errors);
 	}
 
 	[Fact]
