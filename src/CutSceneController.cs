@@ -195,12 +195,14 @@ public class CutSceneController : MonoBehaviour {
         if (_singleton.cutScenes!=null && _singleton.cutScenes.Length>0) {
             _singleton.timeFollow = 0;
             _singleton.curSceneIndex = 0;
-            _singleton.cutScenes[_singleton.curSceneIndex].sceneAni.Play();
+            if (_singleton.cutScenes[_singleton.curSceneIndex].sceneAni) {
+                _singleton.cutScenes[_singleton.curSceneIndex].sceneAni.Play();
+            }
         }
         IngameVideoPlayer.PlayMovie("intro");
     }
     public static void StopCutScene() {
-        if (_singleton.cutScenes!=null && _singleton.curSceneIndex<_singleton.cutScenes.Length) {
+        if (_singleton.cutScenes!=null && _singleton.curSceneIndex<_singleton.cutScenes.Length && _singleton.cutScenes[_singleton.curSceneIndex].sceneAni) {
             _singleton.cutScenes[_singleton.curSceneIndex].sceneAni.Stop();
         }
         _singleton.timeFollow = -1;

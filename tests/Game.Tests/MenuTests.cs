@@ -183,6 +183,12 @@ public class MenuTests
 		s.Run(40);
 		Assert.Equal(ChooseLevelGUI.eStateGUI.titleScreen, State());
 		InOrder(s, "IngameVideoPlayer: intro", "showCutScene at x -4000: Caption 1", "showCutScene at x -4000: Caption 2", "titleScreen at x 0");
+		// A scene with no animation counts as finished: the movie starts and the title comes back.
+		s = RunScript("20 click 100 60", 10);
+		((CutSceneController)UnityEngine.Object.FindObjectOfType(typeof(CutSceneController))).cutScenes[0].sceneAni = null;
+		s.Run(20);
+		Assert.Equal(ChooseLevelGUI.eStateGUI.titleScreen, State());
+		InOrder(s, "IngameVideoPlayer: intro");
 	}
 
 	[Fact]
