@@ -216,6 +216,8 @@ public class OrderListLoop
                 // An insert before first moves no node, so the enumerated node stays where it is.
                 if (place > 0)
                     curEnum++;
+                if (curEnum >= listSize)
+                    curEnum = 0;
                 enumQuantity++;
             }
         }

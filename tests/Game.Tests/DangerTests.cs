@@ -250,10 +250,11 @@ public class DangerTests
 
 	/// <summary>
 	/// A danger that drops another behind itself (the spider's bomb) while the visible list is being
-	/// walked: the walk goes on from the node it was on.
+	/// walked, or a danger inserted before the node walked in the ring's last slot: the walk goes on
+	/// from the node it was on.
 	/// </summary>
 	[Fact]
-	public void AnInsertBeforeTheFirstNodeWhileWalkingTheVisibleListSkipsNoNode()
+	public void AnInsertWhileWalkingTheVisibleListKeepsTheWalkOnItsNode()
 	{
 		OrderListLoop list = new OrderListLoop(10);
 		list.InsertNod(new Node { order = 20 });
@@ -267,5 +268,15 @@ public class DangerTests
 			list.NextEnum();
 		}
 		Assert.Equal(new int[] { 20, 40 }, seen);
+		// The walked node moves from the ring's last slot to its first.
+		list = new OrderListLoop(3);
+		list.InsertNod(new Node { order = 10 });
+		list.InsertNod(new Node { order = 20 });
+		list.InsertNod(new Node { order = 30 });
+		list.ShiftNod();
+		list.StartEnum();
+		list.NextEnum();
+		list.InsertNod(new Node { order = 25 });
+		Assert.Equal(30, list.GetEnum().GetOrder());
 	}
 }
