@@ -15,8 +15,8 @@ public class TouchSlidingCamera : BaseCamera
     public float        snapStep                = 1000f;
     public float        outMaxOffset            = 500;
     /// <summary>
-    /// Reset in Start to the count of leading unlocked entries, so browsing stops at the first
-    /// locked enemy.
+    /// Reset in Start to the count of leading unlocked entries (the first locked one's index), so
+    /// browsing stops at the first locked enemy; with none locked, at the last entry.
     /// </summary>
     private int         lastSnapIndex           = 9;
 
@@ -61,7 +61,7 @@ public class TouchSlidingCamera : BaseCamera
             return;
         }
         int i = 0;
-        for(; i < enemyList.Length; ++i)
+        for(; i < enemyList.Length - 1; ++i)
         {
             // Only a run of unlocked entries from the start counts; anything after the first
             // locked one cannot be reached.

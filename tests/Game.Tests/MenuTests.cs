@@ -204,6 +204,21 @@ public class MenuTests
 			"descriptions: 1 alpha 0.5", "descriptions: 1 alpha 1", "descriptions: 2 alpha 1", "snap: 2 factor 2",
 			"descriptions: 2 alpha 0.5", "snap: 2 factor 0", "descriptions: 2 alpha 1", "snap: 1 factor 0", "descriptions: 1 alpha 1");
 		Assert.DoesNotContain(s.trace, l => l.Contains("descriptions: ") && l.Contains(","));
+		// With all ten encounters reached (bits 11-14 of ach_1, 0-5 of ach_2), eleven swipes left
+		// stop on the last page.
+		s = new Session(null);
+		PlayerPrefs.SetInt("ach_1", 0x7800);
+		PlayerPrefs.SetInt("ach_2", 0x3F);
+		string swipes = "";
+		for (int i = 10; i < 450; i += 40)
+		{
+			swipes += i + " touch down 0 800 320\n" + (i + 2) + " touch move 0 500 320\n" + (i + 3) + " touch up 0 350 320\n";
+		}
+		s.Input(swipes);
+		s.Load("Stone_Enemy_Level");
+		s.Run(480);
+		Assert.Equal(9, Camera.main.GetComponent<TouchSlidingCamera>().GetSnapIndex());
+		Assert.Empty(s.errors);
 	}
 
 	[Fact]
