@@ -179,9 +179,11 @@ public static class LevelTriggers
 		Animation door2 = Prop("Door2", 1000, 0, 1.0f, "open");
 		doors.list = new AnimationTrigger.AnimationEntity[] { Entity(door1, "open", 0), Entity(door2, "open", 0.5f) };
 		doors.sound = Build.Sound("doorCreak");
+		// The eventer listens by its list of names, its single name left blank as the inspector saves it.
 		AnimationEventer eventer = door1.gameObject.AddComponent<AnimationEventer>();
 		eventer.listenerAnimation = door1;
-		eventer.animName = "open";
+		eventer.animNames = new string[] { "open" };
+		LevelDangers.Serialized(eventer, 0);
 		SoundExecutor soundExec = Build.Add<SoundExecutor>("SoundExecutor", door1.transform, 0, 0);
 		soundExec.sound = Build.Sound("doorBang");
 		SwitchImageExecutor imageExec = Build.Add<SwitchImageExecutor>("SwitchImageExecutor", null, 1100, 200);

@@ -61,9 +61,8 @@ public class AnimationEventer : MonoBehaviour
 
 	bool IsPlayingAnimation()
 	{
-		// A null animName switches to the animNames list; an empty string still uses the
-		// single-name branch.
-		if(animName != null)
+		// A null or empty animName (as the inspector leaves it blank) switches to the animNames list.
+		if(!string.IsNullOrEmpty(animName))
 		{
 			if(listenerAnimation.IsPlaying(animName))
 			{
