@@ -49,7 +49,7 @@ public class CounterUI : MonoBehaviour {
             } else {
                 float pulseVal = Mathf.Clamp01(pulseTimeLeft * pulseTimeMul);
                 refTransform.localScale = Vector3.one * (normalScale + scaleAddition * pulseVal);
-                curShowingCounter = begVal + Mathf.FloorToInt(pulseVal * addVal);
+                curShowingCounter = begVal + Mathf.FloorToInt((1 - pulseVal) * addVal);
             }
             // The text is rebuilt only when the shown number actually changes.
             if (prevShowingCounter != curShowingCounter) {

@@ -25,6 +25,7 @@ public class PlayerTests
 	static float X { get { return PlayerController.instance.transform.position.x; } }
 	static float Y { get { return PlayerController.instance.transform.position.y; } }
 	static EPlayerSkin Skin { get { return LevelAttributes.instance.PlayerSkin; } }
+	static int Shown { get { return int.Parse(GuiGameHud.instance.scoreCounter.GetComponent<TextMesh>().text.Substring("Score: ".Length)); } }
 	static int Count(GameStatistic.eStatisticItem item) { return GameStatistic.instance.ItemCount(item); }
 
 	[Fact]
@@ -96,7 +97,11 @@ public class PlayerTests
 		Assert.True(GrassGifManager.instance.herbals[2].isTaken);
 		Assert.Equal(4 * 30 + 50, ScoreManager.CalculateScore());
 		Assert.Equal(170, GuiGameHud.instance.scoreCounter.GetCounter());
-		s.Run(55);
+		// The HUD's counter is still rolling up to the score.
+		int shown = Shown;
+		s.Run(1);
+		Assert.True(shown < Shown && Shown < 170, "shown " + shown + " then " + Shown);
+		s.Run(54);
 		UnlockItem unlock = (UnlockItem)Object.FindObjectOfType(typeof(UnlockItem));
 		Assert.True(unlock.anim.IsPlaying("take"));
 		s.Run(35);
