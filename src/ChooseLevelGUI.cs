@@ -301,7 +301,8 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             int iLine = 1;
             for (int i = 0; i < 52; i++)
 	        {
-			    if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement)
+			    if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement &&
+			        GameSettings.gameSettings.achievements[i].descr != null && GameSettings.gameSettings.achievements[i].descr.Length > 0)
 			    {
                     Transform lineTransform = achListPanel.Find("line" + iLine);
                     if (lineTransform != null)

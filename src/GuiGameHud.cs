@@ -1110,13 +1110,12 @@ public class GuiGameHud : MonoBehaviour
                     }
                     
                     float minDelta = accelParam.minDelta;
-                    // A change of direction, or a zero delta, doubles the dead zone for this
-                    // frame, which damps back-and-forth shaking. prevSign is taken from minDelta,
-                    // which is always positive, so after this it stays 1.
+                    // A change of direction doubles the dead zone for this frame, which damps
+                    // back-and-forth shaking; prevSign then follows the new direction.
                     if(Mathf.Sign(dAc)*accelParam.prevSign <= 0)
                     {
                         minDelta *= 2;
-                        accelParam.prevSign = Mathf.Sign(minDelta);
+                        accelParam.prevSign = Mathf.Sign(dAc);
                     }
                     if(Mathf.Abs(dAc) >= minDelta) 
                     {

@@ -92,7 +92,7 @@ public class ScoreManager
 		
 		// Missing thresholds fall back to the previous one, so {1000} means all three stars need
 		// 1000. With no thresholds or no LevelAttributes the result is 0 stars.
-		if(LevelAttributes.instance != null && LevelAttributes.instance.scoreForStars != null){
+		if(LevelAttributes.instance != null && LevelAttributes.instance.scoreForStars != null && LevelAttributes.instance.scoreForStars.Length > 0){
 			int score1star = 0;
 			if(LevelAttributes.instance.scoreForStars.Length > 0) score1star = LevelAttributes.instance.scoreForStars[0];
 			int score2star = score1star;
