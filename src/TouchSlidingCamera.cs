@@ -15,8 +15,8 @@ public class TouchSlidingCamera : BaseCamera
     public float        snapStep                = 1000f;
     public float        outMaxOffset            = 500;
     /// <summary>
-    /// Reset in Start to the count of leading unlocked entries (the first locked one's index), so
-    /// browsing stops at the first locked enemy; with none locked, at the last entry.
+    /// Reset in Start to the index of the first locked entry, or of the last entry when none is
+    /// locked, so browsing stops at the first locked enemy.
     /// </summary>
     private int         lastSnapIndex           = 9;
 
