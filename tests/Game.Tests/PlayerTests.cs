@@ -25,6 +25,7 @@ public class PlayerTests
 	static float X { get { return PlayerController.instance.transform.position.x; } }
 	static float Y { get { return PlayerController.instance.transform.position.y; } }
 	static EPlayerSkin Skin { get { return LevelAttributes.instance.PlayerSkin; } }
+	static int Shown { get { return int.Parse(GuiGameHud.instance.scoreCounter.GetComponent<TextMesh>().text.Substring("Score: ".Length)); } }
 	static int Count(GameStatistic.eStatisticItem item) { return GameStatistic.instance.ItemCount(item); }
 
 	[Fact]
@@ -96,7 +97,11 @@ public class PlayerTests
 		Assert.True(GrassGifManager.instance.herbals[2].isTaken);
 		Assert.Equal(4 * 30 + 50, ScoreManager.CalculateScore());
 		Assert.Equal(170, GuiGameHud.instance.scoreCounter.GetCounter());
-		s.Run(55);
+		// The HUD's counter is still rolling up to the score.
+		int shown = Shown;
+		s.Run(1);
+		Assert.True(shown < Shown && Shown < 170, "shown " + shown + " then " + Shown);
+		s.Run(54);
 		UnlockItem unlock = (UnlockItem)Object.FindObjectOfType(typeof(UnlockItem));
 		Assert.True(unlock.anim.IsPlaying("take"));
 		s.Run(35);
@@ -209,6 +214,13 @@ public class PlayerTests
 		s.Run(30);
 		Assert.Equal(EPlayerSkin.Man, Skin);
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+		// A finger resting since before the screen lifts while the next one is tracked (index 1): the
+		// tracking ends, and a fresh swipe buys the ghost.
+		s = Level(ghost.Substring(0, ghost.IndexOf("345 ")) + "343 touch down 1 480 320\n345 click 883 563\n350 touch down 0 300 300\n"
+			+ "351 touch up 1 480 320\n353 touch up 0 300 300\n356 touch down 0 300 300\n358 touch move 0 450 300\n359 touch up 0 450 300\n", 60);
+		s.Run(362);
+		Assert.Equal(EPlayerSkin.Ghost, Skin);
 		Assert.Empty(s.errors);
 	}
 }
