@@ -142,8 +142,9 @@ public class LevelBuilder
 		{
 			GrassGifManager.GrassGif gif = new GrassGifManager.GrassGif();
 			gif.uvWidthHeight = new Vector2(0.25f, 0.25f);
-			gif.growFrame = new GrassGifManager.GrassGif.GrassFrame[] { new GrassGifManager.GrassGif.GrassFrame() };
-			gif.idleFrame = new GrassGifManager.GrassGif.GrassFrame[] { new GrassGifManager.GrassGif.GrassFrame() };
+			// The third grass grows through two frames and sways through three.
+			gif.growFrame = Frames(i == 2 ? 2 : 1);
+			gif.idleFrame = Frames(i == 2 ? 3 : 1);
 			grass.grassList[i] = gif;
 		}
 		// Herbal order as the herbarium masks count them: 0 usual, 1 bad, 2-5 seeds, 6 super, 7 extra.
@@ -171,6 +172,17 @@ public class LevelBuilder
 			grass.butterfly.tracks[i] = track;
 		}
 		grass.extraGrassSound = Build.Sound("extraGrass");
+	}
+
+	static GrassGifManager.GrassGif.GrassFrame[] Frames(int count)
+	{
+		GrassGifManager.GrassGif.GrassFrame[] frames = new GrassGifManager.GrassGif.GrassFrame[count];
+		for (int i = 0; i < count; i++)
+		{
+			frames[i] = new GrassGifManager.GrassGif.GrassFrame();
+			frames[i].uv = new Vector2(0.25f * i, 0);
+		}
+		return frames;
 	}
 
 	static AnimationCurve Curve(float from, float to)

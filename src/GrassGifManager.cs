@@ -1057,20 +1057,22 @@ public class GrassGifManager : MonoBehaviour
 				grass.time -= Time.deltaTime;
 				if (grass.time < 0)
 				{
-					// Each pass adds one frameTiming, so a deltaTime of 0.5 with frameTiming 0.2
-					// advances three frames and leaves time at 0.1.
+					// Each pass adds one frame time (the grow frame time while growing, else
+					// frameTiming), so a deltaTime of 0.5 with frameTiming 0.2 advances three frames
+					// and leaves time at 0.1.
 					while (grass.time < 0)
 					{
 						// Преход к следующему кадру
 						grass.frame++;
-						if (grass.frame >= grassList[grass.grass].idleFrame.Length)
+						if (grass.frame >= (grass.numInGrow >= 0 ? grassList[grass.grass].growFrame : grassList[grass.grass].idleFrame).Length)
 						{
-							// Wraps to the first idle frame; idle animation loops forever at
+							// Wraps to the first frame of the set UpdateUVs reads (grow frames while
+							// growing, idle frames after); idle animation loops forever at
 							// grassFrameRate, and the while loop catches up several frames after a
 							// long deltaTime.
 							grass.frame = 0;
 						}
-						grass.time += frameTiming;
+						grass.time += grass.numInGrow >= 0 ? ((GrassGrowing)growList[grass.numInGrow]).frameTime : frameTiming;
 					}
 					needRebuild = true;
 				}
