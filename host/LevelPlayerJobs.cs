@@ -18,6 +18,8 @@ public static class LevelPlayerJobs
 		}
 		// Grass counts six times until 300, so the extra mode comes before the level's end.
 		level.attributes.grassPointScale = 6;
+		// A picked seed leads the grass for 4 s.
+		level.grass.newGrassTimeOut = 4;
 		List<ObjectEnabledByDistance> items = new List<ObjectEnabledByDistance>();
 		// Apart, as a trigger touching another trigger takes the pickup.
 		for (int i = 0; i < 4; i++)

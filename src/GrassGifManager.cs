@@ -209,7 +209,7 @@ public class GrassGifManager : MonoBehaviour
 		{
 			return;
 		}
-		if (manager.grassCounter >= 300)
+		if (manager.grassCounter >= 300 && GrassGifManager.extraGrassIndex >= 0)
 		{
 			if (manager.currentHerbal != GrassGifManager.extraGrassIndex)
 			{
@@ -379,6 +379,7 @@ public class GrassGifManager : MonoBehaviour
 	void Update()
 	{
 		currentGrassPos = CalculateCurrentPos();
+		fixedHerbariumTimeLeft -= Time.deltaTime;
 
 		if (growingIsActive)
 		{

@@ -11,10 +11,11 @@ public class PlayerTests
 		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n475 touch up 1 720 224\n"
 		+ "505 touch up 0 900 500\n";
 
-	static Session Level(string input, int crystals = 0)
+	static Session Level(string input, int crystals = 0, int herbs = 1)
 	{
 		Session s = new Session(null);
 		PlayerPrefs.SetInt("CrystalSummary", crystals);
+		PlayerPrefs.SetInt("HerbariumMask", herbs);
 		GameInput.inputStyle = eInputStyle.eisButton;
 		s.traceEvery = 0;
 		s.Input(input);
@@ -126,6 +127,37 @@ public class PlayerTests
 		Assert.Equal(1 | 4 | 8, PlayerPrefs.GetInt("HerbariumMask", -1));
 		Assert.Equal(score, PlayerPrefs.GetInt("level1_1_record", -1));
 		Assert.Equal(score >= 300 ? 2 : 1, PlayerPrefs.GetInt("level1_1_stars", -1));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void APickedSeedLeadsTheGrassForItsTimeThenAnyTakenHerbAndPast300NoExtraHerbIsNeeded()
+	{
+		// Herbs 0 and 2 to 5 taken before; the seed at 2300 (herb 3) leads for 4 s, then each
+		// restart of the grass (the man landing from the eagle's hops) picks among the five.
+		string hops = OverStumpAndGap.Substring(0, OverStumpAndGap.IndexOf("450 "));
+		for (int f = 320; f < 500; f += 14)
+		{
+			hops += f + " touch down 0 900 500\n" + (f + 4) + " touch up 0 900 500\n";
+		}
+		Session s = Level(hops, 0, 1 | 4 | 8 | 16 | 32);
+		s.Run(355);
+		Assert.Equal(3, GrassGifManager.instance.currentHerbal);
+		bool other = false;
+		for (int i = 0; i < 145; i++)
+		{
+			s.Run(1);
+			other |= GrassGifManager.instance.currentHerbal != 3;
+		}
+		Assert.True(other);
+		Assert.Empty(s.errors);
+		// A level whose herbs hold no extra one grows on past 300.
+		s = new Session(null);
+		Engine.RegisterScene("Level1_2", LevelPlayerJobs.Level, delegate { LevelBuilder.Make(LevelPlayerJobs.Level).grass.herbals[7].id = "herbal7"; });
+		s.Input(OverStumpAndGap);
+		s.Load("Level1_2");
+		s.Run(600);
+		Assert.True(GrassGifManager.instance.GetGrassCount() > 300);
 		Assert.Empty(s.errors);
 	}
 
