@@ -36,6 +36,8 @@ public static class LevelPlayerJobs
 		LevelTriggers.NewWatch().Add("hud unlock", () => unlock.gameObject.active ? unlock.text : "none");
 		HerbalSeed seed2 = Build.Bonus<HerbalSeed>("Seed2", 2300, 60);
 		seed2.herbariumName = "herbal3";
+		// Seen from further: in range before the checkpoint and the unlock item before it.
+		seed2.enabledDistance = 1000;
 		items.Add(seed2);
 		items.Add(CheckPoint("CheckPoint2", 3200));
 		items.Add(CheckPoint("CheckPoint3", 6500));

@@ -215,8 +215,8 @@ public class ScrollingCamera : BaseCamera
 
         rightCameraBound = camera.ViewportToWorldPoint(new Vector3(1f,0,-transform.position.z)).x;
 		// The objects are assumed to be sorted by x, so the scan resumes after the last one
-		// enabled and never looks back. A later object can be enabled in the same frame even when
-		// an earlier one is still too far.
+		// enabled and never looks back. It stops at the first object still too far, so a later
+		// object waits for the earlier ones and none is skipped.
 		for(int i = (lastActivatedObject + 1); i < listOfObjectsForVisibleActivation2.Length; i++)
 		{
             float activateDistance = rightCameraBound + listOfObjectsForVisibleActivation2[i].enabledDistance;
@@ -225,6 +225,10 @@ public class ScrollingCamera : BaseCamera
                 AddObjectToActivatedList(i);
                 lastActivatedObject = i;
                 listOfObjectsForVisibleActivation2[i].ObjectEnable();
+			}
+			else
+			{
+				break;
 			}
 		}
 

@@ -100,6 +100,7 @@ public class PlayerTests
 		s.Run(55);
 		UnlockItem unlock = (UnlockItem)Object.FindObjectOfType(typeof(UnlockItem));
 		Assert.True(unlock.anim.IsPlaying("take"));
+		GameObject first = GameObject.Find("CheckPoint1");
 		s.Run(35);
 		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
 		s.Run(200);
@@ -114,6 +115,8 @@ public class PlayerTests
 		}
 		// The ceiling at 250 less the eagle's collider centre.
 		Assert.Equal(250 - 45, top, 1);
+		// Enabled in turn though the seed after them came in range first, they go once passed.
+		Assert.False(unlock.gameObject.active || first.active);
 		s.Run(440);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.levelComplete, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
