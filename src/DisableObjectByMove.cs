@@ -3,6 +3,7 @@ using UnityEngine;
 public class DisableObjectByMove : RestartObject {
 
 	private float baseXpos;
+	private Vector3 basePosition;
 	private Transform locTransform;
 	
 	//==========================================================
@@ -10,6 +11,7 @@ public class DisableObjectByMove : RestartObject {
 	{
 		locTransform = this.transform;
 		baseXpos = locTransform.position.x;
+		basePosition = locTransform.position;
 	}
 
 	private void Update()
@@ -25,9 +27,10 @@ public class DisableObjectByMove : RestartObject {
 	//============ Restart's behaviour =========================
 	public override bool RestartToX(float x)
 	{
-		// Only objects ahead of the restart point return; all are removed from the list either
-		// way.
+		// Only objects ahead of the restart point return, at their base position; all are
+		// removed from the list either way.
 		if(baseXpos > x){
+			locTransform.position = basePosition;
 			gameObject.SetActiveRecursively(true);
 		}
 		
