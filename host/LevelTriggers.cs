@@ -531,7 +531,7 @@ public static class LevelTriggers
 		rocks.meshList = new Mesh[] { QuadMesh(), TriangleMesh() };
 		rocks.materialList = new Material[] { Build.Mat("rock"), Build.Mat("bush") };
 		rocks.instances = new LevelMeshCombiner.InstanceEntity[] {
-			Rock(0, 0, 0, 1, 300), Rock(1, 1, 1, 3, 700), Rock(0, 0, 2, 4, 1200), Rock(1, 1, 6, 8, 3200), Rock(0, 0, 10, 12, 5200) };
+			Rock(0, 0, 0, 1, 300), Rock(1, 1, 1, 3, 700), Rock(0, 0, 2, 4, 1200), Rock(1, 1, 6, 8, 3200), Rock(1, 1, 10, 14, 5200) };
 		LevelSkinnedMeshCombiner trees = Build.Add<LevelSkinnedMeshCombiner>("LevelSkinnedMeshCombiner", null, 0, 0);
 		GameObject tree = Build.Prefab("Tree");
 		Build.Anim(tree, 2.0f, "sway");

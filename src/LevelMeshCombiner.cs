@@ -170,13 +170,19 @@ public class LevelMeshCombiner : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Clears the visible list and the scan position; the combined meshes are not cleared here.
+	/// Clears the visible list, the scan position and the combined meshes, so a material with no
+	/// visible instance after the reset draws nothing.
 	/// </summary>
 	void ResetToX() {
 		oldCamGrid 		= -1;
 		visibleFirst 	= 0;
 		visibleQuantity = 0;
 		lastPrevisible	= 0;
+		if ( perMaterialCombinedMesh != null ) {
+			for ( int i = 0; i<perMaterialCombinedMesh.Length; ++i ) {
+				perMaterialCombinedMesh[i].Clear();
+			}
+		}
 	}
 	
 	public void CombineVisibleMeshes() {

@@ -129,13 +129,13 @@ public class TriggerTests
 	{
 		Session s = Run("Level2_3", 960);
 		// Past the trees the wall kills the man: the respawn drops the tree still standing and builds
-		// each tree again, once.
+		// each tree again, once; the bush still batched is dropped too, the first rock batched again.
 		InOrder(s, "sky: mesh 5500x3600", "sun: mesh 4 overlay order 80", "hills: 0", "fence: 4 vertices, u to 3",
 			"backdrop: 960x640 camera size 320", "combined meshes: 4 + 0 vertices", "trees: 800",
 			"rain drops: 50", "title card: alpha 0", "title card: alpha 1", "title card: off", "combined meshes: 4 + 3 vertices",
 			"trees: none", "combined meshes: 4 + 0 vertices", "trees: 2500", "combined meshes: 0 + 0 vertices",
 			"combined meshes: 0 + 3 vertices", "trees: none", "effect clones: 1", "trees: 5000", "effect clones: 0",
-			"trees: 5000, 6000", "trees: 6000", "trees: 800", "trees: 2500", "trees: 5000, 6000");
+			"trees: 5000, 6000", "trees: 6000", "combined meshes: 4 + 0 vertices", "trees: 800", "trees: 2500", "trees: 5000, 6000");
 		Assert.Equal(1, Count(s, "hills: 0"));
 		Assert.Equal(1, Count(s, "trail: shown"));
 		// The cloud drifts across the camera, the river slides, the colours and frames change.
