@@ -239,8 +239,8 @@ public class PathTimeline : MonoBehaviour {
 			++node;
 		if ( nodes[ node ].left >= x && nodes[ node ].keys != null ) {
 			for ( int i = 0; i < nodes[ node ].keys.Length; i++ ) {
-				if ( nodes[ node ].keys[ i ].y > minY ) {
-					return nodes[ node ].keys[ i ].y;
+				if ( baseHeight + nodes[ node ].keys[ i ].y > minY ) {
+					return baseHeight + nodes[ node ].keys[ i ].y;
 				}
 			}
 		}

@@ -11,7 +11,10 @@ public class PlayerTests
 		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n475 touch up 1 720 224\n"
 		+ "505 touch up 0 900 500\n";
 
-	static Session Level(string input, int crystals = 0, int herbs = 1)
+	/// <summary>
+	/// Level1_2, or as change leaves it once built, with the gems and herbs banked before.
+	/// </summary>
+	static Session Level(string input, int crystals = 0, int herbs = 1, System.Action<LevelBuilder> change = null)
 	{
 		Session s = new Session(null);
 		PlayerPrefs.SetInt("CrystalSummary", crystals);
@@ -19,8 +22,29 @@ public class PlayerTests
 		GameInput.inputStyle = eInputStyle.eisButton;
 		s.traceEvery = 0;
 		s.Input(input);
+		if (change != null)
+		{
+			Engine.RegisterScene("Level1_2", LevelPlayerJobs.Level, delegate { change(LevelBuilder.Make(LevelPlayerJobs.Level)); });
+		}
 		s.Load("Level1_2");
 		return s;
+	}
+
+	/// <summary>
+	/// Runs until the player is past the gap; his lowest y over it.
+	/// </summary>
+	static float LowestOverGap(Session s)
+	{
+		float lowest = 1000;
+		while (X < 5700)
+		{
+			s.Run(1);
+			if (X > 5300)
+			{
+				lowest = Mathf.Min(lowest, Y);
+			}
+		}
+		return lowest;
 	}
 
 	static float X { get { return PlayerController.instance.transform.position.x; } }
@@ -155,10 +179,7 @@ public class PlayerTests
 		Assert.True(other);
 		Assert.Empty(s.errors);
 		// A level whose herbs hold no extra one grows on past 300.
-		s = new Session(null);
-		Engine.RegisterScene("Level1_2", LevelPlayerJobs.Level, delegate { LevelBuilder.Make(LevelPlayerJobs.Level).grass.herbals[7].id = "herbal7"; });
-		s.Input(OverStumpAndGap);
-		s.Load("Level1_2");
+		s = Level(OverStumpAndGap, 0, 1, l => l.grass.herbals[7].id = "herbal7");
 		s.Run(600);
 		Assert.True(GrassGifManager.instance.GetGrassCount() > 300);
 		Assert.Empty(s.errors);
@@ -230,20 +251,23 @@ public class PlayerTests
 		Assert.Equal(60 + 5 - 50, Count(GameStatistic.eStatisticItem.gemSummary));
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(GuiGameHud.eButtonState.disabled, GuiGameHud.instance.buttonPwrUpGhost.State());
-		float lowest = 1000;
-		while (X < 5700)
-		{
-			s.Run(1);
-			if (X > 5300)
-			{
-				lowest = Mathf.Min(lowest, Y);
-			}
-		}
+		float lowest = LowestOverGap(s);
 		Assert.True(lowest > 100, "over the gap at " + lowest);
 		Assert.Equal(EPlayerSkin.Ghost, Skin);
 		s.Run(30);
 		Assert.Equal(EPlayerSkin.Man, Skin);
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+		// The level lifted 200, with no fly-help points: over the gap the ghost keeps to the lifted
+		// ground beyond it (20 + 200), as it flies over the ground.
+		s = Level(ghost, 60, 1, l =>
+		{
+			l.path.baseHeight = 200;
+			((FlyHelpPoints)Object.FindObjectOfType(typeof(FlyHelpPoints))).points = new Vector2[0];
+		});
+		s.Run(355);
+		lowest = LowestOverGap(s);
+		Assert.True(lowest > 330, "over the lifted gap at " + lowest);
 		Assert.Empty(s.errors);
 	}
 }
