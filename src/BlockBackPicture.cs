@@ -10,7 +10,7 @@ public class BlockBackPicture : MonoBehaviour
 
             Vector3 scaleValue = transform.localScale;
 
-            // Integer division of pixel sizes: 1920 / 1080 gives 1, times 0.75 is 0.75, not 1.33.
+            // The camera's pixel sizes are floats: 1920 / 1080 gives 1.78, times 0.75 is 1.33.
             Vector3 desiredLocalSize = new Vector3(mainCamera.pixelWidth / mainCamera.pixelHeight * 3.0f / 4.0f, 1f, 1f);
             // Turns the wanted size into local axes, then multiplies by the existing scale.
             Vector3 localScale = transform.InverseTransformDirection(desiredLocalSize);
