@@ -180,8 +180,7 @@ public class ScrollingCamera : BaseCamera
         }
         else
         {
-            // Fallback bounds when no LevelAttributes exists; Start reads the instance again
-            // without a null check.
+            // Fallback bounds when no LevelAttributes exists; Start keeps them then.
             levelBounds = new Rect(-800f,600f,20000f,1000f);
         }
 		zooming.Init(springiness);
@@ -199,7 +198,10 @@ public class ScrollingCamera : BaseCamera
 
     public void Start()
     {
-        levelBounds = LevelAttributes.instance.bounds;
+        if(LevelAttributes.instance != null)
+        {
+            levelBounds = LevelAttributes.instance.bounds;
+        }
     }
 
     public	void  TeleportToTarget()
@@ -339,6 +341,7 @@ public class ScrollingCamera : BaseCamera
 		// the view the left bound wins.
 		posCorrect.x = Mathf.Min(levelBounds.xMax - rightScreenWorldPos.x, 0);
 		targetPosition += posCorrect;
+		transform.position = targetPosition;
 		Vector3	leftScreenWorldPos = camera.ViewportToWorldPoint(new Vector3(0, 0, centerScreenPos.z));
 		posCorrect.x = Mathf.Max(levelBounds.xMin - leftScreenWorldPos.x, 0);
 		targetPosition += posCorrect;
