@@ -97,6 +97,7 @@ public class LevelMeshCombiner : MonoBehaviour {
 	public void InsertIntoVisibleList( int instIndex ) {
 		if (visibleQuantity >= visibleSize) {
 			Debug.LogWarning( "Warning! LevelMeshCombiner list (size="+visibleSize+") is overflow on position "+refCamera.position.x );
+			return;
 		}
 		
 		// find position for insertion between boundaries (all to the left of must be GetInstanceRightBound(..) <= rGrid) with binary search

@@ -60,8 +60,11 @@ public class LevelSkinnedMeshCombiner : MonoBehaviour {
 			
 			// instances must be sorted by lGrid for this forward-only scan to work.
 			while ( nextVisibleIndex<instances.Length && instances[nextVisibleIndex].lGrid <= nCamGrid ) {
-				MakeVisible( instances[nextVisibleIndex] );
-				visibleList.InsertNod( instances[nextVisibleIndex] );
+				// Instances whose range has already ended are skipped and never spawned.
+				if ( instances[nextVisibleIndex].rGrid >= nCamGrid ) {
+					MakeVisible( instances[nextVisibleIndex] );
+					visibleList.InsertNod( instances[nextVisibleIndex] );
+				}
 				++nextVisibleIndex;
 			}
 			
