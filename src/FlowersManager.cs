@@ -379,6 +379,7 @@ public class FlowersManager
 	public void ResetToX(float x)
 	{
 		visibleList = null;
+		isMeshNeedRebuild = true;
 		int		from = FindSpriteIndexFromX(CalculateLeftVisibleBound());
 		if (from < 0)
 			return;
