@@ -488,6 +488,7 @@ public class GrassGifManager : MonoBehaviour
 			updateTriangles = null;
 
 			// Пустое состояние
+			Destroy(mesh);
 			mesh = new Mesh();
 			// Fresh mesh with one dummy vertex, as in Awake, so new grass vertices start at index
 			// 1.

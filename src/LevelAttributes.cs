@@ -111,7 +111,10 @@ public class LevelAttributes : MonoBehaviour {
 		_singleton = this;
 		
 		// A unit quad centred on the origin in the XY plane, shared by every user of spriteMesh
-		// and rebuilt on each Awake.
+		// and rebuilt on each Awake; the previous level's quad is destroyed.
+		if (spriteMesh) {
+			Destroy(spriteMesh);
+		}
 		spriteMesh			= new Mesh();
 		spriteMesh.vertices = new Vector3[] {
 			new Vector3 ( -0.5f, 0.5f, 0 ),

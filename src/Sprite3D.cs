@@ -86,7 +86,11 @@ public class Sprite3D : MonoBehaviour
 	/// </summary>
 	public virtual void BuildMesh()
 	{
-		// Each call allocates a new Mesh, replacing the previous reference.
+		// Each call allocates a new Mesh, destroying the previous one.
+		if (mesh)
+		{
+			Destroy(mesh);
+		}
 		mesh = new Mesh();
 
 		// Instantiate a quad
@@ -113,6 +117,11 @@ public class Sprite3D : MonoBehaviour
 					};
 		
 		mesh.RecalculateBounds();
+	}
+
+	void OnDestroy()
+	{
+		Destroy(mesh);
 	}
 
 	Bounds GetBounds(Rect r)
