@@ -18,6 +18,8 @@ public static class LevelPlayerJobs
 		}
 		// Grass counts six times until 300, so the extra mode comes before the level's end.
 		level.attributes.grassPointScale = 6;
+		// A picked seed leads the grass for 4 s.
+		level.grass.newGrassTimeOut = 4;
 		List<ObjectEnabledByDistance> items = new List<ObjectEnabledByDistance>();
 		// Apart, as a trigger touching another trigger takes the pickup.
 		for (int i = 0; i < 4; i++)
@@ -34,6 +36,8 @@ public static class LevelPlayerJobs
 		LevelTriggers.NewWatch().Add("hud unlock", () => unlock.gameObject.active ? unlock.text : "none");
 		HerbalSeed seed2 = Build.Bonus<HerbalSeed>("Seed2", 2300, 60);
 		seed2.herbariumName = "herbal3";
+		// Seen from further: in range before the checkpoint and the unlock item before it.
+		seed2.enabledDistance = 1000;
 		items.Add(seed2);
 		items.Add(CheckPoint("CheckPoint2", 3200));
 		items.Add(CheckPoint("CheckPoint3", 6500));

@@ -97,6 +97,7 @@ public class LevelMeshCombiner : MonoBehaviour {
 	public void InsertIntoVisibleList( int instIndex ) {
 		if (visibleQuantity >= visibleSize) {
 			Debug.LogWarning( "Warning! LevelMeshCombiner list (size="+visibleSize+") is overflow on position "+refCamera.position.x );
+			return;
 		}
 		
 		// find position for insertion between boundaries (all to the left of must be GetInstanceRightBound(..) <= rGrid) with binary search
@@ -170,13 +171,19 @@ public class LevelMeshCombiner : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Clears the visible list and the scan position; the combined meshes are not cleared here.
+	/// Clears the visible list, the scan position and the combined meshes, so a material with no
+	/// visible instance after the reset draws nothing.
 	/// </summary>
 	void ResetToX() {
 		oldCamGrid 		= -1;
 		visibleFirst 	= 0;
 		visibleQuantity = 0;
 		lastPrevisible	= 0;
+		if ( perMaterialCombinedMesh != null ) {
+			for ( int i = 0; i<perMaterialCombinedMesh.Length; ++i ) {
+				perMaterialCombinedMesh[i].Clear();
+			}
+		}
 	}
 	
 	public void CombineVisibleMeshes() {

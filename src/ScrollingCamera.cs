@@ -180,8 +180,7 @@ public class ScrollingCamera : BaseCamera
         }
         else
         {
-            // Fallback bounds when no LevelAttributes exists; Start reads the instance again
-            // without a null check.
+            // Fallback bounds when no LevelAttributes exists; Start keeps them then.
             levelBounds = new Rect(-800f,600f,20000f,1000f);
         }
 		zooming.Init(springiness);
@@ -199,7 +198,10 @@ public class ScrollingCamera : BaseCamera
 
     public void Start()
     {
-        levelBounds = LevelAttributes.instance.bounds;
+        if(LevelAttributes.instance != null)
+        {
+            levelBounds = LevelAttributes.instance.bounds;
+        }
     }
 
     public	void  TeleportToTarget()
@@ -215,8 +217,8 @@ public class ScrollingCamera : BaseCamera
 
         rightCameraBound = camera.ViewportToWorldPoint(new Vector3(1f,0,-transform.position.z)).x;
 		// The objects are assumed to be sorted by x, so the scan resumes after the last one
-		// enabled and never looks back. A later object can be enabled in the same frame even when
-		// an earlier one is still too far.
+		// enabled and never looks back. It stops at the first object still too far, so a later
+		// object waits for the earlier ones and none is skipped.
 		for(int i = (lastActivatedObject + 1); i < listOfObjectsForVisibleActivation2.Length; i++)
 		{
             float activateDistance = rightCameraBound + listOfObjectsForVisibleActivation2[i].enabledDistance;
@@ -225,6 +227,10 @@ public class ScrollingCamera : BaseCamera
                 AddObjectToActivatedList(i);
                 lastActivatedObject = i;
                 listOfObjectsForVisibleActivation2[i].ObjectEnable();
+			}
+			else
+			{
+				break;
 			}
 		}
 
@@ -335,6 +341,7 @@ public class ScrollingCamera : BaseCamera
 		// the view the left bound wins.
 		posCorrect.x = Mathf.Min(levelBounds.xMax - rightScreenWorldPos.x, 0);
 		targetPosition += posCorrect;
+		transform.position = targetPosition;
 		Vector3	leftScreenWorldPos = camera.ViewportToWorldPoint(new Vector3(0, 0, centerScreenPos.z));
 		posCorrect.x = Mathf.Max(levelBounds.xMin - leftScreenWorldPos.x, 0);
 		targetPosition += posCorrect;

@@ -11,15 +11,40 @@ public class PlayerTests
 		+ "290 touch up 0 900 500\n450 touch down 0 900 500\n452 touch down 1 720 224\n475 touch up 1 720 224\n"
 		+ "505 touch up 0 900 500\n";
 
-	static Session Level(string input, int crystals = 0)
+	/// <summary>
+	/// Level1_2, or as change leaves it once built, with the gems and herbs banked before.
+	/// </summary>
+	static Session Level(string input, int crystals = 0, int herbs = 1, System.Action<LevelBuilder> change = null)
 	{
 		Session s = new Session(null);
 		PlayerPrefs.SetInt("CrystalSummary", crystals);
+		PlayerPrefs.SetInt("HerbariumMask", herbs);
 		GameInput.inputStyle = eInputStyle.eisButton;
 		s.traceEvery = 0;
 		s.Input(input);
+		if (change != null)
+		{
+			Engine.RegisterScene("Level1_2", LevelPlayerJobs.Level, delegate { change(LevelBuilder.Make(LevelPlayerJobs.Level)); });
+		}
 		s.Load("Level1_2");
 		return s;
+	}
+
+	/// <summary>
+	/// Runs until the player is past the gap; his lowest y over it.
+	/// </summary>
+	static float LowestOverGap(Session s)
+	{
+		float lowest = 1000;
+		while (X < 5700)
+		{
+			s.Run(1);
+			if (X > 5300)
+			{
+				lowest = Mathf.Min(lowest, Y);
+			}
+		}
+		return lowest;
 	}
 
 	static float X { get { return PlayerController.instance.transform.position.x; } }
@@ -104,6 +129,7 @@ public class PlayerTests
 		s.Run(54);
 		UnlockItem unlock = (UnlockItem)Object.FindObjectOfType(typeof(UnlockItem));
 		Assert.True(unlock.anim.IsPlaying("take"));
+		GameObject first = GameObject.Find("CheckPoint1");
 		s.Run(35);
 		Assert.Equal(25, Count(GameStatistic.eStatisticItem.addScore));
 		s.Run(200);
@@ -118,6 +144,8 @@ public class PlayerTests
 		}
 		// The ceiling at 250 less the eagle's collider centre.
 		Assert.Equal(250 - 45, top, 1);
+		// Enabled in turn though the seed after them came in range first, they go once passed.
+		Assert.False(unlock.gameObject.active || first.active);
 		s.Run(440);
 		Assert.Equal(GuiGameHud.eGuiGameHudState.levelComplete, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
@@ -131,6 +159,34 @@ public class PlayerTests
 		Assert.Equal(1 | 4 | 8, PlayerPrefs.GetInt("HerbariumMask", -1));
 		Assert.Equal(score, PlayerPrefs.GetInt("level1_1_record", -1));
 		Assert.Equal(score >= 300 ? 2 : 1, PlayerPrefs.GetInt("level1_1_stars", -1));
+		Assert.Empty(s.errors);
+	}
+
+	[Fact]
+	public void APickedSeedLeadsTheGrassForItsTimeThenAnyTakenHerbAndPast300NoExtraHerbIsNeeded()
+	{
+		// Herbs 0 and 2 to 5 taken before; the seed at 2300 (herb 3) leads for 4 s, then each
+		// restart of the grass (the man landing from the eagle's hops) picks among the five.
+		string hops = OverStumpAndGap.Substring(0, OverStumpAndGap.IndexOf("450 "));
+		for (int f = 320; f < 500; f += 14)
+		{
+			hops += f + " touch down 0 900 500\n" + (f + 4) + " touch up 0 900 500\n";
+		}
+		Session s = Level(hops, 0, 1 | 4 | 8 | 16 | 32);
+		s.Run(355);
+		Assert.Equal(3, GrassGifManager.instance.currentHerbal);
+		bool other = false;
+		for (int i = 0; i < 145; i++)
+		{
+			s.Run(1);
+			other |= GrassGifManager.instance.currentHerbal != 3;
+		}
+		Assert.True(other);
+		Assert.Empty(s.errors);
+		// A level whose herbs hold no extra one grows on past 300.
+		s = Level(OverStumpAndGap, 0, 1, l => l.grass.herbals[7].id = "herbal7");
+		s.Run(600);
+		Assert.True(GrassGifManager.instance.GetGrassCount() > 300);
 		Assert.Empty(s.errors);
 	}
 
@@ -200,15 +256,7 @@ public class PlayerTests
 		Assert.Equal(60 + 5 - 50, Count(GameStatistic.eStatisticItem.gemSummary));
 		Assert.Equal(GuiGameHud.eGuiGameHudState.game, GuiGameHud.instance.GetGuiState());
 		Assert.Equal(GuiGameHud.eButtonState.disabled, GuiGameHud.instance.buttonPwrUpGhost.State());
-		float lowest = 1000;
-		while (X < 5700)
-		{
-			s.Run(1);
-			if (X > 5300)
-			{
-				lowest = Mathf.Min(lowest, Y);
-			}
-		}
+		float lowest = LowestOverGap(s);
 		Assert.True(lowest > 100, "over the gap at " + lowest);
 		Assert.Equal(EPlayerSkin.Ghost, Skin);
 		s.Run(30);
@@ -221,6 +269,17 @@ public class PlayerTests
 			+ "351 touch up 1 480 320\n353 touch up 0 300 300\n356 touch down 0 300 300\n358 touch move 0 450 300\n359 touch up 0 450 300\n", 60);
 		s.Run(362);
 		Assert.Equal(EPlayerSkin.Ghost, Skin);
+		Assert.Empty(s.errors);
+		// The level lifted 200, with no fly-help points: over the gap the ghost keeps to the lifted
+		// ground beyond it (20 + 200), as it flies over the ground.
+		s = Level(ghost, 60, 1, l =>
+		{
+			l.path.baseHeight = 200;
+			((FlyHelpPoints)Object.FindObjectOfType(typeof(FlyHelpPoints))).points = new Vector2[0];
+		});
+		s.Run(355);
+		lowest = LowestOverGap(s);
+		Assert.True(lowest > 330, "over the lifted gap at " + lowest);
 		Assert.Empty(s.errors);
 	}
 }
