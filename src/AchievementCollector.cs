@@ -255,11 +255,11 @@ public class AchievementCollector : MonoBehaviour {
 	
 	/// <summary>
 	/// The seedIdx argument is not read; the herbalist achievement depends only on whether the
-	/// super grass herbal is taken.
+	/// super grass herbal is taken (a level with no super herbal has none to take).
 	/// </summary>
 	public static void AddGrassSeed(int seedIdx) {
 		GrassGifManager man = GrassGifManager.instance;
-		if (achCollector && man && man.herbals[GrassGifManager.superGrassIndex].isTaken) {
+		if (achCollector && man && GrassGifManager.superGrassIndex >= 0 && man.herbals[GrassGifManager.superGrassIndex].isTaken) {
 			achSystem.ReachAchievement (AchievementSystem.eAchievementID.ach_herbalist);
 		}
 	}

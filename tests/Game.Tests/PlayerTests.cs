@@ -163,7 +163,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void APickedSeedLeadsTheGrassForItsTimeThenAnyTakenHerbAndPast300NoExtraHerbIsNeeded()
+	public void APickedSeedLeadsTheGrassForItsTimeThenAnyTakenHerbAndALevelWithNoSuperOrExtraHerbPlaysOn()
 	{
 		// Herbs 0 and 2 to 5 taken before; the seed at 2300 (herb 3) leads for 4 s, then each
 		// restart of the grass (the man landing from the eagle's hops) picks among the five.
@@ -183,8 +183,8 @@ public class PlayerTests
 		}
 		Assert.True(other);
 		Assert.Empty(s.errors);
-		// A level whose herbs hold no extra one grows on past 300.
-		s = Level(OverStumpAndGap, 0, 1, l => l.grass.herbals[7].id = "herbal7");
+		// A level whose herbs hold no super and no extra one takes its seeds and grows on past 300.
+		s = Level(OverStumpAndGap, 0, 1, l => { l.grass.herbals[6].id = "herbal6"; l.grass.herbals[7].id = "herbal7"; });
 		s.Run(600);
 		Assert.True(GrassGifManager.instance.GetGrassCount() > 300);
 		Assert.Empty(s.errors);
