@@ -1,6 +1,6 @@
 // What the levels hold for dangers, enemies, the poacher and the world evil (jobs 15 to 18):
 // Level4_1 the dangers, Level4_2, Level5_1 and Level5_2 the enemies, Level4_3 the poacher, Level4_4 the world evil,
-// Level5_3 the bombs that the flowers set off.
+// Level5_3 the bombs that the flowers set off, with other dangers around them.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -146,7 +146,8 @@ public static class LevelDangers
 
 	/// <summary>
 	/// Job 15, the bombs that wait for the flower front (the player's x + the flowers' offsetX + rangeX - 130)
-	/// while grass grows: one for the growing man, one far enough on for a boar that grows none.
+	/// while grass grows: one for the growing man, one far enough on for a boar that grows none; and
+	/// dangers that meet the player on the way or at his death there.
 	/// </summary>
 	static void Flowering()
 	{
@@ -159,6 +160,8 @@ public static class LevelDangers
 			bomb.destroyByFlowering = true;
 			bomb.lifeTime = 30;
 		}
+		// A moving obstacle with a box collider (no sphere) on a ledge above the path.
+		Danger<DangerMovingObstacle>("MovingBox", 3000, Box(100, 100), "idle").transform.position += new Vector3(0, 600, 0);
 	}
 
 	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)

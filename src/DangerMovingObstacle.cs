@@ -242,7 +242,10 @@ public class DangerMovingObstacle : DangerObject
                     // Return to spawn before shaking starts, so a restarted run begins from the
                     // same place.
                     MoveToPos(oldObjectPosition);
-                    dangerCollider.center = colliderBone.position - transform.position;
+                    if (dangerCollider)
+                    {
+                        dangerCollider.center = colliderBone.position - transform.position;
+                    }
                     
                     // show prepare lightning effects
                     if (prepareCamShakeDelay > 0)

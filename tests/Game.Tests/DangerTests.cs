@@ -82,6 +82,8 @@ public class DangerTests
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByFlowers2000").GetDangerState());
 		Assert.True(PlayerX < 2000 - 70, "touching at " + PlayerX);
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		// The moving obstacle above the path has a box collider and no sphere: it prepares all the same.
+		Assert.Equal(State.prepare, Find<DangerMovingObstacle>("MovingBox").GetDangerState());
 		s.Run(79);
 		DangerBomb bomb = Find<DangerBomb>("BombByFlowers4000");
 		Assert.Equal(EPlayerSkin.Boar, LevelAttributes.instance.PlayerSkin);
