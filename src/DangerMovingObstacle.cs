@@ -142,7 +142,7 @@ public class DangerMovingObstacle : DangerObject
                 {
                     // Overlap check by code as well as by trigger, so contact is caught even if
                     // OnTriggerEnter does not fire.
-                    if (DangerHelper.DistanceFromObject(targetController, collider.bounds.center.x) <= 0.0f && collider && DangerHelper.CheckColliderCollision(collider, targetController))                    
+                    if (collider && DangerHelper.DistanceFromObject(targetController, collider.bounds.center.x) <= 0.0f && DangerHelper.CheckColliderCollision(collider, targetController))                    
                     {
                         SetObjectState(eDangerObjectState.attack);
                     }
