@@ -51,7 +51,8 @@ public static class LevelDangers
 	/// <summary>
 	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, a
 	/// checkpoint before the moving obstacle's entry (1400 short of it), the moving obstacle, a checkpoint,
-	/// the obstacle, a checkpoint, the obstacle with a tied collider and a bomb that waits for a touch.
+	/// the obstacle, a checkpoint, the obstacle with a tied collider, a checkpoint past every danger's
+	/// entry point and a bomb that waits for a touch.
 	/// </summary>
 	static void Dangers()
 	{
@@ -79,6 +80,7 @@ public static class LevelDangers
 		DangerObstacleWithTiedCollider tied = Danger<DangerObstacleWithTiedCollider>("TiedObstacle", 7700, Box(100, 100), "idle");
 		tied.obstacleType = DangerObject.eDangerType.movingObstacle;
 		tied.colliderTiedBone = Build.Obj("Bone", tied.transform, 0, 50).transform;
+		CheckPoint(7800);
 		bomb = Danger<DangerBomb>("BombByTouch", 8300, Capsule(40), "idle", "idle2", "explosion");
 		bomb.lifeTime = 30;
 	}

@@ -114,7 +114,7 @@ public class DangerHelper : MonoBehaviour
 		DeleteAllTempDangers();
 		int firstVisibleIndex = _singleton.FindFirstDangerFromX(x);
 		if ( firstVisibleIndex < 0 ) {
-			return;
+			firstVisibleIndex = _singleton.dangerList.Length;
 		}
 		DangerObject curDanger;
 		

@@ -70,6 +70,9 @@ public class DangerTests
 		s.Run(196);
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTouch").GetDangerState());
 		Assert.Equal(5, Count(GameStatistic.eStatisticItem.deathCount));
+		// From the checkpoint past every danger's entry point the bomb ahead waits again and kills again.
+		s.Run(125);
+		Assert.Equal(6, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
 
