@@ -49,13 +49,15 @@ public static class LevelDangers
 	}
 
 	/// <summary>
-	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, a
-	/// checkpoint before the moving obstacle's entry (1400 short of it), the moving obstacle, a checkpoint,
-	/// the obstacle, a checkpoint, the obstacle with a tied collider, a checkpoint past every danger's
-	/// entry point and a bomb that waits for a touch.
+	/// Job 15. An obstacle above the path, barrier, bombs by distance and by timer, a checkpoint, the
+	/// levitating obstacle, a checkpoint before the moving obstacle's entry (1400 short of it), the moving
+	/// obstacle, a checkpoint, the obstacle, a checkpoint, the obstacle with a tied collider, a checkpoint
+	/// past every danger's entry point and a bomb that waits for a touch.
 	/// </summary>
 	static void Dangers()
 	{
+		// An obstacle above the path whose entry point is the barrier's (1400).
+		Danger<DangerObstacle>("HighObstacle", 1500, Box(100, 100), "idle").transform.position += new Vector3(0, 600, 0);
 		DangerBarrier barrier = Danger<DangerBarrier>("Barrier", 1800, Box(120, 300), "idle", "push", "destroy");
 		barrier.refAnim["destroy"].wrapMode = WrapMode.Once;
 		DangerBomb bomb = Danger<DangerBomb>("BombByDistance", 2400, Capsule(40), "idle", "idle2", "explosion");

@@ -373,12 +373,12 @@ public class DangerHelper : MonoBehaviour
 			if ( dangerIndex < 0 ) {
 				return 100 * 100;
 			}
-			// Steps back from the first danger at this entry point to the object itself.
-			while ( dangerIndex > 0 ) {
+			// Steps on from the first danger at this entry point to the object itself.
+			while ( dangerIndex < _singleton.dangerList.Length ) {
 				if ( _singleton.dangerList[dangerIndex] == objDanger ) {
 					break;
 				}
-				dangerIndex--;
+				dangerIndex++;
 			}
 			int count = 0;
 			DangerObject.eDangerType nextSearchType = objDanger.GetDangerType ();

@@ -37,7 +37,10 @@ public class DangerTests
 			+ "570 key down E\n570 key down UpArrow\n600 key up UpArrow\n700 key up E\n"
 			+ "845 key down E\n845 key down UpArrow\n875 key up UpArrow\n940 key up E\n"
 			+ "1068 key down E\n1068 key down UpArrow\n1098 key up UpArrow\n1143 key up E\n");
-		s.Run(200);
+		// The barrier's entry point is also the obstacle's above the path: the boar's attack plays all the same.
+		s.Run(129);
+		Assert.Equal(EPlayerState.boarAttack, LevelAttributes.instance.GetPlayerState());
+		s.Run(71);
 		Assert.Equal(State.destroy, Find<DangerBarrier>("Barrier").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByDistance").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTimer").GetDangerState());
