@@ -68,10 +68,13 @@ public class DangerObstacle : DangerObject
         }
         else if (targetController == null)
         {
-            // With no target yet, any entering collider is taken as the player; without a
-            // PlayerController component the target becomes null.
+            // With no target yet, an entering collider with a PlayerController becomes the target
+            // and is attacked; any other leaves the target unset.
             targetController = other.GetComponent<PlayerController>();
-            SetObjectState(eDangerObjectState.attack);
+            if (targetController != null)
+            {
+                SetObjectState(eDangerObjectState.attack);
+            }
         }
         else
         {
@@ -96,7 +99,10 @@ public class DangerObstacle : DangerObject
         else if (targetController == null)
         {
             targetController = other.GetComponent<PlayerController>();
-            SetObjectState(eDangerObjectState.attack);
+            if (targetController != null)
+            {
+                SetObjectState(eDangerObjectState.attack);
+            }
         }
         else
         {
