@@ -226,6 +226,14 @@ public static class LevelTriggers
 		w.Add("bird", () => Playing(bird) + " at " + Pos(bird.transform, 100));
 		w.Add("bird2", () => Playing(bird2));
 
+		// A flag that waves for a tenth of a second as the player passes, with no delay.
+		AnimationChainTrigger flagChain = Build.Trigger<AnimationChainTrigger>("FlagChainTrigger", 1300);
+		Animation flag = Prop("Flag", 1300, 200, 0.5f, "wave");
+		AnimationChainTrigger.AnimationEntity wave = ChainEntity(flag, "wave");
+		wave.timeOut = 0.1f;
+		flagChain.list = new AnimationChainTrigger.AnimationEntity[] { wave };
+		w.Add("flag", () => Playing(flag));
+
 		// A shadow tied to the player, its clip scrubbed over 600 units.
 		TieAnimatedObjectTrigger tie = Build.Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
 		tie.tieToObject = player;

@@ -29,6 +29,7 @@ public class BaseTrigger : RestartObject
 		if(timeDelay > 0f){
 			timeLeft = timeDelay;
 		}else{
+			timeLeft = -1f;
 			ExecuteTrigger();
 		}
 	}

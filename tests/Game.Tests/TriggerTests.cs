@@ -63,6 +63,8 @@ public class TriggerTests
 			"forms: Star allowed Man,Star", "player: no control", "star fader: alpha 1", "player: in control",
 			"star fader: off", "evil soul: die");
 		Assert.Equal(15, At(s, "door2: open") - At(s, "door1: open"));
+		// The flag's trigger has no delay: it fires once, though the player stays in it after the wave.
+		Assert.Equal(1, Count(s, "flag: wave"));
 		Assert.Equal(29, At(s, "hud message: Run!") - At(s, "hud message: Welcome to Level2_1"));
 		// The door's clip runs its executors in chain order: the sound and the picture, then the
 		// shake on the camera's next update.
