@@ -424,6 +424,8 @@ public static class LevelTriggers
 		// The player hides in a hollow; the camera turns to it.
 		PlayerHideTrigger hide = Build.Trigger<PlayerHideTrigger>("PlayerHideTrigger", 5600);
 		hide.cameraLockTarget = Build.Obj("Hollow", null, 5900, 0).transform;
+		// A stone lies in the hollow's mouth, inside the trigger's volume from the start.
+		Build.Obj("Stone", null, 5600, 0).AddComponent<BoxCollider>().size = new Vector3(40, 40, 40);
 
 		Transform playerSounds = level.player.GetComponent<PlayerSoundList>().soundFolder;
 		w.Add("level sounds", () => Playing(env.transform));

@@ -7,7 +7,9 @@ public class PlayerHideTrigger : MonoBehaviour {
 	//============ Trigger's behaviour =========================
 	void OnTriggerEnter(Collider other) {
 
-		DoPlayerHide();
+		if(PlayerController.instance.HaveCollider(other)){
+			DoPlayerHide();
+		}
 	}
 
 	void DoPlayerHide()

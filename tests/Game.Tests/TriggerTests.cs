@@ -107,6 +107,8 @@ public class TriggerTests
 		s.Run(520);
 		Assert.Empty(s.errors);
 		GameSettings.sound = new GameSettings.SoundParameters(1, 1);
+		// Only the player hides: the stone lying in the hollow's trigger did not hide him.
+		Assert.Equal(490, At(s, "player: hidden"));
 		InOrder(s, "level sounds: forestMusic, forestAmbience", "music volume: 0.4", "ambience volume: 0.2",
 			"player sounds: grassGrow",
 			// The 2D gong from 0.5 s into its clip for 1 s, at the sound volume.
