@@ -166,6 +166,9 @@ public static class LevelDangers
 		}
 		// A moving obstacle with a box collider (no sphere) on a ledge above the path.
 		Danger<DangerMovingObstacle>("MovingBox", 3000, Box(100, 100), "idle").transform.position += new Vector3(0, 600, 0);
+		// A brain past the second bomb: entered just before the boar dies there, it teleports while he
+		// lies dead and is reset by the respawn in the teleport's last half second.
+		Brain("LateBrain", 4400, 110, 300, 200);
 	}
 
 	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)

@@ -406,6 +406,7 @@ public class EnemyBrain : DangerObject
 			break;
 			
 		case eDangerObjectState.teleport:
+			modelObject.transform.position = transform.position;
 			modelObject.transform.localScale = Vector3.one;
 			break;
 		}

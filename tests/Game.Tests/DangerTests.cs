@@ -179,6 +179,18 @@ public class DangerTests
 		Assert.Equal(State.attack, brain.GetDangerState());
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
+		// The brain past Level5_3's second bomb is reset by the respawn late in its teleport: its model,
+		// moved to the out point, is back on it.
+		s = Level("Level5_3", "240 key down B\n");
+		s.Run(380);
+		brain = Find<EnemyBrain>("LateBrain");
+		Transform model = brain.transform.Find("Brain_Monster");
+		Assert.Equal(State.teleport, brain.GetDangerState());
+		Assert.True(model.position.x > brain.transform.position.x + 200, "model at " + model.position.x);
+		s.Run(1);
+		Assert.Equal(State.inactive, brain.GetDangerState());
+		Assert.Equal(brain.transform.position, model.position);
+		Assert.Empty(s.errors);
 	}
 
 	[Fact]
