@@ -169,6 +169,14 @@ public static class LevelDangers
 		// A brain past the second bomb: entered just before the boar dies there, it teleports while he
 		// lies dead and is reset by the respawn in the teleport's last half second.
 		Brain("LateBrain", 4400, 110, 300, 200);
+		// A star that keeps ahead of the player; when he is gone it rises 200.
+		EnemyTurnskin star = Turnskin(3000);
+		star.name = "Star";
+		star.trackPoints = new EnemyTurnskin.TrackPoint[] {
+			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 0),
+			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 0) };
+		star.trackPoints[0].moveStyle = EnemyTurnskin.eMoveStyle.keepDistanceFromTarget;
+		star.trackPoints[1].offset = new Vector2(0, 200);
 	}
 
 	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)
@@ -189,7 +197,7 @@ public static class LevelDangers
 	/// <summary>
 	/// The turnskin: an archer that shoots, then teleports out and comes back as a thorny star.
 	/// </summary>
-	static void Turnskin(float x)
+	static EnemyTurnskin Turnskin(float x)
 	{
 		EnemyTurnskin turnskin = Danger<EnemyTurnskin>("Turnskin", x, null);
 		string[] models = { "Archer", "Star", "TeleportInArcher", "TeleportInStar", "TeleportOutArcher", "TeleportOutStar", "CommonDanger" };
@@ -208,6 +216,7 @@ public static class LevelDangers
 			Turn(EnemyTurnskin.eTurnskinState.teleportOutArcher, EnemyTurnskin.eModelEntity.teleportOutArcher, "teleport", -1, 0.2f, 0),
 			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 80) };
 		turnskin.loopTrack = EnemyTurnskin.eTrackStyle.clamp;
+		return turnskin;
 	}
 
 	static EnemyTurnskin.TrackPoint Turn(EnemyTurnskin.eTurnskinState state, EnemyTurnskin.eModelEntity model, string anim,

@@ -504,6 +504,8 @@ public class EnemyTurnskin : DangerObject
 		if (currentData.moveStyle == eMoveStyle.keepDistanceFromTarget)
 		{
 			currentData.moveStyle = eMoveStyle.moveToNextPoint;
+			// The timed move starts from where the star is, not from the point's base position.
+			currentData.pos = new Vector2(locTransform.position.x, locTransform.position.y);
 			
 			currentData.timeMax = currentData.aniState.length;
 			currentData.timeLeft = currentData.aniState.length - currentData.aniState.time;

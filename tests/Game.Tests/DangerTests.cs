@@ -152,6 +152,15 @@ public class DangerTests
 		Assert.Equal(State.destroy, Find<EnemyCrawler>("Crawler").GetDangerState());
 		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
+		// Level5_3's star keeps ahead of the boar; when he dies it rises from where it is.
+		s = Level("Level5_3", "240 key down B\n");
+		s.Run(291);
+		turnskin = Find<EnemyTurnskin>("Star");
+		Vector3 ahead = turnskin.transform.position;
+		Assert.True(ahead.x > PlayerX + 300, "star at " + ahead.x);
+		s.Run(60);
+		Assert.Equal(ahead + new Vector3(0, 200, 0), turnskin.transform.position);
+		Assert.Empty(s.errors);
 	}
 
 	[Fact]
