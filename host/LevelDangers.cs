@@ -89,7 +89,8 @@ public static class LevelDangers
 
 	/// <summary>
 	/// Job 16. Archer, bee, a checkpoint and the fatman, far enough apart that each meets the player
-	/// alone and a boar that became one at the start no longer speeds when it meets the archer.
+	/// alone and a boar that became one at the start no longer speeds when it meets the archer; past
+	/// them two crawlers.
 	/// </summary>
 	static void Enemies()
 	{
@@ -104,6 +105,15 @@ public static class LevelDangers
 		EnemyFatman fatman = Danger<EnemyFatman>("Fatman", 5800, Box(120, 250), "idle", "wait", "attack", "death");
 		Bone(fatman.transform, "Bugai/bones/bip_pelvis/bip_spine_0/bip_spine_1/bip_collar_L/bip_upperArm_L/bip_lowerArm_L/bip_hand_L", -150, 120);
 		CheckPoint(4800);
+		// Past the fatman two crawlers that the player enters at 6000: one explodes at once, the other
+		// runs 450 units at it and stops inside its explosion.
+		EnemyCrawler crawler = Danger<EnemyCrawler>("BlastCrawler", 7500, Sphere(50, 50), "idle", "run", "explosion");
+		crawler.leftBound = 1500;
+		crawler.track = new EnemyCrawler.TrackPoint[] { Crawl(EnemyCrawler.eCrawlerState.destroy, 0, -1, -10000) };
+		crawler = Danger<EnemyCrawler>("RunningCrawler", 8000, Sphere(50, 50), "idle", "run", "explosion");
+		crawler.leftBound = 2000;
+		crawler.track = new EnemyCrawler.TrackPoint[] {
+			Crawl(EnemyCrawler.eCrawlerState.run, -600, 450, -10000), Crawl(EnemyCrawler.eCrawlerState.idle, 0, -1, -10000) };
 	}
 
 	/// <summary>

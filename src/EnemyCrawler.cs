@@ -148,10 +148,11 @@ public class EnemyCrawler : DangerObject
 			
 			bool tryEnding = false;
 			
-			// Measured from curTrackStartX, which ChangeTrackTo sets when a point begins.
+			// Measured from curTrackStartX, which ChangeTrackTo sets when a point begins, in either
+			// direction.
 			if (track[curTrackIndex].endingDistance > 0f)
 			{
-				if ((transform.position.x - curTrackStartX) >= track[curTrackIndex].endingDistance)
+				if (Mathf.Abs(transform.position.x - curTrackStartX) >= track[curTrackIndex].endingDistance)
 				{
 					tryEnding = true;
 				}
@@ -389,10 +390,11 @@ public class EnemyCrawler : DangerObject
 			return;
 		}
 		
-		// In destroy, the explosion trigger hurts the player only once per activation.
+		// In destroy, the explosion trigger hurts the player only once per activation, and only
+		// when the player's own collider enters it.
 		if (dangerState == eDangerObjectState.destroy)
 		{
-			if (triggerIsActivated)
+			if (triggerIsActivated || !targetController.HaveCollider(other))
 			{
 				return;
 			}

@@ -120,6 +120,13 @@ public class DangerTests
 		s.Run(110);
 		Assert.Equal(State.destroy, Find<EnemyFatman>("Fatman").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		// Past it a crawler explodes and another runs its 450 units left into the explosion and stops:
+		// only the boar entering the explosion is hurt.
+		s.Run(60);
+		Assert.InRange(Find<EnemyCrawler>("RunningCrawler").transform.position.x, 7530, 7550);
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(10);
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 		// The man again once the archer is down: the bee's dive meets him and kills him.
 		s = Level("Level4_2", "85 key down B\n175 key up B\n");
