@@ -109,7 +109,7 @@ public class MovingTrackTimeline : TriggeredBehaviour {
 	}
 	
 	public override void RestartToX( float x ) {
-		enabled		= false;
+		StopExecute();
 		ResetTrackToBegin();
 	}
 	
