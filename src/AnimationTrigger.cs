@@ -173,8 +173,8 @@ public class AnimationTrigger : BaseTrigger
 	
 	private void ResetAnimationsToX(float x, float triggerTime)
 	{
-		// Starts at the sentinel so the largest remaining delay can be picked out; if no delay
-		// remains it becomes 0 below.
+		// No remaining delay comes up to the sentinel, so timeLeft ends at 0 below: the next Update
+		// runs ExecuteTrigger, which waits out the nearest delay still ahead of triggerTime.
 		this.timeLeft = 10000f;
 		timeFollow = Mathf.Clamp(triggerTime, 0f, 10000f);
 		timeFollowPrev = triggerTime;

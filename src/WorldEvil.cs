@@ -136,8 +136,8 @@ public class WorldEvil : MonoBehaviour
 			mulTimeleft = 1.0f / timeleft;
 			timeleft += behaviour.goAwayStayTimeout;
 			awayDist = playerDist;
-			// Retreat sound is skipped when the creature is already far off, for example while
-			// still at maxDist 800.
+			// Retreat sound is skipped only when the creature is 900 or more away, which needs a
+			// maxDist above the default 800.
 			if (sounds.away.sound != null && playerDist < 900) {
 				SoundEnvironment.Launch2DSound(
 					sounds.away.sound, sounds.away.volume,
