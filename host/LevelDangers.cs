@@ -1,6 +1,6 @@
 // What the levels hold for dangers, enemies, the poacher and the world evil (jobs 15 to 18):
 // Level4_1 the dangers, Level4_2, Level5_1 and Level5_2 the enemies, Level4_3 the poacher, Level4_4 the world evil,
-// Level5_3 the bombs that the flowers set off.
+// Level5_3 the bombs that the flowers set off, with other dangers around them.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -49,12 +49,15 @@ public static class LevelDangers
 	}
 
 	/// <summary>
-	/// Job 15. Barrier, bombs by distance and by timer, a checkpoint, the levitating obstacle, a
-	/// checkpoint before the moving obstacle's entry (1400 short of it), the moving obstacle, a checkpoint,
-	/// the obstacle, a checkpoint, the obstacle with a tied collider and a bomb that waits for a touch.
+	/// Job 15. An obstacle above the path, barrier, bombs by distance and by timer, a checkpoint, the
+	/// levitating obstacle, a checkpoint before the moving obstacle's entry (1400 short of it), the moving
+	/// obstacle, a checkpoint, the obstacle, a checkpoint, the obstacle with a tied collider, a checkpoint
+	/// past every danger's entry point and a bomb that waits for a touch.
 	/// </summary>
 	static void Dangers()
 	{
+		// An obstacle above the path whose entry point is the barrier's (1400).
+		Danger<DangerObstacle>("HighObstacle", 1500, Box(100, 100), "idle").transform.position += new Vector3(0, 600, 0);
 		DangerBarrier barrier = Danger<DangerBarrier>("Barrier", 1800, Box(120, 300), "idle", "push", "destroy");
 		barrier.refAnim["destroy"].wrapMode = WrapMode.Once;
 		DangerBomb bomb = Danger<DangerBomb>("BombByDistance", 2400, Capsule(40), "idle", "idle2", "explosion");
@@ -79,13 +82,15 @@ public static class LevelDangers
 		DangerObstacleWithTiedCollider tied = Danger<DangerObstacleWithTiedCollider>("TiedObstacle", 7700, Box(100, 100), "idle");
 		tied.obstacleType = DangerObject.eDangerType.movingObstacle;
 		tied.colliderTiedBone = Build.Obj("Bone", tied.transform, 0, 50).transform;
+		CheckPoint(7800);
 		bomb = Danger<DangerBomb>("BombByTouch", 8300, Capsule(40), "idle", "idle2", "explosion");
 		bomb.lifeTime = 30;
 	}
 
 	/// <summary>
 	/// Job 16. Archer, bee, a checkpoint and the fatman, far enough apart that each meets the player
-	/// alone and a boar that became one at the start no longer speeds when it meets the archer.
+	/// alone and a boar that became one at the start no longer speeds when it meets the archer; past
+	/// them two crawlers.
 	/// </summary>
 	static void Enemies()
 	{
@@ -100,6 +105,15 @@ public static class LevelDangers
 		EnemyFatman fatman = Danger<EnemyFatman>("Fatman", 5800, Box(120, 250), "idle", "wait", "attack", "death");
 		Bone(fatman.transform, "Bugai/bones/bip_pelvis/bip_spine_0/bip_spine_1/bip_collar_L/bip_upperArm_L/bip_lowerArm_L/bip_hand_L", -150, 120);
 		CheckPoint(4800);
+		// Past the fatman two crawlers that the player enters at 6000: one explodes at once, the other
+		// runs 450 units at it and stops inside its explosion.
+		EnemyCrawler crawler = Danger<EnemyCrawler>("BlastCrawler", 7500, Sphere(50, 50), "idle", "run", "explosion");
+		crawler.leftBound = 1500;
+		crawler.track = new EnemyCrawler.TrackPoint[] { Crawl(EnemyCrawler.eCrawlerState.destroy, 0, -1, -10000) };
+		crawler = Danger<EnemyCrawler>("RunningCrawler", 8000, Sphere(50, 50), "idle", "run", "explosion");
+		crawler.leftBound = 2000;
+		crawler.track = new EnemyCrawler.TrackPoint[] {
+			Crawl(EnemyCrawler.eCrawlerState.run, -600, 450, -10000), Crawl(EnemyCrawler.eCrawlerState.idle, 0, -1, -10000) };
 	}
 
 	/// <summary>
@@ -146,7 +160,8 @@ public static class LevelDangers
 
 	/// <summary>
 	/// Job 15, the bombs that wait for the flower front (the player's x + the flowers' offsetX + rangeX - 130)
-	/// while grass grows: one for the growing man, one far enough on for a boar that grows none.
+	/// while grass grows: one for the growing man, one far enough on for a boar that grows none; and
+	/// dangers that meet the player on the way or at his death there.
 	/// </summary>
 	static void Flowering()
 	{
@@ -159,6 +174,19 @@ public static class LevelDangers
 			bomb.destroyByFlowering = true;
 			bomb.lifeTime = 30;
 		}
+		// A moving obstacle with a box collider (no sphere) on a ledge above the path.
+		Danger<DangerMovingObstacle>("MovingBox", 3000, Box(100, 100), "idle").transform.position += new Vector3(0, 600, 0);
+		// A brain past the second bomb: entered just before the boar dies there, it teleports while he
+		// lies dead and is reset by the respawn in the teleport's last half second.
+		Brain("LateBrain", 4400, 110, 300, 200);
+		// A star that keeps ahead of the player; when he is gone it rises 200.
+		EnemyTurnskin star = Turnskin(3000);
+		star.name = "Star";
+		star.trackPoints = new EnemyTurnskin.TrackPoint[] {
+			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 0),
+			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 0) };
+		star.trackPoints[0].moveStyle = EnemyTurnskin.eMoveStyle.keepDistanceFromTarget;
+		star.trackPoints[1].offset = new Vector2(0, 200);
 	}
 
 	static void Brain(string name, float x, float turnOnDistance, float teleportX, float teleportY)
@@ -179,7 +207,7 @@ public static class LevelDangers
 	/// <summary>
 	/// The turnskin: an archer that shoots, then teleports out and comes back as a thorny star.
 	/// </summary>
-	static void Turnskin(float x)
+	static EnemyTurnskin Turnskin(float x)
 	{
 		EnemyTurnskin turnskin = Danger<EnemyTurnskin>("Turnskin", x, null);
 		string[] models = { "Archer", "Star", "TeleportInArcher", "TeleportInStar", "TeleportOutArcher", "TeleportOutStar", "CommonDanger" };
@@ -198,6 +226,7 @@ public static class LevelDangers
 			Turn(EnemyTurnskin.eTurnskinState.teleportOutArcher, EnemyTurnskin.eModelEntity.teleportOutArcher, "teleport", -1, 0.2f, 0),
 			Turn(EnemyTurnskin.eTurnskinState.starWait, EnemyTurnskin.eModelEntity.star, "idle", -1, -1, 80) };
 		turnskin.loopTrack = EnemyTurnskin.eTrackStyle.clamp;
+		return turnskin;
 	}
 
 	static EnemyTurnskin.TrackPoint Turn(EnemyTurnskin.eTurnskinState state, EnemyTurnskin.eModelEntity model, string anim,

@@ -228,6 +228,14 @@ public static class LevelTriggers
 		w.Add("bird", () => Playing(bird) + " at " + Pos(bird.transform, 100));
 		w.Add("bird2", () => Playing(bird2));
 
+		// A flag that waves for a tenth of a second as the player passes, with no delay.
+		AnimationChainTrigger flagChain = Build.Trigger<AnimationChainTrigger>("FlagChainTrigger", 1300);
+		Animation flag = Prop("Flag", 1300, 200, 0.5f, "wave");
+		AnimationChainTrigger.AnimationEntity wave = ChainEntity(flag, "wave");
+		wave.timeOut = 0.1f;
+		flagChain.list = new AnimationChainTrigger.AnimationEntity[] { wave };
+		w.Add("flag", () => Playing(flag));
+
 		// A shadow tied to the player, its clip scrubbed over 600 units.
 		TieAnimatedObjectTrigger tie = Build.Trigger<TieAnimatedObjectTrigger>("TieAnimatedObjectTrigger", 2100);
 		tie.tieToObject = player;
@@ -418,6 +426,8 @@ public static class LevelTriggers
 		// The player hides in a hollow; the camera turns to it.
 		PlayerHideTrigger hide = Build.Trigger<PlayerHideTrigger>("PlayerHideTrigger", 5600);
 		hide.cameraLockTarget = Build.Obj("Hollow", null, 5900, 0).transform;
+		// A stone lies in the hollow's mouth, inside the trigger's volume from the start.
+		Build.Obj("Stone", null, 5600, 0).AddComponent<BoxCollider>().size = new Vector3(40, 40, 40);
 
 		Transform playerSounds = level.player.GetComponent<PlayerSoundList>().soundFolder;
 		w.Add("level sounds", () => Playing(env.transform));

@@ -142,7 +142,7 @@ public class DangerMovingObstacle : DangerObject
                 {
                     // Overlap check by code as well as by trigger, so contact is caught even if
                     // OnTriggerEnter does not fire.
-                    if (DangerHelper.DistanceFromObject(targetController, collider.bounds.center.x) <= 0.0f && collider && DangerHelper.CheckColliderCollision(collider, targetController))                    
+                    if (collider && DangerHelper.DistanceFromObject(targetController, collider.bounds.center.x) <= 0.0f && DangerHelper.CheckColliderCollision(collider, targetController))                    
                     {
                         SetObjectState(eDangerObjectState.attack);
                     }
@@ -242,7 +242,10 @@ public class DangerMovingObstacle : DangerObject
                     // Return to spawn before shaking starts, so a restarted run begins from the
                     // same place.
                     MoveToPos(oldObjectPosition);
-                    dangerCollider.center = colliderBone.position - transform.position;
+                    if (dangerCollider)
+                    {
+                        dangerCollider.center = colliderBone.position - transform.position;
+                    }
                     
                     // show prepare lightning effects
                     if (prepareCamShakeDelay > 0)

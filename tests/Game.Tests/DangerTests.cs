@@ -37,7 +37,10 @@ public class DangerTests
 			+ "570 key down E\n570 key down UpArrow\n600 key up UpArrow\n700 key up E\n"
 			+ "845 key down E\n845 key down UpArrow\n875 key up UpArrow\n940 key up E\n"
 			+ "1068 key down E\n1068 key down UpArrow\n1098 key up UpArrow\n1143 key up E\n");
-		s.Run(200);
+		// The barrier's entry point is also the obstacle's above the path: the boar's attack plays all the same.
+		s.Run(129);
+		Assert.Equal(EPlayerState.boarAttack, LevelAttributes.instance.GetPlayerState());
+		s.Run(71);
 		Assert.Equal(State.destroy, Find<DangerBarrier>("Barrier").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByDistance").GetDangerState());
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTimer").GetDangerState());
@@ -70,6 +73,9 @@ public class DangerTests
 		s.Run(196);
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByTouch").GetDangerState());
 		Assert.Equal(5, Count(GameStatistic.eStatisticItem.deathCount));
+		// From the checkpoint past every danger's entry point the bomb ahead waits again and kills again.
+		s.Run(125);
+		Assert.Equal(6, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 	}
 
@@ -82,6 +88,8 @@ public class DangerTests
 		Assert.Equal(State.destroy, Find<DangerBomb>("BombByFlowers2000").GetDangerState());
 		Assert.True(PlayerX < 2000 - 70, "touching at " + PlayerX);
 		Assert.Equal(0, Count(GameStatistic.eStatisticItem.deathCount));
+		// The moving obstacle above the path has a box collider and no sphere: it prepares all the same.
+		Assert.Equal(State.prepare, Find<DangerMovingObstacle>("MovingBox").GetDangerState());
 		s.Run(79);
 		DangerBomb bomb = Find<DangerBomb>("BombByFlowers4000");
 		Assert.Equal(EPlayerSkin.Boar, LevelAttributes.instance.PlayerSkin);
@@ -112,6 +120,13 @@ public class DangerTests
 		s.Run(110);
 		Assert.Equal(State.destroy, Find<EnemyFatman>("Fatman").GetDangerState());
 		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		// Past it a crawler explodes and another runs its 450 units left into the explosion and stops:
+		// only the boar entering the explosion is hurt.
+		s.Run(60);
+		Assert.InRange(Find<EnemyCrawler>("RunningCrawler").transform.position.x, 7530, 7550);
+		Assert.Equal(1, Count(GameStatistic.eStatisticItem.deathCount));
+		s.Run(10);
+		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
 		// The man again once the archer is down: the bee's dive meets him and kills him.
 		s = Level("Level4_2", "85 key down B\n175 key up B\n");
@@ -144,6 +159,15 @@ public class DangerTests
 		Assert.Equal(State.destroy, Find<EnemyCrawler>("Crawler").GetDangerState());
 		Assert.Equal(3, Count(GameStatistic.eStatisticItem.deathCount));
 		Assert.Empty(s.errors);
+		// Level5_3's star keeps ahead of the boar; when he dies it rises from where it is.
+		s = Level("Level5_3", "240 key down B\n");
+		s.Run(291);
+		turnskin = Find<EnemyTurnskin>("Star");
+		Vector3 ahead = turnskin.transform.position;
+		Assert.True(ahead.x > PlayerX + 300, "star at " + ahead.x);
+		s.Run(60);
+		Assert.Equal(ahead + new Vector3(0, 200, 0), turnskin.transform.position);
+		Assert.Empty(s.errors);
 	}
 
 	[Fact]
@@ -170,6 +194,18 @@ public class DangerTests
 		s.Run(80);
 		Assert.Equal(State.attack, brain.GetDangerState());
 		Assert.Equal(2, Count(GameStatistic.eStatisticItem.deathCount));
+		Assert.Empty(s.errors);
+		// The brain past Level5_3's second bomb is reset by the respawn late in its teleport: its model,
+		// moved to the out point, is back on it.
+		s = Level("Level5_3", "240 key down B\n");
+		s.Run(380);
+		brain = Find<EnemyBrain>("LateBrain");
+		Transform model = brain.transform.Find("Brain_Monster");
+		Assert.Equal(State.teleport, brain.GetDangerState());
+		Assert.True(model.position.x > brain.transform.position.x + 200, "model at " + model.position.x);
+		s.Run(1);
+		Assert.Equal(State.inactive, brain.GetDangerState());
+		Assert.Equal(brain.transform.position, model.position);
 		Assert.Empty(s.errors);
 	}
 

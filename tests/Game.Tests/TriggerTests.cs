@@ -63,6 +63,8 @@ public class TriggerTests
 			"forms: Star allowed Man,Star", "player: no control", "star fader: alpha 1", "player: in control",
 			"star fader: off", "evil soul: die");
 		Assert.Equal(15, At(s, "door2: open") - At(s, "door1: open"));
+		// The flag's trigger has no delay: it fires once, though the player stays in it after the wave.
+		Assert.Equal(1, Count(s, "flag: wave"));
 		Assert.Equal(29, At(s, "hud message: Run!") - At(s, "hud message: Welcome to Level2_1"));
 		// The door's clip runs its executors in chain order: the sound and the picture, then the
 		// shake on the camera's next update.
@@ -105,6 +107,8 @@ public class TriggerTests
 		s.Run(520);
 		Assert.Empty(s.errors);
 		GameSettings.sound = new GameSettings.SoundParameters(1, 1);
+		// Only the player hides: the stone lying in the hollow's trigger did not hide him.
+		Assert.Equal(490, At(s, "player: hidden"));
 		InOrder(s, "level sounds: forestMusic, forestAmbience", "music volume: 0.4", "ambience volume: 0.2",
 			"player sounds: grassGrow",
 			// The 2D gong from 0.5 s into its clip for 1 s, at the sound volume.
