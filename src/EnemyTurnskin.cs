@@ -504,8 +504,13 @@ public class EnemyTurnskin : DangerObject
 		if (currentData.moveStyle == eMoveStyle.keepDistanceFromTarget)
 		{
 			currentData.moveStyle = eMoveStyle.moveToNextPoint;
-			// The timed move starts from where the star is, not from the point's base position.
-			currentData.pos = new Vector2(locTransform.position.x, locTransform.position.y);
+			// The timed move starts from where the star is, not from the point's base position,
+			// unless its animation follows the travel along posOut, which already carries on from
+			// where the star is.
+			if (!currentData.syncAniByDist || currentData.posOut.x <= 0.0f)
+			{
+				currentData.pos = new Vector2(locTransform.position.x, locTransform.position.y);
+			}
 			
 			currentData.timeMax = currentData.aniState.length;
 			currentData.timeLeft = currentData.aniState.length - currentData.aniState.time;
