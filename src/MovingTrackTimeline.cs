@@ -35,6 +35,8 @@ public class MovingTrackTimeline : TriggeredBehaviour {
 		refTransform	= transform;
 		startPosition	= refTransform.position;
 		if ( startAutomatically ) {
+			// Enabled during Awake: StartExecute starts, with its sound, only a disabled track.
+			enabled = false;
 			StartExecute();
 		} else {
 			// A disabled component gets no Update calls, so the track stays frozen until
