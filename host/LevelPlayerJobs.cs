@@ -70,7 +70,7 @@ public static class LevelPlayerJobs
 		help.points = new Vector2[] { new Vector2(5250, 120), new Vector2(5500, 160), new Vector2(5750, 120) };
 	}
 
-	static CheckPoint CheckPoint(string name, float x)
+	public static CheckPoint CheckPoint(string name, float x)
 	{
 		CheckPoint point = Build.Add<CheckPoint>(name, null, x, 0);
 		Build.Anim(Build.Obj("Model", point.transform), 0.5f, "checkpoint", "spawn");

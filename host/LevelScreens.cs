@@ -117,9 +117,7 @@ public static class LevelScreens
 
 		// A checkpoint past the gems, and past the power-up hint a wall that kills the man: back at the
 		// checkpoint he meets that hint again.
-		CheckPoint point = Build.Trigger<CheckPoint>("CheckPoint", 2300);
-		Build.Anim(Build.Obj("Flag", point.transform), 1.0f, "checkpoint", "spawn");
-		point.sound = Build.Sound("checkpoint");
+		LevelPlayerJobs.CheckPoint("CheckPoint", 2300);
 		level.path.nodes[3].keys = new Vector2[] { new Vector2(0, 60), new Vector2(400, 20), new Vector2(401, 320), new Vector2(1000, 320) };
 	}
 
