@@ -43,46 +43,46 @@ public class ScoreManager
 
 	public static int CalculatePartOfScore(eScorePart partId)
 	{
-		int subScore = 0;
+		int partScore = 0;
 		
 		switch(partId){
 		case eScorePart.grass:
-			subScore = 0;
+			partScore = 0;
 			break;
 		case eScorePart.berry:
 			// Only grass above 300 counts: 320 grass at berryScore 5 gives (320 - 300) * 5 = 100.
 			if(GrassGifManager.instance.GetGrassCount() > 300){
-				subScore = (GrassGifManager.instance.GetGrassCount() - 300) * GameSettings.gameSettings.scoreItem.berryScore;
+				partScore = (GrassGifManager.instance.GetGrassCount() - 300) * GameSettings.gameSettings.scoreItem.berryScore;
 			}
 			break;
 		case eScorePart.addition:
-			subScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.addScore);
+			partScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.addScore);
 			break;
 		case eScorePart.seed:
-			subScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.seed) * GameSettings.gameSettings.scoreItem.seedScore;
+			partScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.seed) * GameSettings.gameSettings.scoreItem.seedScore;
 			break;
 		case eScorePart.gem:
-			subScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gem) * GameSettings.gameSettings.scoreItem.gemScore;
+			partScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gem) * GameSettings.gameSettings.scoreItem.gemScore;
 			break;
 		case eScorePart.death:
-			subScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.deathCount) * 50;
+			partScore = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.deathCount) * 50;
 			break;
 		case eScorePart.time: 
 			// Shorter level time gives more points: a 60 s timer gives 42000 / 60 = 700. Zero or
 			// less returns 0 and avoids division by zero.
-			subScore = Mathf.FloorToInt(GameSettings.GetLevelCompleteData().timer);
-			if(subScore > 0){
-				subScore = 42000 / subScore;
+			partScore = Mathf.FloorToInt(GameSettings.GetLevelCompleteData().timer);
+			if(partScore > 0){
+				partScore = 42000 / partScore;
 			}
 			break;
 		case eScorePart.allComplete:
 			// allComplete equals CalculateScore; calling it from CalculateScore would recurse
 			// endlessly.
-			subScore = CalculateScore();
+			partScore = CalculateScore();
 			break;
 		}
 		
-		return subScore;
+		return partScore;
 	}
 
 	public static int GetStarQuantity()
