@@ -1572,11 +1572,11 @@ public class GuiGameHud : MonoBehaviour
         if( _singleton != null && instance.ghostProgress != null )
         {
             int summCrystals = GameStatistic.instance.ItemCount(GameStatistic.eStatisticItem.gemSummary);
-            // summCost is how many ghost power-ups can be bought, and the progress shows the part
-            // left over. Example: 120 gems with a cost of 50 gives a counter of 2 and progress
+            // affordableGhosts is how many ghost power-ups can be bought, and the progress shows the
+            // part left over. Example: 120 gems with a cost of 50 gives a counter of 2 and progress
             // 20/50 = 0.4.
-            int summCost = summCrystals/GuiGameHud.ghostCost;
-            if(summCost > 0)
+            int affordableGhosts = summCrystals/GuiGameHud.ghostCost;
+            if(affordableGhosts > 0)
             {
                 // Only a disabled button is re-enabled here. A hidden or active button keeps its
                 // state.
@@ -1590,8 +1590,8 @@ public class GuiGameHud : MonoBehaviour
                 DisableButton(eButtonID.powerUpGhost, true);
             }
             
-            float crystalsLeft = summCrystals - summCost*GuiGameHud.ghostCost;
-            _singleton.ghostProgress.SetCounter(summCost);
+            float crystalsLeft = summCrystals - affordableGhosts*GuiGameHud.ghostCost;
+            _singleton.ghostProgress.SetCounter(affordableGhosts);
             _singleton.ghostProgress.SetProgress(crystalsLeft/GuiGameHud.ghostCost);
         }
     }
