@@ -87,8 +87,8 @@ public class AchievementSystem : MonoBehaviour {
         /// The '#' in the text is kept as part of the string.
         /// </summary>
         public    string               descr   = "To reach this achievement#make something";
-        public    AchievementData(string id, eAchievementType typ) {
-            name   = id;
+        public    AchievementData(string achName, eAchievementType typ) {
+            name   = achName;
             isReach = false;
             achType = typ;
             descr   = "To reach this achievement#make something";
@@ -132,8 +132,8 @@ public class AchievementSystem : MonoBehaviour {
     void Start() {
         // Shifts the pop-up by the camera's half-width in world units minus 512; for a half-width
         // of 600 it moves right by 88.
-        int n = Mathf.FloorToInt(GuiGameHud.instance.camera.ViewportToWorldPoint(Vector3.one).x - GuiGameHud.instance.camera.transform.position.x);
-        startPosition.x += n - 512;
+        int halfWidth = Mathf.FloorToInt(GuiGameHud.instance.camera.ViewportToWorldPoint(Vector3.one).x - GuiGameHud.instance.camera.transform.position.x);
+        startPosition.x += halfWidth - 512;
         transform.position = startPosition;
     }
 
