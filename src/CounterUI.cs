@@ -82,8 +82,8 @@ public class CounterUI : MonoBehaviour {
         }
     }
 
-    public void AddCounter(int addict) {
-        SetCounter(curCounter + addict);
+    public void AddCounter(int amount) {
+        SetCounter(curCounter + amount);
     }
 
     public int GetCounter() {
