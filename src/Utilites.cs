@@ -176,7 +176,7 @@ public class OrderListLoop
         else
         {   // Вставить между idx1 и idx2         
             // Сдвинуть idx2..-1 на 1 вправо - +1 числа на переворот + check <0
-            int oldFirst = first + quantity; if (oldFirst >= listSize) oldFirst -= listSize;
+            int freeSlot = first + quantity; if (freeSlot >= listSize) freeSlot -= listSize;
 
             place = idx2;
 
@@ -185,11 +185,11 @@ public class OrderListLoop
             // overwritten.
             for (i = idx2; i < quantity; i++)
             {                
-                int idx = oldFirst - 1; if (idx < 0) idx = listSize - 1;
+                int idx = freeSlot - 1; if (idx < 0) idx = listSize - 1;
 
-                list[oldFirst] = list[idx];
+                list[freeSlot] = list[idx];
 
-                oldFirst = idx;
+                freeSlot = idx;
             }            
 
             place = first + idx2;
