@@ -183,13 +183,13 @@ public class EnemyTurnskin : DangerObject
 
         // The bone warnings only matter when an archer model exists, since only archer states use
         // these joints.
-        if (jointBody == null && modelList[0].obj != null)
+        if (jointBody == null && modelList[(int)eModelEntity.archer].obj != null)
         {
 
             Debug.LogWarning("Warning! Cant find bone name " + boneNameBody + " into danger " + this);
         }
 
-        if (jointArrow == null && modelList[0].obj != null)
+        if (jointArrow == null && modelList[(int)eModelEntity.archer].obj != null)
         {
             Debug.LogWarning("Warning! Cant find bone name " + boneNameArrow + " into danger " + this);
         }
@@ -320,8 +320,6 @@ public class EnemyTurnskin : DangerObject
 			}
 		}
 
-		Vector3 newPosition;
-
 		// Requires trackCurrent to be valid here; an unused or not yet entered danger returns
 		// above before this index.
 		TrackPoint trackPoint = trackPoints[currentData.trackCurrent];
@@ -335,8 +333,7 @@ public class EnemyTurnskin : DangerObject
 			case eMoveStyle.moveToNextPoint:
 				{
 					// двигаемся на следующий трек поинт
-					newPosition = CalculateCurrentPosition();
-					MoveToPos(newPosition);
+					MoveToPos(CalculateCurrentPosition());
 				}
             break;
 
@@ -370,7 +367,7 @@ public class EnemyTurnskin : DangerObject
 
 
 		// обычные атаки
-		bool isParticular = false;
+		bool checkVulnerability = false;
 		float vulnerabilityDistance = 0.0f;
 		Vector3 loc = locTransform.position;
 		switch (currentData.state)
@@ -395,7 +392,7 @@ public class EnemyTurnskin : DangerObject
 			case eTurnskinState.archerAim:
 			case eTurnskinState.archerShoot:
 			{
-                isParticular = true;
+                checkVulnerability = true;
 				vulnerabilityDistance = GameSettings.gameSettings.dangers.archer.vulnerabilityDistance;
 				
 			}
@@ -403,7 +400,7 @@ public class EnemyTurnskin : DangerObject
 			
 			case eTurnskinState.dangerVulnerable:
 			{
-                isParticular = true;
+                checkVulnerability = true;
 				vulnerabilityDistance = modelList[(int)currentData.currentModel].vulnerabilityDistance;
 			}
 			break;
@@ -421,7 +418,7 @@ public class EnemyTurnskin : DangerObject
 		}
 
 		// распространяется на левую сторону
-		if (isParticular)
+		if (checkVulnerability)
 		{
 			// Measured only on the player's left-to-right approach: the player becomes able to
 			// kill this enemy once within vulnerabilityDistance behind it.
@@ -440,8 +437,7 @@ public class EnemyTurnskin : DangerObject
         {
             // Turns the spine from its rest direction (facing -X) toward the player; this runs
             // after animation so the aim overrides the sampled pose.
-            Quaternion rotTo = Quaternion.FromToRotation(-Vector3.right, targetController.Position - locTransform.position);
-            Vector3 euler = rotTo.eulerAngles;
+            Vector3 euler = Quaternion.FromToRotation(-Vector3.right, targetController.Position - locTransform.position).eulerAngles;
             jointBody.Rotate(euler, Space.World);
         }
 
@@ -468,8 +464,7 @@ public class EnemyTurnskin : DangerObject
 
 	public override float GetDangerLeftInEditor()
 	{
-		Vector3 loc = transform.position;
-		return loc.x - leftBound;
+		return transform.position.x - leftBound;
 	}
 
 	/// <summary>
