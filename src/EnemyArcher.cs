@@ -50,12 +50,12 @@ public class EnemyArcher : DangerObject
 		public bool Update()
 		{
 			// Returns false only while inactive, which tells the owner to drop the arrow.
-			bool isState = true;
+			bool isActive = true;
 
 			switch (state)
 			{
 				case eArrowState.inactive:
-					isState = false;
+					isActive = false;
 					break;
 					
 				case eArrowState.fly:
@@ -90,7 +90,7 @@ public class EnemyArcher : DangerObject
 					break;
 			}
 			
-			return isState;
+			return isActive;
 		}
 
 		public void Stop()
@@ -258,10 +258,10 @@ public class EnemyArcher : DangerObject
 			// player only during the final aimingTime seconds.
 			if (aimingTimeLeft < GameSettings.gameSettings.dangers.archer.aimingTime)
 			{
-				Vector3 dir = Quaternion.FromToRotation(-Vector3.right, targetController.Position - transform.position).eulerAngles;
+				Vector3 angles = Quaternion.FromToRotation(-Vector3.right, targetController.Position - transform.position).eulerAngles;
 				// Rotate is applied in LateUpdate, after animation has posed the bone, so the turn
 				// adds to the animated pose.
-				jointBody.Rotate(dir, Space.World);
+				jointBody.Rotate(angles, Space.World);
 			}
 		}
 		
