@@ -84,9 +84,9 @@ public class EnemyBrain : DangerObject
 			}
 		}
 		
-		// bgDistance is measured before this frame's move and moveDistance after it, so a teleport
-		// fires in the frame the brain crosses turnOnDistance.
-		float bgDistance = transform.position.x - startPosition.x;
+		// lastMoveDistance is measured before this frame's move and moveDistance after it, so a
+		// teleport fires in the frame the brain crosses turnOnDistance.
+		float lastMoveDistance = transform.position.x - startPosition.x;
 		
 		switch (dangerState)
 		{
@@ -138,7 +138,7 @@ public class EnemyBrain : DangerObject
 				{
 					// Only the first threshold crossed this frame is used; currentTeleport then
 					// indexes it while the teleport runs.
-					if (bgDistance < teleports[currentTeleport].turnOnDistance && moveDistance >= teleports[currentTeleport].turnOnDistance)
+					if (lastMoveDistance < teleports[currentTeleport].turnOnDistance && moveDistance >= teleports[currentTeleport].turnOnDistance)
 					{
 						SetObjectState(eDangerObjectState.teleport);
 						break;
