@@ -206,8 +206,8 @@ public class DangerMovingObstacle : DangerObject
                 // Maps camShakeMinSoundDistance to 1 and camShakeMaxSoundDistance to 0; with 200
                 // and 500, distance 350 gives 0.5 and volume 0.6 with the defaults. Equal
                 // distances divide by zero.
-                var updater = 1.0f - (distance - camShakeMinSoundDistance) / (camShakeMaxSoundDistance - camShakeMinSoundDistance);
-                var volume = Mathf.Clamp(camShakeMinVolume + updater * (camShakeMaxVolume - camShakeMinVolume), camShakeMinVolume, camShakeMaxVolume);
+                var closeness = 1.0f - (distance - camShakeMinSoundDistance) / (camShakeMaxSoundDistance - camShakeMinSoundDistance);
+                var volume = Mathf.Clamp(camShakeMinVolume + closeness * (camShakeMaxVolume - camShakeMinVolume), camShakeMinVolume, camShakeMaxVolume);
                 
                 SoundEnvironment.Launch3DSound(camShakeSound, volume, transform.position, camShakeSoundDelay, false, null);
             }
