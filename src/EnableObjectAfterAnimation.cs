@@ -31,23 +31,23 @@ public class EnableObjectAfterAnimation : MonoBehaviour
 	void Update()
 	{
 		if (isWaitAnim) {
-			bool b = ! refAnim.isPlaying;
+			bool isFinished = ! refAnim.isPlaying;
 			// A negative animTime waits for the whole clip.
-			if (!b && animTime >= 0 && refAnim.clip != null &&
+			if (!isFinished && animTime >= 0 && refAnim.clip != null &&
 				refAnim[refAnim.clip.name].time >= animTime)
-				b = true;
-			if (b) {
+				isFinished = true;
+			if (isFinished) {
 				isWaitAnim = false;
 				if (enableObjects != null) {
 					for (int i=0; i<enableObjects.Length; i++) {
-						if ((bool)enableObjects[i]) {
+						if (enableObjects[i]) {
 							enableObjects[i].SetActiveRecursively(true);
 						}
 					}
 				}
 				if (disableObjects != null) {
 					for (int i=0; i<disableObjects.Length; i++) {
-						if ((bool)disableObjects[i]) {
+						if (disableObjects[i]) {
 							disableObjects[i].SetActiveRecursively(false);
 						}
 					}
