@@ -158,14 +158,14 @@ public class AnimationTrigger : BaseTrigger
 		}else{
 			// Restart past the trigger: 0.0025 s per unit past it. 400 units past gives 1 s of
 			// elapsed animation, and the trigger stays in the list.
-			float timeLeft = x - this.transform.position.x;
-			if(timeLeft < 0f){
-				timeLeft = 0f;
+			float triggerTime = x - this.transform.position.x;
+			if(triggerTime < 0f){
+				triggerTime = 0f;
 			}else{
-				timeLeft *= 0.0025f;
+				triggerTime *= 0.0025f;
 			}
 			
-			ResetAnimationsToX(x, timeLeft);
+			ResetAnimationsToX(x, triggerTime);
 			return false;
 		}
 		return true;
