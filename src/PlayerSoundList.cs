@@ -155,8 +155,8 @@ public class PlayerSoundList : MonoBehaviour {
 	static public void StopAllSounds()
 	{
 		if(instance) {
-			// Stops ids 0 through 18; an id above 18 is not stopped here.
-			for(int i = 0; i <= 18; i++)
+			// Stops every id from the first through boarDeath, the last sound; none is not a sound.
+			for(int i = 0; i <= (int)ePlayerSoundID.boarDeath; i++)
 				instance.StopSound((ePlayerSoundID)i);
 		}
 	}
