@@ -126,8 +126,8 @@ public class ModelSwaper : MonoBehaviour
 			LevelAttributes.instance.PlayerSkin=(EPlayerSkin)currentIndex;
 		}
 		
-		// Skin index 1 keeps the current height instead of a configured offset.
-		if (currentIndex==1) {
+		// The eagle keeps the current height instead of a configured offset.
+		if (currentIndex==(int)EPlayerSkin.Eagle) {
 			LevelAttributes.instance.SetVerticalOffset(transform.position.y);
 		} else {
 			LevelAttributes.instance.SetVerticalOffset(models[currentIndex].offsetY);
