@@ -12,7 +12,7 @@ public class BaseColorBlend : MonoBehaviour {
 	virtual public void Awake()
 	{
 		// Renderer defaults to the one on the same object.
-		if(!(bool)refRenderer)
+		if(!refRenderer)
 			refRenderer = GetComponent<Renderer>();
 		// Accessing materials creates per-renderer material instances, so the colour change
 		// affects only this renderer.

@@ -26,10 +26,10 @@ public class ColorBlendAniTime : BaseColorBlend {
 	
 	void Update()
 	{
-		if (! (bool)refAnimation)
+		if (! refAnimation)
 			return;
 		// Drops the cached state once it stops, then picks the first enabled one.
-		if ((bool)refAniState && ! refAniState.enabled) {
+		if (refAniState && ! refAniState.enabled) {
 			refAniState = null;
 		}
 		if (refAniState == null) {
