@@ -29,9 +29,7 @@ public class EffectImage : MonoBehaviour {
 		// of them point at vertex 0.
 		mesh.vertices = new Vector3[4 * images.Length];
 		mesh.uv = new Vector2[4 * images.Length];
-		int [] ts = new int[6];
-		
-		mesh.triangles = ts;
+		mesh.triangles = new int[6];
 	}
 
 	[System.Serializable]

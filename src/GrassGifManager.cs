@@ -505,24 +505,23 @@ public class GrassGifManager : MonoBehaviour
 		else
 		{
 			int j;
-			int[] vertexCounts = new int[materials.Length];
+			int[] grassCounts = new int[materials.Length];
 
 			// Устанавливаем массивы треугольников к нужному размеру
 			for (j = 0; j < grasses.Count; j++)
 			{
 				int mat = grassList[((GrassEntity)(grasses[j])).grass].materialNum;
 
-				vertexCounts[mat]++;
+				grassCounts[mat]++;
 			}
 
-			for (j = 0; j < vertexCounts.Length; j++)
+			for (j = 0; j < grassCounts.Length; j++)
 			{
 				int[] oldTriangles = mesh.GetTriangles(j);
-				// Trims triangle lists only; vertexCounts holds grass counts, and each kept grass
-				// needs six indices.
-				if (vertexCounts[j] < oldTriangles.Length)
+				// Trims triangle lists only; each kept grass needs six indices.
+				if (grassCounts[j] < oldTriangles.Length)
 				{
-					int numElements = vertexCounts[j] * 6;
+					int numElements = grassCounts[j] * 6;
 					int[] triangles = new int[numElements];
 					for (int k = 0; k < numElements; k++)
 					{
@@ -817,8 +816,7 @@ public class GrassGifManager : MonoBehaviour
 
 	int CalculateStarsQuantity()
 	{
-		int grassInt = Mathf.FloorToInt(grassCounter);
-		return grassInt / 100;
+		return Mathf.FloorToInt(grassCounter) / 100;
 	}
 
 	int GetGrowInstance()
