@@ -170,9 +170,9 @@ public class FlowersManager
 					triangles[i].indices = (triangles[i].quantity > 0) ? new int[triangles[i].quantity] : null;
 				}
 				
-				// Inverse of growingTime, e.g. 0.3 gives about 3.33, so lngth rises from 0 to 1
+				// Inverse of growingTime, e.g. 0.3 gives about 3.33, so growFraction rises from 0 to 1
 				// over the last growingTime seconds.
-				float	growDuration = 1.0f / growingTime;
+				float	invGrowingTime = 1.0f / growingTime;
 				int 	iCurrentInScene = 0;
 				for (int i = 0; i < visibleList.Length; ++i)
 				{
@@ -192,9 +192,9 @@ public class FlowersManager
 						}
 						else
 						{
-							float lngth = 1.0f - visibleList[i].growTimeLeft * growDuration;
-							sprite_color = new Color(0.0f, 0.0f, 0.0f, lngth*maxAlphaFlower);
-							square_size = lngth * flower.halfSize;
+							float growFraction = 1.0f - visibleList[i].growTimeLeft * invGrowingTime;
+							sprite_color = new Color(0.0f, 0.0f, 0.0f, growFraction*maxAlphaFlower);
+							square_size = growFraction * flower.halfSize;
 						}
 					}
 					else

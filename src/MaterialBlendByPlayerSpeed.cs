@@ -9,12 +9,12 @@ public class MaterialBlendByPlayerSpeed : MonoBehaviour {
 	public float minSpeed = 300;
 	
 	private Material mat;
-	private float blinkMul = 1;
+	private float speedMul = 1;
 	
 	// Use this for initialization
 	void Awake() {
 		// maxSpeed must exceed minSpeed. With 1000 and 300, a speed of 650 gives a blend of 0.5.
-		blinkMul = 1.0f / (maxSpeed - minSpeed);
+		speedMul = 1.0f / (maxSpeed - minSpeed);
 		if (refRenderer == null)
 			refRenderer = renderer;
 		mat = refRenderer.materials[materialIndex];
@@ -29,7 +29,7 @@ public class MaterialBlendByPlayerSpeed : MonoBehaviour {
 			mat.color = minColor;
 		} else {
 			mat.color = Color.Lerp(minColor, maxColor,
-			                       Mathf.Clamp01(v*blinkMul));
+			                       Mathf.Clamp01(v*speedMul));
 		}
 		// The renderer is hidden once the colour alpha is below 0.1, so transparent colours cost
 		// no draw.

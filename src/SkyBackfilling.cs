@@ -11,13 +11,13 @@ public class SkyBackfilling : SpriteObject {
 		pnt = lastCamera.ViewportToWorldPoint(pnt);
 		// pnt is the world corner at the plane's depth; the factor 2.5 oversizes the fill so it
 		// covers beyond the view.
-		float halfWidth = pnt.x * 2.5f;
-		float halfHeight = pnt.y * 2.5f;
+		float width = pnt.x * 2.5f;
+		float height = pnt.y * 2.5f;
 		rect = new Rect(
-			-halfWidth * 0.5f,
-			-halfHeight * 0.5f,
-			halfWidth,
-			halfHeight);
+			-width * 0.5f,
+			-height * 0.5f,
+			width,
+			height);
 		// rect must be set before the base call, because the base builds the mesh from it.
 		base.AwakeAfterCamera(camTransform);
 	}
