@@ -74,7 +74,7 @@ public class CameraShake : MonoBehaviour
 		}
 		curTime += Time.deltaTime;
 		bool			stopShake = true;
-		Quaternion		p = Quaternion.identity;
+		Quaternion		shakeRotation = Quaternion.identity;
 		// curShake is used as an index into shakes, so the array order must match
 		// ECameraShakeType.
 		foreach(ShakeWave wave in shakes[(int)curShake].waves)
@@ -82,7 +82,7 @@ public class CameraShake : MonoBehaviour
 			if(curTime <= wave.length)
 			{
 				stopShake = false;
-				float	shakeAmplitude = 1f;
+				float	waveSign = 1f;
 				// The phase runs from 0 to 1 over each period. Each half period draws a parabola
 				// that rises from 0 to 1 and falls back to 0; the sign flips on the second half.
 				// At a quarter period the phase is 0.25 and the value is 8 * (0.25 - 0.125) = 1.
@@ -90,13 +90,13 @@ public class CameraShake : MonoBehaviour
 				waveTime -= Mathf.FloorToInt(waveTime);
 				if(waveTime > 0.5f)
 				{
-					shakeAmplitude = -1f;
+					waveSign = -1f;
 					waveTime -= 0.5f;
 				}
 				waveTime = 8f * (waveTime - (2 * waveTime * waveTime));
 				// Only the x part of the quaternion is changed, which tips the camera slightly
 				// around its x axis from the rotation saved in Awake.
-				p.x += wave.amplitude * waveTime * shakeAmplitude * curShakeScale;
+				shakeRotation.x += wave.amplitude * waveTime * waveSign * curShakeScale;
 			}
 		}
 		if(stopShake)
@@ -105,7 +105,7 @@ public class CameraShake : MonoBehaviour
 		}
 		else
 		{
-			transform.rotation = baseCameraAngle * p;
+			transform.rotation = baseCameraAngle * shakeRotation;
 		}
 	}
 	private void StopShake()

@@ -29,12 +29,12 @@ public class PathTimeline : MonoBehaviour {
 			if ( lL <= 0 && lR <= 0 ) {
 				return false;
 			}
-			float lLold = xMin;
+			float oldXMin = xMin;
 			if ( lL < 0 ) {
 				xMin -= (xMax-xMin)*lL/lW;
 			}
 			if ( lR < 0 ) {
-				xMax += (lLold-xMax)*lR/lW;
+				xMax += (oldXMin-xMax)*lR/lW;
 			}
 			return true;
 		}

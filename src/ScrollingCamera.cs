@@ -97,14 +97,14 @@ public class ScrollingCamera : BaseCamera
         {
             if(zoomCurrent != BaseCamera.ECameraZoomingType.none)
             {
-                // Despite its name, this is scale - 1, so a scale of 1 gives no offset or dolly.
+                // This is scale - 1, so a scale of 1 gives no offset or dolly.
                 // With scale 1.5, the default relative offset of -340 gives -170 in x.
-                float			invScale = (scale - 1.0f);
+                float			scaleDelta = (scale - 1.0f);
 
                 float			lastOffsetX = curOffsetX;
                 if(templates[(int)zoomCurrent].isRelativeOffsetX)
                 {
-                    curOffsetX = templates[(int)zoomCurrent].offset.x * invScale;
+                    curOffsetX = templates[(int)zoomCurrent].offset.x * scaleDelta;
                 }
                 else
                 {
@@ -120,10 +120,10 @@ public class ScrollingCamera : BaseCamera
                 {
                     pos.y = lockHeight;
                 }
-                pos.y += templates[(int)zoomCurrent].offset.y * invScale;
+                pos.y += templates[(int)zoomCurrent].offset.y * scaleDelta;
                 // A scale above 1 moves the camera toward the scene by (scale - 1) times the
                 // distance.
-                pos.z -= invScale * dist;
+                pos.z -= scaleDelta * dist;
             }
             else
             {
@@ -405,8 +405,8 @@ public class ScrollingCamera : BaseCamera
 	}
     public  float	SetOffsetX(float x)
     {
-        float   a = offset.x;
+        float   oldOffsetX = offset.x;
         offset.x = x;
-        return a;
+        return oldOffsetX;
     }
 }
