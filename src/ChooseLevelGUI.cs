@@ -563,7 +563,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
 
         GameObject newObject = new GameObject("Music");
         newObject.transform.parent = transform;
-        musicSource = newObject.AddComponent<AudioSource>() as AudioSource;
+        musicSource = newObject.AddComponent<AudioSource>();
         musicSource.clip = music;
         musicSource.loop = true;
         musicSource.panLevel = 0;
@@ -587,8 +587,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             switch (modMsgBox)
             {
                 case 3: // connect to Game Center
-                    int modSub = modMsgBoxSub;
-                    switch (modSub)
+                    switch (modMsgBoxSub)
                     {
                         case 0:
                             if (!CrystalManager.IsConnectingGC())
