@@ -299,7 +299,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         if (achListPanel != null)
         {
             int iLine = 1;
-            for (int i = 0; i < 52; i++)
+            for (int i = 0; i < (int)AchievementSystem.eAchievementID.quantity; i++)
 	        {
 			    if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement &&
 			        GameSettings.gameSettings.achievements[i].descr != null && GameSettings.gameSettings.achievements[i].descr.Length > 0)
@@ -331,7 +331,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
                 Quaternion rot = Quaternion.identity;
                 int iLine = 1;
                 String[] descrLines = new String[2];
-                for (int i = 0; i < 52; i++)
+                for (int i = 0; i < (int)AchievementSystem.eAchievementID.quantity; i++)
                 {
                     if (GameSettings.gameSettings.achievements[i].achType == AchievementSystem.eAchievementType.achievement)
                     {
