@@ -463,9 +463,9 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
 
     bool IsBlockLocked(int blockIdx)
     {
-        var instance = GameSettings.gameSettings.records;
+        var records = GameSettings.gameSettings.records;
 
-        if (instance.blockData[blockIdx].isLock)
+        if (records.blockData[blockIdx].isLock)
         {
             return true;
         }
@@ -478,7 +478,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
 
     void SetupBlockLocking()
     {
-        var instance = GameSettings.gameSettings.records;
+        var records = GameSettings.gameSettings.records;
         if (IsBlockLocked(currentBlock))
         {
             if (currentBlock == 1)
@@ -491,7 +491,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             }
             else
             {
-                blockLockText.text = "Earn " + instance.blockData[currentBlock].starsToUnlock + " Stars To Unlock It";
+                blockLockText.text = "Earn " + records.blockData[currentBlock].starsToUnlock + " Stars To Unlock It";
             }
 
             HideBlockLocking(false);
@@ -516,15 +516,15 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         int backupBlock = 0;
         bool isChanged = false;
 
-        var instance = GameSettings.gameSettings.records;
-        for (int i = 1; i < instance.blockData.Length; i++)
+        var records = GameSettings.gameSettings.records;
+        for (int i = 1; i < records.blockData.Length; i++)
         {
             bool isLocked = IsBlockLocked(i);
             blockLine[i].openUnselected.active = !isLocked && i != currentBlock;
             blockLine[i].openSelected.active = !isLocked && i == currentBlock;
             blockLine[i].closeUnselected.active = isLocked && i != currentBlock;
             blockLine[i].closeSelected.active = isLocked && i == currentBlock;
-            if (!isLocked && instance.blockData[i - 1].level[instance.blockData[i - 1].level.Length - 1].lockStatus == GameRecordsData.eLockStatus.unlock)
+            if (!isLocked && records.blockData[i - 1].level[records.blockData[i - 1].level.Length - 1].lockStatus == GameRecordsData.eLockStatus.unlock)
             {
                 isChanged = true;
                 backupBlock = i;
@@ -532,7 +532,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         }
         if (IsFreeVersion())
         {
-            if (instance.blockData[1].level[3].lockStatus == GameRecordsData.eLockStatus.unlock)
+            if (records.blockData[1].level[3].lockStatus == GameRecordsData.eLockStatus.unlock)
             {
                 return 2;
             }
@@ -1024,9 +1024,9 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         {
             menuItemCount += 1;
         }
-        float idxCurrItemH = menuItemHeight + menuButtonGapH;
+        float menuItemStepH = menuItemHeight + menuButtonGapH;
         float posItemX = (winWidth - menuWidth) * .5f;
-        float menuTotalH = idxCurrItemH * menuItemCount + menuHeaderHeight + menuButtonGapH;
+        float menuTotalH = menuItemStepH * menuItemCount + menuHeaderHeight + menuButtonGapH;
         float posItemY = (winHeight - menuTotalH) * .5f;
         GUI.Label(new Rect(posItemX - 20, posItemY, menuWidth + 40, menuTotalH), "Chit Menu", new GUIStyle((GUIStyle)"Box"));
         posItemY += menuHeaderHeight;
@@ -1037,7 +1037,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             ChitUtils.ChitUnlockAllLevels(false);
             ReadAllLevelData();
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), "Complete all levels"))
         {
             showMessageTimeLeft = 2f;
@@ -1045,14 +1045,14 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             ChitUtils.ChitUnlockAllLevels(true);
             ReadAllLevelData();
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), "Take all seeds"))
         {
             showMessageTimeLeft = 2f;
             showMessageText = "All seeds taken!";
             PlayerPrefs.SetInt("HerbariumMask", 125);
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), "Reset all saved data"))
         {
             showMessageTimeLeft = 2f;
@@ -1061,7 +1061,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             GameDataStorage.LoadRecords(GameSettings.gameSettings.records);
             ReadAllLevelData();
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), "Add 100 Crystal"))
         {
             int currentCrystalCount = GameDataStorage.GetCrystalSummary();
@@ -1071,14 +1071,14 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             showMessageText = "Crystall quantity = " + currentCrystalCount + " now!";
             UpdateGhostCounter();
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         int dbgKeyValue = PlayerPrefs.GetInt("dbgShowDbgText", 0);
         if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), (dbgKeyValue == 0) ? "On Debug" : "Off Debug"))
         {
             dbgKeyValue = 1 - dbgKeyValue;
             PlayerPrefs.SetInt("dbgShowDbgText", dbgKeyValue);
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (showUnlockBtn)
         {
             if (GUI.Button(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), "Unlock full version"))
@@ -1086,7 +1086,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
                 PlayerPrefs.SetInt("unlockfull", 1);
                 ReadAllLevelData();
             }
-            posItemY += idxCurrItemH;
+            posItemY += menuItemStepH;
         }
 
         posItemY += 10f;
@@ -1094,10 +1094,10 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         {
             SetGUIState(eStateGUI.options);
         }
-        posItemY += idxCurrItemH;
+        posItemY += menuItemStepH;
         if (showMessageTimeLeft > 0)
         {
-            posItemY += idxCurrItemH;
+            posItemY += menuItemStepH;
             if (showMessageTimeLeft < 0.5f)
             {
                 GUI.color = new Color(1f, 1f, 1f, showMessageTimeLeft / 0.5f);
@@ -1108,7 +1108,7 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
             {
                 GUI.Label(new Rect(posItemX, posItemY, menuWidth, menuItemHeight), showMessageText);
             }
-            posItemY += idxCurrItemH;
+            posItemY += menuItemStepH;
         }
     }
 
@@ -1140,16 +1140,16 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
         {
 			if( isSlideReaction )
             {
-                Vector2 pl = Vector2.zero;
-                pl.x = blockList[currentBlock].position.x - transform.position.x;
-		        pl.x /= Camera.main.pixelWidth;
-				if( pl.x > 0.01f )
+                Vector2 slideOffset = Vector2.zero;
+                slideOffset.x = blockList[currentBlock].position.x - transform.position.x;
+		        slideOffset.x /= Camera.main.pixelWidth;
+				if( slideOffset.x > 0.01f )
 				{
-					LaunchBlockScrolling(pl.x, deltaTime, false);
+					LaunchBlockScrolling(slideOffset.x, deltaTime, false);
 				}
-                else if (pl.x < -0.01f)
+                else if (slideOffset.x < -0.01f)
 				{
-					LaunchBlockScrolling(-pl.x, deltaTime, true);
+					LaunchBlockScrolling(-slideOffset.x, deltaTime, true);
 				}
 				isSlideReaction = false;
             }
@@ -2185,12 +2185,12 @@ public class ChooseLevelGUI : BaseCamera, TouchEventListener
 
     void ReadAllLevelData()
     {
-        var instance = GameSettings.gameSettings.records;
+        var records = GameSettings.gameSettings.records;
 		int cntStars = 0;
 		int cntStarsMax = 0;
-        for (int i = 0; i < instance.blockData.Length; i++)
+        for (int i = 0; i < records.blockData.Length; i++)
         {
-		    GameRecordsData.BlockData blData = instance.blockData[i];
+		    GameRecordsData.BlockData blData = records.blockData[i];
     		GameObject block = GameObject.Find("BlockEnvironment_" + i);
 		    if (block == null)
 		    {
