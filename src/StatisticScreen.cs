@@ -47,9 +47,9 @@ public class StatisticScreen : GuiScreen
 	public StatisticSounds	sounds;
 
 	private float		guiTimeFollow;
-	private int			guiFrameFollow;
-	private int			guiCounter;
-	private int			guiCScCommon;
+	private int			guiStampStep;
+	private int			guiSavedScore;
+	private int			guiTargetScore;
 
 	private int			curShowStarIndex;
 
@@ -168,16 +168,16 @@ public class StatisticScreen : GuiScreen
 			bSize.x *= refCamera.pixelHeight/768.0f;
 		}
 
-		Vector3 norPos = refCamera.WorldToScreenPoint(nodeList.buttonNextFern.position);
+		Vector3 nextPos = refCamera.WorldToScreenPoint(nodeList.buttonNextFern.position);
 		Vector3 repPos = refCamera.WorldToScreenPoint(nodeList.buttonReplayFern.position);
 		Vector3 menPos = refCamera.WorldToScreenPoint(nodeList.buttonMenuFern.position);
 
 		// WorldToScreenPoint has y up, while GUI rects have y down, so y is flipped.
-		norPos.y = refCamera.pixelHeight - norPos.y;
+		nextPos.y = refCamera.pixelHeight - nextPos.y;
 		repPos.y = refCamera.pixelHeight - repPos.y;
 		menPos.y = refCamera.pixelHeight - menPos.y;
 
-		rectButtonNext = new Rect(norPos.x - 0.5f*bSize.x,norPos.y - 0.5f*bSize.y,bSize.x,bSize.y);
+		rectButtonNext = new Rect(nextPos.x - 0.5f*bSize.x,nextPos.y - 0.5f*bSize.y,bSize.x,bSize.y);
 		rectButtonReplay = new Rect(repPos.x - 0.5f*bSize.x,repPos.y - 0.5f*bSize.y,bSize.x,bSize.y);
 		rectButtonMenu = new Rect(menPos.x - 0.5f*bSize.x,menPos.y - 0.5f*bSize.y,bSize.x,bSize.y);
 
@@ -339,7 +339,7 @@ public class StatisticScreen : GuiScreen
 				soundNextInterval += soundTimeIntervalIncrement;
 			}
 
-			int	lerpScore = Mathf.FloorToInt(Mathf.Lerp(0,guiCScCommon,scl));
+			int	lerpScore = Mathf.FloorToInt(Mathf.Lerp(0,guiTargetScore,scl));
 
 			nodeList.scoreValue.text = string.Empty + lerpScore;
 			// At most one star is awarded per frame; curShowStarIndex is the count already shown
@@ -359,37 +359,37 @@ public class StatisticScreen : GuiScreen
 			ChangeState(eStatisticState.showStamps);
 			break;
 		
-		// guiFrameFollow steps are 0 = new-record stamp shrinking, 1 = wait stampInterval before
+		// guiStampStep values are 0 = new-record stamp shrinking, 1 = wait stampInterval before
 		// the unlock stamp, 2 = unlock stamp shrinking, 3 = done. Anything at 3 or above leaves
 		// for waitInput.
 		case eStatisticState.showStamps:
-			if (guiFrameFollow < 3)
+			if (guiStampStep < 3)
 			{
 				guiTimeFollow -= Time.deltaTime;
 				if (guiTimeFollow <= 0.0f)
 				{
 					// The unlock stamp follows the record stamp only when the level also unlocked
 					// a block or level; otherwise it jumps straight to done.
-					if (guiFrameFollow == 0x00)
+					if (guiStampStep == 0x00)
 					{
 						nodeList.stampNewRecord.localScale = new Vector3(128,128,1.0f);
 						CameraShake.instance.LaunchShake(stampCamShake,1.0f);
 						AudioSource.PlayClipAtPoint(sounds.stampSound,Camera.main.transform.position,1.0f);
 						if (completeData.isUnlockBlock || completeData.isUnlockLevel)
 						{
-							guiFrameFollow = 0x01;
+							guiStampStep = 0x01;
 							guiTimeFollow = stampInterval;
 						}
 						else
 						{
-							guiFrameFollow = 3;
+							guiStampStep = 3;
 						}
 					}
-					else if (guiFrameFollow == 1)
+					else if (guiStampStep == 1)
 					{
 						nodeList.stampUnlockLevel.gameObject.active = true;
 						nodeList.stampUnlockLevel.localScale = new Vector3(384,384,1.0f);
-						guiFrameFollow = 2;
+						guiStampStep = 2;
 						guiTimeFollow = stampAnimatedTime;
 					}
 					else
@@ -397,7 +397,7 @@ public class StatisticScreen : GuiScreen
 						nodeList.stampUnlockLevel.localScale = new Vector3(128,128,1.0f);
 						CameraShake.instance.LaunchShake(stampCamShake,1.0f);
 						AudioSource.PlayClipAtPoint(sounds.stampSound,Camera.main.transform.position,1.0f);
-						guiFrameFollow = 3;
+						guiStampStep = 3;
 					}
 				}
 				else
@@ -406,17 +406,17 @@ public class StatisticScreen : GuiScreen
 					// stampAnimatedTime to zero. For example, at half the time left the scale is
 					// 128 + 256*0.5 = 256.
 					int		curScale = Mathf.FloorToInt(Mathf.Clamp(128 + 256*guiTimeFollow/stampAnimatedTime,128,384));
-					if (guiFrameFollow == 0x00)
+					if (guiStampStep == 0x00)
 					{
 						nodeList.stampNewRecord.localScale = new Vector3(curScale,curScale,1.0f);
 					}
-					else if (guiFrameFollow == 2)
+					else if (guiStampStep == 2)
 					{
 						nodeList.stampUnlockLevel.localScale = new Vector3(curScale,curScale,1.0f);
 					}
 				}
 			}
-			if (guiFrameFollow >=3)
+			if (guiStampStep >=3)
 			{
 				ChangeState(eStatisticState.waitInput);
 			}
@@ -720,7 +720,7 @@ public class StatisticScreen : GuiScreen
 				nodeList.scoreResult.gameObject.SetActiveRecursively(false);
 
 
-				guiCScCommon = ScoreManager.CalculatePartOfScore(ScoreManager.eScorePart.allComplete);
+				guiTargetScore = ScoreManager.CalculatePartOfScore(ScoreManager.eScorePart.allComplete);
 				guiTimeFollow = 0;
 
 				soundNextTime = scoreCounterTimePrev;
@@ -737,25 +737,25 @@ public class StatisticScreen : GuiScreen
 			case eStatisticState.showStamps:
 
 
-				// guiCounter was set by SaveCompleteData in showForm, so the record check compares
+				// guiSavedScore was set by SaveCompleteData in showForm, so the record check compares
 				// against the score saved at that point, not the animated counter.
-				if (guiCounter > completeData.prevScore)
+				if (guiSavedScore > completeData.prevScore)
 				{
 					completeData.isNewRecord = true;
-					nodeList.recordValue.text = string.Empty + guiCounter;
+					nodeList.recordValue.text = string.Empty + guiSavedScore;
 				}
 				else
 				{
 					completeData.isNewRecord = false;
 				}
 
-				guiFrameFollow = 3;
+				guiStampStep = 3;
 				guiTimeFollow = 0;
 				if (completeData.isNewRecord)
 				{
 					nodeList.stampNewRecord.gameObject.active = true;
 					nodeList.stampNewRecord.localScale = new Vector3(384,384,1.0f);
-					guiFrameFollow = 0;
+					guiStampStep = 0;
 					guiTimeFollow = stampAnimatedTime;
 				}
 				else if (completeData.isUnlockBlock || completeData.isUnlockLevel)
@@ -764,7 +764,7 @@ public class StatisticScreen : GuiScreen
 					// The unlock stamp starts here at 768 by 384 rather than square, so its first
 					// animated frame snaps it to the square scale from the shared curve.
 					nodeList.stampUnlockLevel.localScale = new Vector3(768,384,1.0f);
-					guiFrameFollow = 2;
+					guiStampStep = 2;
 					guiTimeFollow = stampAnimatedTime;
 				}
 
@@ -795,11 +795,11 @@ public class StatisticScreen : GuiScreen
 
 	public void SaveCompleteData()
 	{
-		guiCounter = ScoreManager.CalculatePartOfScore(ScoreManager.eScorePart.allComplete);
+		guiSavedScore = ScoreManager.CalculatePartOfScore(ScoreManager.eScorePart.allComplete);
 		// Records and the leaderboard are written only on a strictly higher score.
-		if (guiCounter > completeData.prevScore)
+		if (guiSavedScore > completeData.prevScore)
 		{
-			LevelCompleteEvent.curLevelData.record = guiCounter;
+			LevelCompleteEvent.curLevelData.record = guiSavedScore;
 			GameDataStorage.SaveRecords(GameSettings.gameSettings.records);
 
 			CrystalManager.SetLeaderboardValue(CrystalManager.eLeaderBoardID.common,CalculateCommonScores());
