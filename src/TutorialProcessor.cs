@@ -19,7 +19,7 @@ public class TutorialProcessor : MonoBehaviour {
     public float        enableButtonDistance_SkinEagle;
     public float        enableButtonDistance_GrowGrass;
     public float        enableButtonDistance_PowerUp;
-    private float       curDistance; 
+    private float       prevPlayerDistance; 
 
     private bool        enableGrass = false;
     public  bool        IsEnableGrass {
@@ -49,7 +49,7 @@ public class TutorialProcessor : MonoBehaviour {
         _singleton  = this;
         // Starting far to the left lets every unlock distance at or above -10000 fire on the first
         // Update if the player is already past it.
-        curDistance = -10000;
+        prevPlayerDistance = -10000;
 
         // -1 turns the counter check off; it is also set to -1 once its hint has fired, so each
         // fires at most once.
@@ -111,24 +111,24 @@ public class TutorialProcessor : MonoBehaviour {
         float curPlayerDistance = PlayerController.instance.transform.position.x;
         // Fires only on the frame the player first crosses the distance, so hiding the button
         // again elsewhere is not undone each frame.
-        if ((curDistance < enableButtonDistance_SkinBoar) && curPlayerDistance >= enableButtonDistance_SkinBoar) {
+        if ((prevPlayerDistance < enableButtonDistance_SkinBoar) && curPlayerDistance >= enableButtonDistance_SkinBoar) {
             GameInput.instance.HideControl(eGameInputButton.skinBoar, false);
         }
 
-        if ((curDistance < enableButtonDistance_SkinEagle) && curPlayerDistance >= enableButtonDistance_SkinEagle) {
+        if ((prevPlayerDistance < enableButtonDistance_SkinEagle) && curPlayerDistance >= enableButtonDistance_SkinEagle) {
             GameInput.instance.HideControl(eGameInputButton.skinEagle, false);
         }
 
-        if ((curDistance < enableButtonDistance_GrowGrass) && curPlayerDistance >= enableButtonDistance_GrowGrass) {
+        if ((prevPlayerDistance < enableButtonDistance_GrowGrass) && curPlayerDistance >= enableButtonDistance_GrowGrass) {
             GameInput.instance.HideControl(eGameInputButton.growing, false);
         }
 
-        if ((curDistance < enableButtonDistance_PowerUp) && curPlayerDistance >= enableButtonDistance_PowerUp) {
+        if ((prevPlayerDistance < enableButtonDistance_PowerUp) && curPlayerDistance >= enableButtonDistance_PowerUp) {
             GameInput.instance.HideControl(eGameInputButton.powerUp, false);
         }
         // Must run after all checks so each crossing is detected against the previous frame's
         // position.
-        curDistance = curPlayerDistance;
+        prevPlayerDistance = curPlayerDistance;
     }
 
     public void LaunchTutorialEvent(TutorialMessage tutorMsg) {
