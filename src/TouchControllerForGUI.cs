@@ -85,9 +85,9 @@ public static TouchControllerForGUI instance {
 	Vector2 TouchPosModification(Vector2 srcPos) {
 		Vector3 pos=refCamera.transform.position;
 		refCamera.transform.position=startTouchCameraPos;
-		Vector3 scrPoint=refCamera.ScreenToWorldPoint(new Vector3(srcPos.x,srcPos.y,100));
+		Vector3 worldPoint=refCamera.ScreenToWorldPoint(new Vector3(srcPos.x,srcPos.y,100));
 		refCamera.transform.position=pos;
-		return new Vector2(scrPoint.x,scrPoint.y);
+		return new Vector2(worldPoint.x,worldPoint.y);
 	}
 	
 	/// <summary>
@@ -127,18 +127,18 @@ public static TouchControllerForGUI instance {
 					Vector2 deltaPos=endTouchPos-startTouchPos;
 					float distClipValue=Mathf.Clamp(10+20*deltaTouchTime,10,30);
 					bool bTouch=((deltaPos.x<distClipValue) && (deltaPos.x>-distClipValue) && (deltaPos.y<distClipValue) && (deltaPos.y>-distClipValue));
-					bool done=true;
+					bool unhandled=true;
 					for(int i=0;i<nListenerReactionQuantity;++i) {
 						// Only the first listener that handles the click or slide acts, but every
 						// listener still gets TouchFinish so it can reset.
-						if (done) {
+						if (unhandled) {
 							if (bTouch) {
 								if (reactListener[i].TouchClick(i)) {
-									done=false;
+									unhandled=false;
 								}
 							} else {
 								if (reactListener[i].TouchSlide(i,deltaPos,deltaTouchTime)) {
-									done=false;
+									unhandled=false;
 								}
 							}
 						}

@@ -73,8 +73,8 @@ public class TouchReactSlider : MonoBehaviour , TouchEventListener {
 		if (gameObject.active==false) {
 			return false;
 		}
-		Vector2 has=pos-(Vector2)transform.position;
-		if ((has.x>=activeRect.xMin) && (has.x<=activeRect.xMax) && (has.y>=activeRect.yMin) && (has.y<=activeRect.yMax)) {
+		Vector2 relPos=pos-(Vector2)transform.position;
+		if ((relPos.x>=activeRect.xMin) && (relPos.x<=activeRect.xMax) && (relPos.y>=activeRect.yMin) && (relPos.y<=activeRect.yMax)) {
 			startY=curY;
 			return true;
 		}

@@ -195,22 +195,22 @@ public class TouchSlidingCamera : BaseCamera
         {
             slideSpeedCurrent /= Time.deltaTime;
         }
-        bool        shelter = true;
+        bool        springBack = true;
         // A swipe shorter than minSlidingOffset, or one pushing past the first or last entry,
         // springs back. A speed of 100 is forced toward zero so the glide always returns.
         if(slidingOffsetCurrent >= minSlidingOffset || slidingOffsetCurrent <= -minSlidingOffset)
         {
-            shelter = false;
+            springBack = false;
         }
         if(currentSnapIndex == 0 && slideSpeedCurrent < 0)
         {
-            shelter = true;
+            springBack = true;
         }
         else if(currentSnapIndex == lastSnapIndex && slideSpeedCurrent >= 0)
         {
-            shelter = true;
+            springBack = true;
         }
-        if(shelter && slidingOffsetCurrent != 0f)
+        if(springBack && slidingOffsetCurrent != 0f)
         {
             if(slidingOffsetCurrent > 0f)
             {
